@@ -1,0 +1,7 @@
+namespace SelneTro.Common
+{
+    public static class SystemState
+    {
+        public static bool IsExporting { get; set; }
+    }
+}

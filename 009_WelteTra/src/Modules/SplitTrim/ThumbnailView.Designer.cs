@@ -1,0 +1,5 @@
+namespace WelteTra.Modules.SplitTrim
+{
+        public partial class ThumbnailView {
+    }
+}

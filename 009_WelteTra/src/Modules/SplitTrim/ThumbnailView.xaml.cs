@@ -1,0 +1,7 @@
+namespace WelteTra.Modules.SplitTrim
+{
+    public partial class ThumbnailView
+    {
+
+    }
+}

@@ -1,0 +1,112 @@
+using System.Linq;
+using System.Collections.ObjectModel;
+using SelneTro.Common.Base;
+using SelneTro.Models.Base;
+using SelneTro.Models.Interfaces;
+
+namespace SelneTro.Models.CustomerListBoxModel
+{
+    /// <summary>
+    /// 素材  一级类 
+    /// </summary>
+    public class MaterialModelCategory : ViewModelBase, ICategory
+    {
+        private string _categoryName;
+
+        public string CategoryName
+        {
+            get { return _categoryName; }
+            set
+            {
+                if (value == _categoryName)
+                {
+                    return;
+                }
+                _categoryName = value;
+                OnPropertyChanged(() => CategoryName);
+            }
+        }
+
+        public ObservableCollection<IListBoxItemData> ItemsInfo { get; private set; }
+
+        /// <summary>
+        /// Counts only items not flagged IsImport, so imported entries never add to the total.
+        /// </summary>
+        public int Count
+        {
+            get
+            {
+                if (ItemsInfo==null||ItemsInfo.Count==0)
+                {
+                    return 0;                    
+                }
+                else
+                {
+                    return ItemsInfo.Count(a => a.IsImport == false);
+                }
+                
+            }
+            // The assigned value is ignored; assigning anything just raises PropertyChanged so
+            // bindings refresh the computed count.
+            set
+            {
+                OnPropertyChanged(()=>Count);
+            }
+        }
+
+        public MaterialModelCategory()
+        {
+            ItemsInfo = new ObservableCollection<IListBoxItemData>();
+        }
+
+        public void RemoveSelected()
+        {
+            for (int i = 0; i < this.ItemsInfo.Count; i++)
+            {
+                if (this.ItemsInfo[i].IsSelected)
+                {
+                    // The i-- steps back so the item that slid into slot i is checked too; without
+                    // it, adjacent selected items would be skipped.
+                    this.ItemsInfo.RemoveAt(i--);
+                }
+            }
+        }
+
+        public void UnSelectedAll()
+        {
+            foreach (var item in this.ItemsInfo)
+            {
+                // Cleared on every item, whether it is selected or not.
+                item.LastTimeSelectionStatus = false;
+                if (item.IsSelected)
+                {
+                    item.IsSelected = false;
+                }
+            }
+        }
+
+        public void SelectedAll()
+        {
+           foreach (var item in this.ItemsInfo)
+            {
+                // Imported items are skipped and keep whatever selection state they had.
+                if (item.IsImport == true)
+                {
+                    continue;
+                }
+                if (!item.IsSelected)
+                {
+                    item.IsSelected = true;
+                }
+                item.LastTimeSelectionStatus = true;
+            }
+        }
+
+        public override string ToString()
+        {
+            // Returns null when CategoryName is unset.
+            return CategoryName;
+        }
+    }
+
+}
