@@ -13,5 +13,23 @@ namespace SelneTro.Common.Log4Net
         Error, //错误日志
         Exception, //异常日志,不包括错误异常
         Fatal, //致命错误异常
+        // Spellings the callers use; SolreVioLoger.Log maps each onto a level above.
+        Info,
+        INFO,
+        Information,
+        SUCC,
+        UserOpt,
+        Operational,
+        Behavior,
+        Warn,
+        WARN,
+        Warning,
+        Debug,
+        ERROR,
+        E,
+        DebugError,
+        FATAL,
+        F,
+        Fat,
     }
 }

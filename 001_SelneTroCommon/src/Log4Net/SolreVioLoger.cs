@@ -158,19 +158,37 @@ namespace SelneTro.Common.Log4Net
                 switch (_context.LogType)
                 {
                     case LogType.UserOperation:
+                    case LogType.Info:
+                    case LogType.INFO:
+                    case LogType.Information:
+                    case LogType.SUCC:
+                    case LogType.UserOpt:
+                    case LogType.Operational:
+                    case LogType.Behavior:
+                    // The appenders' filters pass Debug, Info or Error..Fatal only: warnings go to the info log.
+                    case LogType.Warn:
+                    case LogType.WARN:
+                    case LogType.Warning:
                         m_log.Info(_context.LogContent);
                         break;
                     case LogType.System:
                     case LogType.DEBUG:
+                    case LogType.Debug:
                         m_log.Debug(_context.LogContent);
                         break;
                     case LogType.Error:
+                    case LogType.ERROR:
+                    case LogType.E:
+                    case LogType.DebugError:
                         m_log.Error(_context.LogContent);
                         break;
                     // Only Exception and Fatal pass the exception object; Error writes the text
                     // alone.
                     case LogType.Exception:
                     case LogType.Fatal:
+                    case LogType.FATAL:
+                    case LogType.F:
+                    case LogType.Fat:
                         m_log.Fatal(_context.LogContent, _context.Exception);
                         break;
                     default:

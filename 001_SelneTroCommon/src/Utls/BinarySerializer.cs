@@ -1,8 +1,7 @@
 namespace SelneTro.Common.Utls
 {
     using Base;
-    using LogFactory;
-    using LogFactory.ITF;
+    using Log4Net;
     using Model;
     using System;
     using System.IO;

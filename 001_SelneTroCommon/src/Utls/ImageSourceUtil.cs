@@ -16,7 +16,7 @@ namespace SelneTro.Common.Utls
 
         private static byte[] GetImageBytes(string filePath)
         {
-            var logger = Application.Current.GetService<LogFactory.ITF.ILog>();
+            var logger = Application.Current.GetService<Base.ILog>();
             try
             {
                 return System.IO.File.ReadAllBytes(filePath);
@@ -39,7 +39,7 @@ namespace SelneTro.Common.Utls
 
         public static ImageSource GetImageSource(string imgPath)
         {
-            var logger = Application.Current.GetService<LogFactory.ITF.ILog>();
+            var logger = Application.Current.GetService<Base.ILog>();
             try
             {
                 string filePath = imgPath;
@@ -49,7 +49,7 @@ namespace SelneTro.Common.Utls
                     imageBytes = GetImageBytes(filePath);
                 }
                 else if (logger != null)
-                    logger.Log(LogFactory.LogType.Error, "GetImageSource Fail.[" + imgPath + "] not exists", null);
+                    logger.Log(Log4Net.LogType.Error, "GetImageSource Fail.[" + imgPath + "] not exists", null);
 
                 BitmapSource bitmapImage = null;
                 try
@@ -68,7 +68,7 @@ namespace SelneTro.Common.Utls
             catch (Exception ex)
             {
                 if (logger != null)
-                    logger.Log(LogFactory.LogType.Error, "GetImageSource Fail.[" + imgPath + "]", ex);
+                    logger.Log(Log4Net.LogType.Error, "GetImageSource Fail.[" + imgPath + "]", ex);
                 return null;
             }
         }

@@ -7,8 +7,8 @@ namespace SelneTro.Common.Utls
     [Model.SerializerType(ProviderType = Model.SerializerProviderType.DataContractJsonSerializer)]
     public class JSerializer : Base.ISerializer
     {
-        private LogFactory.ITF.ILog m_logger;
-        public JSerializer(LogFactory.ITF.ILog in_logger)
+        private Base.ILog m_logger;
+        public JSerializer(Base.ILog in_logger)
         {
             m_logger = in_logger;
         }
@@ -30,7 +30,7 @@ namespace SelneTro.Common.Utls
             }
             catch (Exception ex)
             {
-                m_logger.Log(LogFactory.LogType.Fatal, ex.Message, ex);
+                m_logger.Log(Log4Net.LogType.Fatal, ex.Message, ex);
                 return default(T);
             }
         }
@@ -42,7 +42,7 @@ namespace SelneTro.Common.Utls
         {
             if (obj == null)
             {
-                m_logger.Log(LogFactory.LogType.Error, "Serialize obj is null", null);
+                m_logger.Log(Log4Net.LogType.Error, "Serialize obj is null", null);
                 return false;
             }
             try
@@ -58,7 +58,7 @@ namespace SelneTro.Common.Utls
             {
                 if (System.IO.File.Exists(filePath))
                     System.IO.File.Delete(filePath);
-                m_logger.Log(LogFactory.LogType.Fatal, ex.Message, ex);
+                m_logger.Log(Log4Net.LogType.Fatal, ex.Message, ex);
                 return false;
             }
 

@@ -1,6 +1,6 @@
 using SelneTro.Common.Base;
 using SelneTro.Common.Model;
-using SelneTro.LogFactory;
+using SelneTro.Common.Log4Net;
 using System;
 using System.IO;
 using System.Text;
@@ -15,9 +15,9 @@ namespace SelneTro.Common.Utls
         #region Construct
         
 
-        private LogFactory.ITF.ILog m_logger;
+        private ILog m_logger;
 
-        public XSerializer(LogFactory.ITF.ILog in_logger)
+        public XSerializer(ILog in_logger)
         {
             m_logger = in_logger;
         }

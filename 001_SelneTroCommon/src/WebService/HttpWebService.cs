@@ -1,7 +1,7 @@
 namespace SelneTro.Common.WebService
 {
-    using LogFactory;
-    using LogFactory.ITF;
+    using Base;
+    using Log4Net;
     using System;
     using System.IO;
     using System.Net;
