@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using SelneTro.Common.Utls;
 using SelneTro.Models;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.ElementsManager.Entities;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
-using SelneTro.ElementsManager.Common;
 using SelneTro.ElementsManager.Entities;
 using SelneTro.Common.Utls;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models;
 using System.IO;
 

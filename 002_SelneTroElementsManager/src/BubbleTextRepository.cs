@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using SelneTro.Common.Extension;
 using SelneTro.ElementsManager.Entities;
 using SelneTro.Models;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models.Model.EnumType;
 
 namespace SelneTro.ElementsManager

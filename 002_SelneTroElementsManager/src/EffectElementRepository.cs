@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using SelneTro.Common.Utls;
 using SelneTro.ElementsManager.Entities;
 using SelneTro.Models;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models.Model.EnumType;
 
 namespace SelneTro.ElementsManager
@@ -140,8 +140,10 @@ namespace SelneTro.ElementsManager
                     }
                 }
             }
-            // Equals throws if Category is null; the comparison is exact and case-sensitive.
-            if (materialModel.Category.Equals("AR Stickers"))
+            // The English title of the element's category is compared, so AR is set whatever the
+            // UI language; the comparison is exact and case-sensitive.
+            var category = GetCategoryElements(ConfigContent.Categories, element.ID, out _);
+            if (category?.Titles != null && category.Titles.TryGetValue("en", out var enTitle) && enTitle.Trim().Equals("AR Stickers"))
             {
                 materialModel.EffectType = EffectType.AR;
             }

@@ -1,8 +1,7 @@
-using SelneTro.ElementsManager.Common;
 using SelneTro.ElementsManager.Entities;
 using SelneTro.Common.Utls;
-using SelneTro.LogFactory;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Log4Net;
+using SelneTro.Common.Base;
 using SelneTro.Models;
 using SelneTro.Models.CustomerListBoxModel;
 using SelneTro.Models.Interfaces;
@@ -246,7 +245,7 @@ namespace SelneTro.ElementsManager
             // Here the category is passed empty, so the returned material has blank Category and
             // CategoryPathName, unlike MaterialModelAdapter results.
             var material = CreateMaterial(element, string.Empty);
-            if (material != null)
+            if (material != null && ProcessingElementExtra(element, material))
                 ResolveMaterialResource(material);
             return material;
         }
@@ -306,7 +305,7 @@ namespace SelneTro.ElementsManager
         /// trimmed names. For example, an element found in "Pop" under "Music" gets the path
         /// "Music.Pop" and returns the Pop category.
         /// </summary>
-        private ElementCategoryEntity GetCategoryElements(List<ElementCategoryEntity> categorys, Guid elementId, out string categoryPath)
+        protected ElementCategoryEntity GetCategoryElements(List<ElementCategoryEntity> categorys, Guid elementId, out string categoryPath)
         {
             categoryPath = "";
             if (categorys == null || categorys.Count <= 0)

@@ -1,15 +1,10 @@
 using SelneTro.Common;
-using SelneTro.Common.BassEngine;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
-using SelneTro.Common.Views.ControlAndExtension;
-using SelneTro.Models.Controls;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.Model.ResourceUpdateModels;
-using SelneTro.Models.Models;
-using SelneTro.Models.VideoModel;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using System.Xml.XPath;
 using Newtonsoft.Json;
 using SelneTro.ElementsManager.Entities;
 using SelneTro.Models;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 
 
 namespace SelneTro.ElementsManager

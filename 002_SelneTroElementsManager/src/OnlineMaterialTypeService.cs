@@ -1,6 +1,7 @@
 using SelneTro.Common.Utls;
 using SelneTro.Common.WebService;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
+using SelneTro.Common.Log4Net;
 using SelneTro.Models;
 using SelneTro.Models.Model;
 using Newtonsoft.Json.Linq;
@@ -93,7 +94,7 @@ namespace SelneTro.ElementsManager
                 }
                 catch (Exception ex)
                 {
-                    _logger.Log(LogFactory.LogType.F, "LoadOnlineVersion Error.", ex);
+                    _logger.Log(LogType.F, "LoadOnlineVersion Error.", ex);
                     json = string.Empty;
                 }
             }
@@ -125,13 +126,13 @@ namespace SelneTro.ElementsManager
 
                 if (string.IsNullOrEmpty(json))
                 {
-                    _logger?.Log(LogFactory.LogType.E, "LoadOnlineMaterialType fail response is empty or null. url=" + url, null);
+                    _logger?.Log(LogType.E, "LoadOnlineMaterialType fail response is empty or null. url=" + url, null);
                     return result;
                 }
             }
             catch (Exception ex)
             {
-                _logger?.Log(LogFactory.LogType.F, "LoadOnlineMaterialType fail. url=" + url + ",msg:" + ex.Message, ex);
+                _logger?.Log(LogType.F, "LoadOnlineMaterialType fail. url=" + url + ",msg:" + ex.Message, ex);
 
                 return result;
             }
@@ -143,7 +144,7 @@ namespace SelneTro.ElementsManager
             }
             catch (Exception ex)
             {
-                _logger?.Log(LogFactory.LogType.F, "LoadOnlineMaterialType convert configversionToJson  fail. json=" + json + ",msg:" + ex.Message, ex);
+                _logger?.Log(LogType.F, "LoadOnlineMaterialType convert configversionToJson  fail. json=" + json + ",msg:" + ex.Message, ex);
                 return result;
             }
 
@@ -182,7 +183,7 @@ namespace SelneTro.ElementsManager
             var config = GetCurrentVersionMaterial(configversion, appVersion, typeConstKey);
             if (config == null)
             {
-                _logger?.Log(LogFactory.LogType.E, "LoadOnlineMaterialType->CreateOnlineMaterialType->GetCurrentVersionMaterial version[" + appVersion + "] " + typeConstKey + " fali.", null);
+                _logger?.Log(LogType.E, "LoadOnlineMaterialType->CreateOnlineMaterialType->GetCurrentVersionMaterial version[" + appVersion + "] " + typeConstKey + " fali.", null);
             }
             else
             {
@@ -240,7 +241,7 @@ namespace SelneTro.ElementsManager
             }
             catch (Exception ex)
             {
-                _logger?.Log(LogFactory.LogType.F, "CheckIsNew fail. url:" + url + "," + ex.Message, ex);
+                _logger?.Log(LogType.F, "CheckIsNew fail. url:" + url + "," + ex.Message, ex);
             }
         }
 

@@ -1,5 +1,5 @@
 using SelneTro.Common.Utls;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models;
 
 namespace SelneTro.ElementsManager

@@ -1,7 +1,6 @@
 using SelneTro.ElementsManager.Entities;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models;
-using SelneTro.Models.ServiceModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

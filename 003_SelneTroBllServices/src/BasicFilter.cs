@@ -10,7 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using SelneTro.Bll.Factoty;
-using SelneTro.Models.MvvmModels;
 
 namespace SelneTro.Bll.Services
 {
@@ -75,6 +74,8 @@ namespace SelneTro.Bll.Services
                             {
                                 WriteLog(LogType.WARN, string.Format("Effect with ID【{0}】not found", findExistTransitionEffect.ID), null);
                             }
+                            else
+                            {
                             var content = new DeleteFilterContent
                             {
                                 TrackID = logItem.TrackID,
@@ -88,6 +89,7 @@ namespace SelneTro.Bll.Services
                             // The old transition is dropped from both the project list and the
                             // clip's own list, so the two records stay in step.
                             Data.Logs._filters.Remove(logItem);
+                            }
                             addClip.EffectIds.Remove(findExistTransitionEffect);
                         }
                     }

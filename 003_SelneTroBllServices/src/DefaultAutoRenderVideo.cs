@@ -1,5 +1,4 @@
 using SelneTro.Bll.CoreServices;
-using SelneTro.Bll.Expansion;
 using SelneTro.Bll.Factoty;
 using SelneTro.Bll.Interfaces;
 using SelneTro.Common;

@@ -387,9 +387,9 @@ namespace SelneTro.Bll.Services
 
                 actions.AddRange(insertActions);
 
-                // The returned model is the content of the AddClip action among the insert
+                // The returned model is the content of the AddVideo action among the insert
                 // actions.
-                AddClipContent model = insertActions.FirstOrDefault(a => a.Command == MovieCommand.AddClip.ToString()).Content as AddClipContent;
+                AddClipContent model = insertActions.FirstOrDefault(a => a.Command == MovieCommand.AddVideo.ToString()).Content as AddClipContent;
 
                 string content = CommandBuilder.BuildMultActionCommand(actions);
                 this.SendCommandSync(content);
@@ -434,7 +434,7 @@ namespace SelneTro.Bll.Services
                     return null;
                 }
 
-                AddClipContent model = insertActions.FirstOrDefault(a => a.Command == MovieCommand.AddClip.ToString()).Content as AddClipContent;
+                AddClipContent model = insertActions.FirstOrDefault(a => a.Command == MovieCommand.AddVideo.ToString()).Content as AddClipContent;
                 _cacheActions.AddRange(insertActions);
                 
                 return model;

@@ -50,7 +50,7 @@ namespace SelneTro.Bll.Services
             foreach (ClientCategoryFile cateElem in clientCates)
             {
                 string catePath = null;
-                if (cateElem.IsOldResource)
+                if (cateElem != null && cateElem.IsOldResource)
                 {
                     catePath = Path.Combine(PathUtils.ConfigAppPath, cateElem.RelativePath.Replace('/', '\\'));
                 }

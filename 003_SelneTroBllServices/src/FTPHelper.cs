@@ -7,16 +7,16 @@ using System.Net;
 namespace SelneTro.Bll.Services
 {
     /// <summary>
-    /// Uploads one local file to a fixed FTP server using the address and credentials held in this
-    /// instance.
+    /// Uploads one local file to the FTP server named by the FtpAddress setting, with the credentials
+    /// held in this instance.
     /// </summary>
     public class FTPHelper
     {
-        DESHelper desHelper = null;
+        FTPUtl desHelper = null;
         /// <summary>
-        /// Ftp地址
+        /// Ftp地址 (appSetting "FtpAddress", e.g. ftp://127.0.0.1:21/)
         /// </summary>
-        private string FTPAddress = "ftp://192.168.1.6:21/";
+        private string FTPAddress = System.Configuration.ConfigurationManager.AppSettings["FtpAddress"];
         /// <summary>
         /// Ftp用户名
         /// </summary>

@@ -1,6 +1,8 @@
 using SelneTro.Common.Utls;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
+using SelneTro.Common.Log4Net;
+using SelneTro.StoryTimeline.Manage;
 using SelneTro.Models;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
@@ -348,12 +350,11 @@ namespace SelneTro.Bll.Services
                 process.StartInfo = psi;
                 process.Start();
 
-                // The helper prints the chosen paths to stdout, one per line. Waiting for exit
-                // before reading assumes its output fits in the pipe buffer; a long multi-file
-                // list could fill the buffer first.
-                process.WaitForExit();
-
+                // The helper prints the chosen paths to stdout, one per line. The output is read
+                // before waiting for exit, so a long multi-file list cannot fill the pipe.
                 string sOutput = process.StandardOutput.ReadToEnd();
+
+                process.WaitForExit();
 
                 if (!string.IsNullOrEmpty(sOutput))
                 {
@@ -458,11 +459,11 @@ namespace SelneTro.Bll.Services
                 process.StartInfo = psi;
                 process.Start();
 
-                process.WaitForExit();
-
                 // TrimEnd drops the newline the helper prints after the path. Output is empty on
                 // cancel.
                 filePath = process.StandardOutput.ReadToEnd()?.TrimEnd();
+
+                process.WaitForExit();
             }
 
             return filePath;
@@ -1167,7 +1168,7 @@ namespace SelneTro.Bll.Services
                 if (file == null) return null;
                 materialModel.FpsLength = file.Audio.Length;
                 materialModel.Duration = file.Audio.Time;
-                materialModel.BarFile = file.Audio.BarFile;
+                materialModel.BarFile = file.Audio != null ? "NoEmpty" : string.Empty;
                 materialModel.ThumImagePath = Path.Combine(PathUtils.AppPath, "images/defult/music-icon.png");
                 materialModel._Type = MaterialType.noChanged;
                 materialModel.Category = MediaType.Music;

@@ -105,7 +105,7 @@ namespace SelneTro.Bll.Services
                         }
 
                         clip = clipActions
-                            .FirstOrDefault(a => a.Command == MovieCommand.Add.ToString())
+                            .FirstOrDefault(a => a.Command == MovieCommand.AddVideo.ToString())
                             .Content as AddClipContent;
 
                         actions.AddRange(clipActions);

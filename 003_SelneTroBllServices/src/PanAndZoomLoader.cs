@@ -48,7 +48,7 @@ namespace SelneTro.Bll.Services
                 // Old resources live under the application config path with their forward-slash
                 // relative path converted to Windows separators; other entries are used only once
                 // fully downloaded.
-                if (elem.IsOldResource)
+                if (elem != null && elem.IsOldResource)
                 {
                     singlePath = Path.Combine(PathUtils.ConfigAppPath, elem.RelativePath.Replace('/','\\'));
                 }

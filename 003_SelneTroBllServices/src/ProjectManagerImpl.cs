@@ -15,7 +15,7 @@ using System.Text;
 using System.Xml;
 using SelneTro.Common.Log4Net;
 using System.Configuration;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using System.Threading.Tasks;
 
 namespace SelneTro.Bll.Services {
@@ -54,7 +54,7 @@ namespace SelneTro.Bll.Services {
 			if (!Directory.Exists(mprojectCachePath)) {
 				Directory.CreateDirectory(mprojectCachePath);
 			}
-			if (CompressUtl.DeCompressMulti(projectFile, mprojectCachePath)) {
+			if (CompressUtl.DeCompressMulti(projectFile, mprojectCachePath, out _)) {
 				var csharpProjectFiles = Directory.GetFiles(mprojectCachePath, "*"+ CsharpProjectExtName, SearchOption.TopDirectoryOnly);
 				if(csharpProjectFiles == null || csharpProjectFiles.Length == 0) {
 					csharpProjectFiles = Directory.GetFiles(mprojectCachePath, "*" + CsharpTplProjectExtName);
@@ -511,7 +511,7 @@ namespace SelneTro.Bll.Services {
 					this.Loger?.Log(LogType.Info, "SaveProject fail the project is null");
 					return false;
 				}
-				SaveProjectCore(filePath, projectModel, clientProxy, true);
+				SaveProjectCore(filePath, projectModel, clientProxy, isAutoSave);
 				AutoSaved = true;
 				ret = true;
 			} catch (Exception ex) {
@@ -530,6 +530,9 @@ namespace SelneTro.Bll.Services {
 				Directory.CreateDirectory(path);
 			}
 			string filename = "unnamed";
+			if (CurrentProject == null) {
+				return;
+			}
 			ProjectManagementModel projectModel = CurrentProject.Clone() as ProjectManagementModel;
 			if (projectModel == null) {
 				return;
@@ -574,7 +577,7 @@ namespace SelneTro.Bll.Services {
 			}
 		}
 
-		public void DeleteAutoSaveProject(string backupProject = "Project") {
+		public override void DeleteAutoSaveProject(string backupProject = "Project") {
 			DeleteAutoSaveProject(DateTime.UtcNow,backupProject);
 		}
 

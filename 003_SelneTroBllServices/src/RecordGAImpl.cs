@@ -1,6 +1,6 @@
 using SelneTro.Common.Utls;
-using SelneTro.LogFactory;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
+using SelneTro.Common.Log4Net;
 using SelneTro.Infrastructure.Interfaces;
 using System;
 using System.Diagnostics;

@@ -65,9 +65,9 @@ namespace SelneTro.Bll.Services
             {
                 string basePath = null;
                 // Old resources sit under the app config path, and their forward-slash relative
-                // paths become Windows separators. This branch reads cCategory before the null
-                // check further down.
-                if (cCategory.IsOldResource)
+                // paths become Windows separators. A null entry falls through to the null
+                // check below.
+                if (cCategory != null && cCategory.IsOldResource)
                     basePath = Path.Combine(PathUtils.ConfigAppPath, cCategory.RelativePath.Replace('/', '\\'));
                 else
                 {

@@ -11,10 +11,8 @@ using SelneTro.Models.Model.RatioModel;
 using SelneTro.Models.OperationFlow;
 using SelneTro.StoryTimeline.Notifier.Text;
 using SelneTro.StoryTimeline.TimeLine;
-using SelneTro.StoryTimeline.TimeLine.Audio;
 using SelneTro.StoryTimeline.TimeLine.Interface;
 using SelneTro.StoryTimeline.TimeLine.Media;
-using SelneTro.StoryTimeline.TimeLine.PlayLine;
 using SelneTro.StoryTimeline.TimeLine.Text;
 using SelneTro.StoryTimeline.Unitity;
 using System;
@@ -23,6 +21,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 
 namespace SelneTro.StoryTimeline
 {
@@ -758,7 +757,7 @@ namespace SelneTro.StoryTimeline
         private static double GetTextAndAnimationStartTime(TimeLinePanel in_timeLinePanel)
         {
             TimeLinePanel timeLinePanel = (TimeLinePanel)in_timeLinePanel;
-            PlaylinePanel playlinePanel = timeLinePanel.GetPlayLine();
+            TimeLinePlayItem playlinePanel = timeLinePanel.GetPlayLine();
             return playlinePanel.StartTime;
         }
 

@@ -128,7 +128,7 @@ namespace WelteTra
         {
             var closeWindowOption = new DialogOptions
             {
-                Buttons = ButtonType.Cancel,
+                Buttons = ButtonType.OKCancel,
                 DialogMessage = "是否退出",
             };
 

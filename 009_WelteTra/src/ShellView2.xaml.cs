@@ -17,7 +17,7 @@ using System.Windows.Threading;
 using SelneTro.Infrastructure.Enums;
 using SelneTro.Infrastructure.Entities;
 
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 
 using SelneTro.Common;
 using SelneTro.Common.Utls; 
@@ -112,7 +112,7 @@ namespace WelteTra
         {
             InitializeComponent();
             // 首页是否最下载
-            Messenger.Default.Register<object>(this, EnumType.MessageTokenType.FristPageSize, (t) =>
+            Messenger.Default.Register<object>(this, MessageTokenType.FristPageSize, (t) =>
             {
 
                 if (maskPanel != null && currentElement is Window)
@@ -290,7 +290,7 @@ namespace WelteTra
                 // When no recent-project list exists, the empty start view is requested.
                 if (recentProject == null)
                 {
-                    Messenger.Default.Send("shellView", EnumType.MessageTokenType.EmptyView);
+                    Messenger.Default.Send("shellView", MessageTokenType.EmptyView);
                 }
 
                 //每次打开自动记录设备信息
@@ -355,7 +355,7 @@ namespace WelteTra
                 // dispatcher.
                 this.Dispatcher.Invoke(() =>
                 {
-                    Messenger.Default.Send(Tuple.Create(agrs.Item1, agrs.Item2, agrs.Item3), EnumType.MessageTokenType.Preview);
+                    Messenger.Default.Send(Tuple.Create(agrs.Item1, agrs.Item2, agrs.Item3), MessageTokenType.Preview);
                 });
             }
         }
@@ -386,7 +386,7 @@ namespace WelteTra
         private void Close(object routedEvent)
         {
 
-            Messenger.Default.Send(string.Empty, EnumType.MessageTokenType.RootWindow);
+            Messenger.Default.Send(string.Empty, MessageTokenType.RootWindow);
 
             // Edit mode counts as an unsaved change, so closing while editing always goes down the
             // prompt path.
@@ -401,12 +401,12 @@ namespace WelteTra
             // to save. Otherwise the app is told to close, and the helper processes are stopped.
             if (!SingletonBase<ProjectManagerImpl>.Instance.Saved || SingletonBase<ProjectManagerImpl>.Instance.Changed)
             {
-                Messenger.Default.Send<object>(routedEvent, EnumType.MessageTokenType.WindowClosed);
+                Messenger.Default.Send<object>(routedEvent, MessageTokenType.WindowClosed);
             }
             else
             {
-                Messenger.Default.Send(string.Empty, EnumType.MessageTokenType.EditedState);
-                Messenger.Default.Send<object>(routedEvent, EnumType.MessageTokenType.CloseAppWindow);
+                Messenger.Default.Send(string.Empty, MessageTokenType.EditedState);
+                Messenger.Default.Send<object>(routedEvent, MessageTokenType.CloseAppWindow);
                 // 清除所有的图片打开进程
                 AppContextManager.Instance.Stop();
                 ProjectProcess.Instance.Clear();
@@ -475,13 +475,13 @@ namespace WelteTra
                 {
                     m_previewEventQueue.Clear();
                     m_isMouseOver = false;
-                    Messenger.Default.Send(Tuple.Create(new System.Windows.Point(), Visibility.Collapsed, HelpVideoEnum.BeginDynamics), EnumType.MessageTokenType.Preview);
+                    Messenger.Default.Send(Tuple.Create(new System.Windows.Point(), Visibility.Collapsed, HelpVideoEnum.BeginDynamics), MessageTokenType.Preview);
                 };
                 myBtn.Click += (sender, e) =>
                 {
                     m_previewEventQueue.Clear();
                     m_isMouseOver = false;
-                    Messenger.Default.Send(Tuple.Create(new System.Windows.Point(), Visibility.Collapsed, HelpVideoEnum.BeginDynamics), EnumType.MessageTokenType.Preview);
+                    Messenger.Default.Send(Tuple.Create(new System.Windows.Point(), Visibility.Collapsed, HelpVideoEnum.BeginDynamics), MessageTokenType.Preview);
                 };
             }
         }
@@ -680,7 +680,7 @@ namespace WelteTra
             // Only Space, Left, Right and Return are forwarded as SkipCurrentView. base is called
             // first, so the normal preview handling runs before the message.
             if (e.Key == Key.Space || e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Return)
-                Messenger.Default.Send(e, EnumType.MessageTokenType.SkipCurrentView);
+                Messenger.Default.Send(e, MessageTokenType.SkipCurrentView);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -6,6 +6,10 @@ namespace SelneTro.Models
         /// Media is pinned to 0 and the rest follow in order, so inserting a member shifts the
         /// values of every later one.
         /// </summary>
-        Media=0, Transitions,Effects,Text,Animations,Magics,Music,PanAndZoom,SplitScreen,None
+        Media=0, Transitions,Effects,Text,Animations,Magics,Music,PanAndZoom,SplitScreen,None,
+        /// <summary>
+        /// Kinds named by the loaders, catalogues and timeline; each is its own value, since the names are read as text.
+        /// </summary>
+        AbstractTypography, Animation, AnimationModel, Audio, Audios, Background, BubbleText, EFFECT, Effect, EffectEvent, Element, EmbelishmentAnimations, Filter, FilterModel, ImgEffect, KeyFrameAnimationModel, Logo, MediaMaterial, Motion, MusicModel, MyAlbumMusic, PanAndZoomEffect, Pan_Scan, Special, Subtitles, Template, TextAnimation, TextModel, Title, Titles, Transition, Video, VisualEffectModel, Volumn_GainAudio, animation, effect, filter, immediate, mask_simple, noChanged
     }
 }

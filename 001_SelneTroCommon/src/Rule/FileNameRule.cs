@@ -71,7 +71,7 @@ namespace SelneTro.Common.Rule
                 path = Path.GetDirectoryName(exportFull);
             }
 
-            return string.Format("{0}{1}{2}.{3}", path, Path.DirectorySeparatorChar, exportName, extention).Length < 248;
+            return string.Format("{0}{1}{2}{3}", path, Path.DirectorySeparatorChar, exportName, extention).Length < 248;
             }
             catch
             {

@@ -149,7 +149,7 @@ namespace SelneTro.Common.Utls
                     {
                         string dirName = new DirectoryInfo(str2).Name;
                         WriterDirectoryToStream(mstream, dirName, rootDirName);
-                        WriterDirectory(mstream, str2, dirName);
+                        WriterDirectory(mstream, str2, string.IsNullOrEmpty(rootDirName) ? dirName : rootDirName + @"\" + dirName);
                     }
                 }
             }

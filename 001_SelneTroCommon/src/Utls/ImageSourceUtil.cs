@@ -206,14 +206,13 @@ namespace SelneTro.Common.Utls
 
         public static BitmapSource GetBitmapImage(byte[] imgBuffer, int? width, int? height)
         {
-
+            if (imgBuffer == null || imgBuffer.Length == 0)
+                return null;
             BitmapImage bitmapImage = new BitmapImage();
             try
             {
                 bitmapImage.BeginInit();
 
-                if (imgBuffer == null || imgBuffer.Length == 0)
-                    return bitmapImage;
                 using (System.IO.MemoryStream stream = new System.IO.MemoryStream(imgBuffer))
                 {
                     bitmapImage.CacheOption = BitmapCacheOption.OnLoad;

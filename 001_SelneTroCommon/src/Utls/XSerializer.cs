@@ -42,8 +42,8 @@ namespace SelneTro.Common.Utls
            
         }
         /// <summary>
-        /// Returns false on an empty path or a serialization failure; the target file is created or
-        /// truncated before writing, so a failure can leave it empty or partial.
+        /// Returns false on an empty path or a serialization failure; the object is written to a
+        /// temp file that then replaces the target, so a failure leaves the old file as it was.
         /// </summary>
         public bool Serialize(object obj,string filePath) {
 
@@ -87,19 +87,24 @@ namespace SelneTro.Common.Utls
         {
             if (string.IsNullOrEmpty(path)) { return false; }
 
-            using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write)) {
+            string tempPath = path + ".tmp";
+            using (FileStream fs = new FileStream(tempPath, FileMode.Create, FileAccess.Write)) {
                 try
                 {
                     XmlSerializeInternal(fs, o, encoding);
-                    return true;
                 }
                 catch (Exception ex)
                 {
                     m_logger.Log(LogType.Error, ex.Message, ex);
                     fs.Close();
+                    File.Delete(tempPath);
                     return false;
                 }
             }
+            if (File.Exists(path))
+                File.Delete(path);
+            File.Move(tempPath, path);
+            return true;
         }
 
         private T XmlDeserializeFromFile<T>(string path, Encoding encoding) 

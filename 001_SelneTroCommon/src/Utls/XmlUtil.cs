@@ -87,7 +87,7 @@ namespace SelneTro.Common.Utls
             var xml= XElement.Load(xmlFile);
             try
             {
-                return xml.XPathSelectElement("//paths");
+                return xml.XPathSelectElement("//" + nodeName);
             }
             catch
             {

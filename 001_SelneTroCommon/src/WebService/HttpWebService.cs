@@ -66,7 +66,7 @@ namespace SelneTro.Common.WebService
         {
             if (string.IsNullOrWhiteSpace(address))
             {
-                return null;
+                return Task.FromResult<string>(null);
             }
             return Task.Factory.StartNew(delegate {
                 string str;
@@ -93,7 +93,7 @@ namespace SelneTro.Common.WebService
         {
             if (string.IsNullOrWhiteSpace(address))
             {
-                return null;
+                return Task.FromResult<T>(null);
             }
             return Task.Factory.StartNew<T>(delegate {
                 try
@@ -126,7 +126,7 @@ namespace SelneTro.Common.WebService
             });
         }
 
-        public Task<bool> RequestDownLoadAsync(string address, string localPath, Action<int, int> reportProgressEvent, Action<Exception> downLoadErrorEvent, CancellationTokenSource cancellationTokenSource, bool deleteExists = true)
+        public Task<bool> RequestDownLoadAsync(string address, string localPath, Action<int, int> reportProgressEvent, Action<Exception> downLoadErrorEvent, CancellationTokenSource cancellationTokenSource = null, bool deleteExists = true)
         {
             if (string.IsNullOrWhiteSpace(address))
             {

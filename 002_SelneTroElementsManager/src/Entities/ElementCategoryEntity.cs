@@ -1,7 +1,5 @@
 namespace SelneTro.ElementsManager.Entities
 {
-    using HelpUtils;
-    using Utils;
     using System;
     using System.Collections.Generic;
     using System.Globalization;

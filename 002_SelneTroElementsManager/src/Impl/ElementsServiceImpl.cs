@@ -4,9 +4,7 @@ namespace SelneTro.ElementsManager.Impl
     using System.Collections.Generic;
     using System.IO;
 
-    using Base;
     using Common.Base;
-    using Common.Interfaces;
     using Common.Utls;
     using Common.WebService;
     using ITF;
@@ -15,13 +13,10 @@ namespace SelneTro.ElementsManager.Impl
     using Models;
     using Models.Interfaces;
     using Common.Model;
-    using Common.WebService.Tasks;
-    using LogFactory.ITF;
+    using Common.Log4Net;
     using Models.Model.ResourceUpdateModels;
     using Infrastructure.Interfaces;
-    using Infrastructure.Model;
     using System.Threading.Tasks;
-    using Common.FTPs;
     using Common.Factory;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -398,21 +393,22 @@ namespace SelneTro.ElementsManager.Impl
         /// </summary>
         ResourceTypes GetResourceType(MaterialModel material)
         {
+            // The names the repositories stamp on _Type.
             switch (material._Type)
             {
-                case MaterialType.AnimationModel:
+                case MaterialType.Animation:
                     return ResourceTypes.Animation;
                 case MaterialType.Transition:
                     return ResourceTypes.Transition;
-                case MaterialType.FilterModel:
+                case MaterialType.Filter:
                     return ResourceTypes.Filter;
-                case MaterialType.TextModel:
+                case MaterialType.Text:
                     return ResourceTypes.Text;
-                case MaterialType.VisualEffectModel:
+                case MaterialType.Effect:
                     return ResourceTypes.Effects;
-                case MaterialType.MusicModel:
+                case MaterialType.Audio:
                     return ResourceTypes.Music;
-                case MaterialType.KeyFrameAnimationModel:
+                case MaterialType.Motion:
                     return ResourceTypes.Motions;
                 case MaterialType.MyAlbumMusic:
                     return ResourceTypes.MyAlbumMusic;

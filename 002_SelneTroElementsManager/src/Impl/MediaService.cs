@@ -6,7 +6,6 @@ namespace SelneTro.ElementsManager.Impl
     using ITF;
     using Models;
     using Models.Interfaces;
-    using LogFactory.ITF;
     using Models.CustomerListBoxModel;
     using System.Collections.Generic;
     using System.IO;

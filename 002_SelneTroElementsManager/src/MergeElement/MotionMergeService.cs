@@ -1,6 +1,6 @@
 using SelneTro.Common.Factory;
 using SelneTro.Common.Model;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 using SelneTro.Models.Interfaces;
 
 namespace SelneTro.ElementsManager.MergeElement

@@ -1,7 +1,7 @@
 using SelneTro.Common.Factory;
 using SelneTro.Common.Model;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Base;
 
 
 namespace SelneTro.ElementsManager.MergeElement

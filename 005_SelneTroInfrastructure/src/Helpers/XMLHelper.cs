@@ -2,7 +2,6 @@ using SelneTro.Common.Base;
 using SelneTro.Common.Factory;
 using SelneTro.Common.Model;
 using SelneTro.Common.Utls;
-using SelneTro.LogFactory.ITF;
 using SelneTro.Models;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.Export;
@@ -64,9 +63,8 @@ namespace SelneTro.Infrastructure.Helpers
             List<FontConfigModel> fontAnimations = new List<FontConfigModel>();
 
             XmlDocument xx = new XmlDocument();
-            // The path is relative, so it resolves against the current working directory. A
-            // missing or malformed file throws.
-            xx.Load("Configs\\Font\\StyleAndAnimation.xml");
+            // Read from the application folder. A missing or malformed file throws.
+            xx.Load(Path.Combine(PathUtils.AppPath, "Configs\\Font\\StyleAndAnimation.xml"));
 
             foreach (var item in xx.SelectNodes("StylesAndAnimations/Styles/Style"))
             {
@@ -85,7 +83,7 @@ namespace SelneTro.Infrastructure.Helpers
 
                         if (!string.IsNullOrEmpty(imagePath))
                         {
-                            string styleImagePath = string.Format("Configs\\Font\\Styles\\{0}", imagePath);
+                            string styleImagePath = Path.Combine(PathUtils.AppPath, string.Format("Configs\\Font\\Styles\\{0}", imagePath));
 
                             if (File.Exists(styleImagePath))
                             {
@@ -112,7 +110,7 @@ namespace SelneTro.Infrastructure.Helpers
 
                     if (!string.IsNullOrEmpty(imagePath))
                     {
-                        string animationtImagePath = string.Format("Configs\\Font\\Animations\\{0}", imagePath);
+                        string animationtImagePath = Path.Combine(PathUtils.AppPath, string.Format("Configs\\Font\\Animations\\{0}", imagePath));
 
                         if (File.Exists(animationtImagePath))
                         {
@@ -132,7 +130,7 @@ namespace SelneTro.Infrastructure.Helpers
         }
 
         /// <summary>
-        /// Anchored to the application path, unlike the relative paths above.
+        /// Anchored to the application path, like the font config above.
         /// </summary>
         private static string _ExportConfigPath = Path.Combine(PathUtils.AppPath, @"Configs\Export\ExportConfig.xml");
 

@@ -63,6 +63,57 @@ namespace SelneTro.StoryTimeline.Extensions
 
 		ReverseEffect_Token,
 
-		RefreshTextEdit
+		RefreshTextEdit,
+
+		// 选中项变化 Tuple<List<ITimeLineItem>, double>
+		SetTimelineSelectItem,
+
+		UpdeteShowTrackHead,
+
+		EditMedisVolumnPanelRefresh,
+
+		EditMedisAudioPanelRefresh,
+
+		EditMedisColrPanelRefresh,
+
+		EditMedisPanelRefresh,
+
+		// 工具栏：当前选中项 / 速度项 (ITimeLineItem)
+		CurrentSelectItem,
+
+		NotifySpeed,
+
+		CurrentSpeed,
+
+		CurrentReverse,
+
+		LoadWindow,
+
+		AddTransition,
+
+		RenameHtmlBefore_Token,
+
+		SecondayMenu_Token,
+
+		StopPreviewOnlyAudio,
+
+		TimeLineChecked,
+
+		ToggleWorkArea,
+
+		Token_PlayerCurrentItemStateChanged,
+
+		Image,
+
+		VideoParam,
+
+		// Names the app uses for messages declared above: one message, one value.
+		CliceEdit = CloseEdit,
+
+		ShowDialog = ShowDialog_Token,
+
+		QuickSplit = QucikSplit_Token,
+
+		QuickTrim = QucikTrim_Token
 	}
 }

@@ -56,6 +56,9 @@ namespace SelneTro.StoryTimeline.Manage
         /// </summary>
         /// <param name="position">position</param>
         public void UpdateSeek(int position) {
+            if (null != this.manage) {
+                this.manage.UpdateSeek(position);
+            }
         }
 
         /// <summary>

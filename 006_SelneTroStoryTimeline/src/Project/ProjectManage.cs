@@ -1,11 +1,10 @@
 namespace SelneTro.StoryTimeline.Project {
     using SelneTro.StoryTimeline.TimeLine;
-    using SelneTro.StoryTimeline.TimeLine.Audio;
     using SelneTro.StoryTimeline.TimeLine.Media;
     using SelneTro.StoryTimeline.TimeLine.Text;
     using SelneTro.StoryTimeline.TimeLine.Unitity;
     using SelneTro.StoryTimeline.TimeLine.Video;
-    using SelneTro.StoryTimeline.Unitity.FilterSetting;
+    using SelneTro.StoryTimeline.Unitity;
     using SelneTro.Models;
     using SelneTro.Models.JsonModels;
     using Models.Interfaces;
@@ -218,11 +217,12 @@ namespace SelneTro.StoryTimeline.Project {
             TextPanel panel = null;
             var textPanelList = this.timeLinePanel.GetTextPanel();
             // Adds text panels one at a time until the index exists. Each call adds one panel, so
-            // a large index recurses once per missing panel.
+            // a large index recurses once per missing panel; at the track limit none is added and
+            // the result is null.
             if (textPanelList.Count <= trackIndex) {
-                this.timeLinePanel.AutoAddTextPanel();
-
-                panel = this.GetTextPanel(trackIndex);
+                if (this.timeLinePanel.AutoAddTextPanel() != null) {
+                    panel = this.GetTextPanel(trackIndex);
+                }
             }
             else {
                 panel = textPanelList[trackIndex];

@@ -1,4 +1,5 @@
 using System;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 
 namespace SelneTro.StoryTimeline.TimeLine
 {
@@ -24,5 +25,6 @@ namespace SelneTro.StoryTimeline.TimeLine
 		double StartTick { get; set; }
 		double EndTick { get; set; }
 		Object ContentData { get; }
+		TimeLineItemType TimeLineItemType { get; }
 	}
 }

@@ -1,6 +1,6 @@
 using SelneTro.Infrastructure.Helpers;
-using SelneTro.LogFactory;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Log4Net;
+using SelneTro.Common.Base;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.JsonModels;
@@ -13,7 +13,9 @@ using SelneTro.StoryTimeline.TimeLine.Media;
 using SelneTro.StoryTimeline.TimeLine.Selector;
 using SelneTro.StoryTimeline.TimeLine.Text;
 using SelneTro.StoryTimeline.TimeLine.Video;
-using MVVMLight.Messaging;
+using SelneTro.StoryTimeline.UndoRedo;
+using SelneTro.Bll.Services;
+using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -24,8 +26,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using CommandManager = System.Windows.Input.CommandManager;
-using static SelneTro.Models.Model.EnumType;
-using static SelneTro.UICommon.EnumType;
+using SelneTro.Models.Model.EnumType;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
+using SelneTro.StoryTimeline.Extensions;
+using SelneTro.StoryTimeline.Unitity;
+using SelneTro.StoryTimeline.Unitity.Speed;
 
 namespace SelneTro.StoryTimeline.TimeLine
 {
@@ -467,7 +472,7 @@ namespace SelneTro.StoryTimeline.TimeLine
         /// 播放进度
         /// </summary>
         /// <param name="position"></param>
-        internal void Seek(int position)
+        internal void Seek(int position, bool isSendSeekCommand = true)
         {
             // Negative positions clamp to 0.
             if (position < 0)
@@ -487,7 +492,36 @@ namespace SelneTro.StoryTimeline.TimeLine
                 playerLine.StartTime = position;
             }
             this.AutoScroll(position);
-            ApiClient.Seek(position, "");
+            if (isSendSeekCommand)
+            {
+                ApiClient.Seek(position, "");
+            }
+        }
+
+        /// <summary>
+        /// Moves the playhead without seeking the player.
+        /// </summary>
+        internal void RefreshPlayLine(int position)
+        {
+            Seek(position, false);
+        }
+
+        /// <summary>
+        /// The project side's edit services (media, filters, transitions, animation) and data.
+        /// </summary>
+        public OptManager Operator { get; set; }
+
+        /// <summary>
+        /// Undo/redo history of the edits made through the older command classes.
+        /// </summary>
+        private readonly IURControl urControl = new URControl();
+
+        /// <summary>
+        /// Empties the undo/redo history (after a project is created, opened or saved).
+        /// </summary>
+        internal void ClearCommand()
+        {
+            urControl.Dispose();
         }
 
         /// <summary>
@@ -805,6 +839,8 @@ namespace SelneTro.StoryTimeline.TimeLine
 
         private void OnAfterTransitionEditEvent(ProjectOperEntity medisStatusEntity)
         {
+            // The media strip applies the edited transition first (MediaPanel handles TransitionEdit too).
+            OnStoryTimelineEvent?.Invoke(medisStatusEntity);
             MediaPanel mediaPanel = GetMediaPanel();
             var tansitionContent = medisStatusEntity.TransitionContent;
             if (tansitionContent != null)
@@ -867,8 +903,8 @@ namespace SelneTro.StoryTimeline.TimeLine
                 TransitionItem item = mediaPanel.FindTransitionItem(oldContent, out index);
                 if (item != null)
                 {
-                    TransitionUtil.ChangedDuration(mediaPanel, item, lstTimeLineItemControl, transitionContent);
-                    item.UpdateTransitonData(oldContent);
+                    TransitionUtil.ChangedDuration(mediaPanel, item, lstTimeLineItemControl, oldContent);
+                    item.UpdateTransitonData(transitionContent);
                     TransitionUtil.AppTransition(mediaPanel, item, index, lstTimeLineItemControl);
                 }
             }
@@ -920,7 +956,7 @@ namespace SelneTro.StoryTimeline.TimeLine
             {
                 foreach (var item in panel.Children)
                 {
-                    SelectionService.AddToSelection(item as Models.Interfaces.ISelectable);
+                    SelectionService.AddToSelection(item as ISelectable);
                 }
             }
             MediaPanel mediaPanel = GetMediaPanel();
@@ -930,7 +966,7 @@ namespace SelneTro.StoryTimeline.TimeLine
                 {
                     if (item is IContainElement element && element.ContainElement)
                     {
-                        SelectionService.AddToSelection(element as Models.Interfaces.ISelectable);
+                        SelectionService.AddToSelection(element as ISelectable);
                     }
                 }
             }
@@ -940,7 +976,7 @@ namespace SelneTro.StoryTimeline.TimeLine
             {
                 foreach (var item in videoPanel.Children)
                 {
-                    SelectionService.AddToSelection(item as Models.Interfaces.ISelectable);
+                    SelectionService.AddToSelection(item as ISelectable);
                 }
             }
             SelectionService.EndDragSelection();
@@ -1052,7 +1088,7 @@ namespace SelneTro.StoryTimeline.TimeLine
             // The limit counts every child of the track stack, not only text panels.
             if (parentPanel.Children.Count < TrackUtil.MAX_TEXT_TRACK)
             {
-                newTextpanel = new TextPanel();
+                newTextpanel = new TextPanel(this);
                 parentPanel?.Children.Insert(0, newTextpanel);
                 MessengerHelper.Send<bool>(TimeLineTokenType.UpdeteShowTrackHead, true);
             }
@@ -1527,7 +1563,7 @@ namespace SelneTro.StoryTimeline.TimeLine
                         }
                         // Speed-adjusted clips may widen the boundary margin. For audio it is
                         // never allowed below minFPS.
-                        int currMinFps = SpeedUtil.GetApplySpeedMinFPS(curSpeed, minFPS);
+                        int currMinFps = ClipHelper.GetApplySpeedMinFPS(curSpeed, minFPS);
                         if (currMinFps < minFPS)
                         {
                             currMinFps = minFPS;
@@ -1585,7 +1621,7 @@ namespace SelneTro.StoryTimeline.TimeLine
                                     {
                                         curSpeed = SpeedUtil.GetUpdateSpeed(viewModel.SpeedValue);
                                     }
-                                    int currMinFps = SpeedUtil.GetApplySpeedMinFPS(curSpeed, minFPS);
+                                    int currMinFps = ClipHelper.GetApplySpeedMinFPS(curSpeed, minFPS);
 
                                     if (ContainOfTimeLineItem(item, currentTime, currMinFps))
                                     {

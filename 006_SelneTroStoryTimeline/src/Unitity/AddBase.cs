@@ -1,7 +1,6 @@
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
-using SelneTro.Common.Tools;
 using SelneTro.Models;
 using SelneTro.Models.JsonModels;
 using SelneTro.StoryTimeline.Extensions;

@@ -10,7 +10,6 @@ using SelneTro.StoryTimeline.Manage;
 using SelneTro.StoryTimeline.TimeLine;
 using SelneTro.StoryTimeline.TimeLine.Helper;
 using SelneTro.StoryTimeline.TimeLine.Media;
-using SelneTro.StoryTimeline.TimeLine.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using SelneTro.Common.Log4Net;
 using SelneTro.Models.JsonModels;
-using SelneTro.StoryTimeline.Event;
 using SelneTro.StoryTimeline.Extensions;
 using SelneTro.StoryTimeline.Manage;
 using SelneTro.StoryTimeline.TimeLine;

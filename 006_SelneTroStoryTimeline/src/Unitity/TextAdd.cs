@@ -68,7 +68,7 @@ namespace SelneTro.StoryTimeline.Unitity
             // index is the position of the clip among the media panel's children, not a time; the
             // "as" cast gives null for a child that is not a MediaItem.
             var mediaItem = (this.timeLinePanel.GetMediaPanel().Children[index] as MediaItem);
-            if (mediaItem == null || mediaItem.TimeLineItemType != EnumType.TimeLineItemType.Media || mediaItem.IsTextEffect || !string.IsNullOrEmpty(data.TextType)) return null;
+            if (mediaItem == null || mediaItem.TimeLineItemType != TimeLine.EnumType.TimeLineItemType.Media || mediaItem.IsTextEffect || !string.IsNullOrEmpty(data.TextType)) return null;
             var clipContent = mediaItem.Tag as AddClipContent;
             if (clipContent == null || (!allowExist && !this.CanAddText(mediaItem)))
                 return null;
@@ -321,12 +321,11 @@ namespace SelneTro.StoryTimeline.Unitity
             item.Tag = content;
             item.IsTextEffect = (mItem as TimeLine.Interface.ITextEffect).IsTextEffect;
             item.IsTitleEffect = (mItem as TimeLine.Interface.ITextEffect).IsTitleEffect;
-            // This cast and the track lookup run before the parentPanel null check, so a null
-            // panel throws here and the else branch is never reached.
-            var index = (parentPanel as TextPanel).GetIndexByTime((int)item.StartTime);
-            var textPanels = parentPanel.GetTimeLinePanel().GetTextPanel();
+            // Without a panel the text goes on the first track that has none under this clip.
             if (parentPanel != null)
             {
+                var index = (parentPanel as TextPanel).GetIndexByTime((int)item.StartTime);
+                var textPanels = parentPanel.GetTimeLinePanel().GetTextPanel();
                 var trackIndex = textPanels.IndexOf(parentPanel as TextPanel);
                 content.TrackIndex = trackIndex;
                 parentPanel.InsertItem(index, item);
@@ -334,6 +333,7 @@ namespace SelneTro.StoryTimeline.Unitity
             else
             {
                 int itrk = 0;
+                var textPanels = VisualHelper.FindVisualParent<TimeLinePanel>(mItem).GetTextPanel();
                 foreach (var panel in textPanels)
                 {
                     // Picks the first text track with no item under this clip yet.
@@ -341,7 +341,7 @@ namespace SelneTro.StoryTimeline.Unitity
                     if (itemabc == null)
                     {
                         content.TrackIndex = itrk;
-                        panel.InsertItem(index, item);
+                        panel.InsertItem(panel.GetIndexByTime((int)item.StartTime), item);
                         break;
                     }
                     itrk++;

@@ -12,6 +12,7 @@ using SelneTro.StoryTimeline.TimeLine.Media;
 using SelneTro.StoryTimeline.TimeLine.Text;
 using System.IO;
 using System.Diagnostics;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 
 namespace SelneTro.StoryTimeline.Unitity
 {

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using SelneTro.StoryTimeline.UndoRedo;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 
 namespace SelneTro.StoryTimeline.Unitity
 {
@@ -52,8 +53,13 @@ namespace SelneTro.StoryTimeline.Unitity
         /// <param name="mPanel"></param>
         /// <param name="transitionItem"></param>
         /// <param name="index"></param>
-        public static void AppTransition(MediaPanel mPanel, TransitionItem transitionItem, int index)
+        public static void AppTransition(MediaPanel mPanel, TransitionItem transitionItem, int index, IList<TimeLineItemControl> textItems = null)
         {
+            // The text track items follow the clips' new starts; fetched when the caller did not pass them.
+            if (textItems == null)
+            {
+                textItems = mPanel.GetTimeLinePanel().GetTimeLineItemControlOfText();
+            }
             AddTransitionContent transitionContent = transitionItem.Tag as AddTransitionContent;
             int newIn = int.Parse(transitionContent.In);
             int newOut = int.Parse(transitionContent.Out);
@@ -74,7 +80,7 @@ namespace SelneTro.StoryTimeline.Unitity
                     newX = (int)TimeLine.TimeConverter.ConvertToDistance(newIn, preItem.UnitSize);
                     preItem.EndTick = preItem.EndTick - newIn;
                     preItem.Duration = preItem.EndTick - preItem.StartTick;
-                    mPanel.Update(index - 1, index + 1);
+                    mPanel.Update(index - 1, index + 1, textItems);
                     commandList = preItem.UpdateReleationItem(HorizontalAlignment.Right, -newX);
 
                     if (commandList != null && commandList.Count > 0)
@@ -89,7 +95,7 @@ namespace SelneTro.StoryTimeline.Unitity
                     newX = (int)TimeLine.TimeConverter.ConvertToDistance(newIn, preItem.UnitSize);
                     preItem.EndTick -= newIn;
                     preItem.Duration = preItem.EndTick - preItem.StartTick;
-                    mPanel.Update(index - 1, index + 1);
+                    mPanel.Update(index - 1, index + 1, textItems);
                     commandList = preItem.UpdateReleationItem(HorizontalAlignment.Right, -newX);
                     if (commandList != null && commandList.Count > 0)
                     {
@@ -98,7 +104,7 @@ namespace SelneTro.StoryTimeline.Unitity
                     newX = (int)TimeLine.TimeConverter.ConvertToDistance(newOut, nextItem.UnitSize);
                     nextItem.StartTick += newOut;
                     nextItem.Duration = nextItem.EndTick - nextItem.StartTick;
-                    mPanel.Update(index - 1, index + 1);
+                    mPanel.Update(index - 1, index + 1, textItems);
                     // The next clip now starts Out frames later in its source, so its text's
                     // ClipIn is moved back by Out to keep the same source position.
                     UpdateText(mPanel, nextItem.ID, -newOut);
@@ -113,7 +119,7 @@ namespace SelneTro.StoryTimeline.Unitity
                     newX = (int)TimeLine.TimeConverter.ConvertToDistance(newOut, preItem.UnitSize);
                     nextItem.StartTick += newOut;
                     nextItem.Duration = nextItem.EndTick - nextItem.StartTick;
-                    mPanel.Update(index - 1, index + 1);
+                    mPanel.Update(index - 1, index + 1, textItems);
 
                     UpdateText(mPanel, nextItem.ID, -newOut);
                     commandList = nextItem.UpdateReleationItem(HorizontalAlignment.Left, newX);
@@ -136,7 +142,9 @@ namespace SelneTro.StoryTimeline.Unitity
         /// </summary>
         /// <param name="mPanel"></param>
         /// <param name="transitionItem"></param>
-        public static void ChangedDuration(MediaPanel mPanel, TransitionItem transitionItem)
+        /// <param name="textItems">when given, the clips are laid out again and these text track items follow them</param>
+        /// <param name="oldContent">the transition's data before an edit, when its Tag already holds the new one</param>
+        public static void ChangedDuration(MediaPanel mPanel, TransitionItem transitionItem, IList<TimeLineItemControl> textItems = null, AddTransitionContent oldContent = null)
         {
             //找到转场在MediaPanel中的位置
             int index = mPanel.Children.IndexOf(transitionItem);
@@ -148,7 +156,7 @@ namespace SelneTro.StoryTimeline.Unitity
 
             double x = 0;
 
-            AddTransitionContent transitionContent = transitionItem.Tag as AddTransitionContent;
+            AddTransitionContent transitionContent = oldContent ?? transitionItem.Tag as AddTransitionContent;
 
             TimeLineItemControl preItem = mPanel.Children[index - 1] as TimeLineItemControl;
             TimeLineItemControl nextItem = mPanel.Children[index + 1] as TimeLineItemControl;
@@ -191,6 +199,11 @@ namespace SelneTro.StoryTimeline.Unitity
                     nextItem.UpdateReleationItem(HorizontalAlignment.Left, -x);
                     UpdateText(mPanel, nextItem.ID, newOut);
                     break;
+            }
+
+            if (textItems != null)
+            {
+                mPanel.Update(index - 1, Math.Min(index + 1, mPanel.Children.Count - 1), textItems);
             }
 
             // Stored undo commands are cleared once the clip lengths have been restored.

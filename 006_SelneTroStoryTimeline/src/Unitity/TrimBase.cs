@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
-using SelneTro.Models.Input;
 using SelneTro.StoryTimeline.Manage;
 using SelneTro.StoryTimeline.TimeLine;
 using SelneTro.StoryTimeline.TimeLine.Helper;

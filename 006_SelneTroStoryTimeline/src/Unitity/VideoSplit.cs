@@ -6,11 +6,9 @@ namespace SelneTro.StoryTimeline.Unitity
     using System.Collections.Generic;
     using System.Windows;
     using SelneTro.Common.Base;
-    using SelneTro.Common.Helper;
     using SelneTro.Models;
     using SelneTro.Models.JsonModels;
     using SelneTro.StoryTimeline.TimeLine;
-    using SelneTro.StoryTimeline.TimeLine.Audio;
     using SelneTro.StoryTimeline.TimeLine.Cache;
     using SelneTro.StoryTimeline.TimeLine.Video;
     using SelneTro.StoryTimeline.UndoRedo;
@@ -20,8 +18,6 @@ namespace SelneTro.StoryTimeline.Unitity
     using SelneTro.Models.Model.EnumType;
     using System;
     using SelneTro.Common.Log4Net;
-    using SelneTro.Models.Input.EffectList;
-    using SelneTro.Bll.Services.EffectList;
 
     /// <summary>
     /// Splits, re-splits and merges video clips. Each path updates the control, the engine command

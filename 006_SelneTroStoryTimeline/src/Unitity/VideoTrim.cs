@@ -61,8 +61,9 @@ namespace SelneTro.StoryTimeline.Unitity
             {
                 itemControl.EndTick = Math.Min(itemControl.EndTick + changed, itemControl.Maximum);
                 // EndTick is bounded both by the source length (Maximum) and by the room left on
-                // the timeline after StartTime.
-                itemControl.EndTick = Math.Min(itemControl.EndTick, max - itemControl.StartTime);
+                // the timeline after StartTime (EndTick counts from the source start, so StartTick
+                // is added).
+                itemControl.EndTick = Math.Min(itemControl.EndTick, max - itemControl.StartTime + itemControl.StartTick);
             }
             else
             {

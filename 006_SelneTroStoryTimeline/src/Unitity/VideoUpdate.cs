@@ -6,7 +6,6 @@ using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.StoryTimeline.Manage;
 using SelneTro.StoryTimeline.TimeLine;
-using SelneTro.StoryTimeline.TimeLine.Audio;
 using SelneTro.StoryTimeline.TimeLine.Video;
 using System.Collections.Generic;
 using System.Linq;

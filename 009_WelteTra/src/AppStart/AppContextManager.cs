@@ -8,6 +8,10 @@ using SelneTro.Bll;
 using SelneTro.Bll.CoreServices;
 using SelneTro.Bll.Factoty;
 using SelneTro.Bll.Services;
+using SelneTro.DependencyInjection;
+using SelneTro.ElementsManager;
+using SelneTro.Models.Interfaces;
+using SelneTro.StoryTimeline.Manage;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
@@ -57,6 +61,8 @@ namespace WelteTra.AppStart
         private AppContextManager()
         {
             AppConfig = new ConfigurationProxy(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None));
+            // Application.Current.GetService<T>() of every assembly looks services up here.
+            ApplicationExtensions.Resolver = type => this.m_services.TryGetValue(type, out object service) ? service : null;
         }
 
         private void InitContainerService()
@@ -192,6 +198,8 @@ namespace WelteTra.AppStart
                 // zero window id and zero size leave the new movie unbound to any window.
                 SelneTroClient.DefaultContext.CreateService(defaultCommand);
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "OpenMove Complete");
+                // The timeline's commands go to the connected engine from here on.
+                SingletonBase<CommandFactory>.Instance.BuildCommand(SelneTroClient.DefaultContext, this.Resolve<IPlay>());
                 skinTask?.Wait();
 
                 // Waits at most 5 seconds here, after the main services and modules are up, so
@@ -386,6 +394,8 @@ namespace WelteTra.AppStart
         #region tool
         private void InitResourceDnldService()
         {
+            // The element catalogue: category tree, templates and covers.
+            m_elementsService = new ElementsService();
         }
 
         private void SetSkin()
@@ -453,7 +463,7 @@ namespace WelteTra.AppStart
                 {
                     SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions()
                     {
-                        Buttons = ButtonType.Warning,
+                        Buttons = ButtonType.OK,
                         DialogMessage = "The request has timed out. Please try again later."
                     });
                     System.Environment.Exit(1);
@@ -512,7 +522,7 @@ namespace WelteTra.AppStart
                             SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "Start timeout, close the program");
                             SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions()
                             {
-                                Buttons = ButtonType.Warning,
+                                Buttons = ButtonType.OK,
                                 DialogMessage = "SolreVio SelneTro startup timeout."
                             });
                         }
@@ -634,6 +644,9 @@ namespace WelteTra.AppStart
                 FileSystem.CopyFolder(PathUtils.ResCacheAppPath, PathUtils.ResCachePath);
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, PathUtils.ResCacheAppPath + " Copy Fully Successful");
 
+                InitResourceDnldService();
+                SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "InitResourceDnldService Complete");
+
                 var usetime = $"t4 usedTime：{watch.ElapsedMilliseconds}";
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, usetime);
             });
@@ -723,6 +736,7 @@ namespace WelteTra.AppStart
             });
         }
 
+        private ElementsService m_elementsService;
         private Task resourceTask;
         private Task skinTask;
         private Mutex m_mutex;

@@ -14,7 +14,7 @@ using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.Model.ProjectManagementModel;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -19,7 +19,7 @@ using SelneTro.Models;
 using SelneTro.Models.CustomerListBoxModel;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model.ResourceUpdateModels;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using ClientCategory = SelneTro.Models.Model.ResourceUpdateModels.ClientCategory;
 using ClientCategoryFile = SelneTro.Models.Model.ResourceUpdateModels.ClientCategoryFile;
 namespace WelteTra.Modules
@@ -193,14 +193,15 @@ namespace WelteTra.Modules
             if (!(obj is MaterialModelProxy)) return;
             var modelProxy = obj as MaterialModelProxy;
             if (modelProxy.RealData == null||modelProxy.RealData.ElementModel==null) return;
-            // The flag is set before the async work starts, so a batch download running at the
-            // same time skips this item.
-            modelProxy.IsDownloading = true; DnldElement(modelProxy, loader);
+            DnldElement(modelProxy, loader);
         }
 
         public async void DnldElement(MaterialModelProxy modelProxy, IMaterialLoader materialLoader)
         {
             if (materialLoader == null) return;
+            // The flag is set before the async work starts (and only when a download will run),
+            // so a batch download running at the same time skips this item.
+            modelProxy.IsDownloading = true;
             loader = materialLoader;
             await DnldFile(modelProxy);
         }

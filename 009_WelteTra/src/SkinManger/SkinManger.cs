@@ -3,7 +3,8 @@ using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
 using SelneTro.Models.Model;
-using MVVMLight.Messaging;
+using SelneTro.Models.Model.EnumType;
+using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -112,7 +113,9 @@ namespace WelteTra.SkinManger
             {
                 skinName = GetSkinName();
             }
-            this.RelayMenuItemEvent(skinName);
+            // Called from a pool thread at start: the skin dictionaries are built and swapped on
+            // the UI thread, which owns the application's resources.
+            Application.Current.Dispatcher.Invoke(() => this.RelayMenuItemEvent(skinName));
         }
 
         /// <summary>
@@ -232,7 +235,7 @@ namespace WelteTra.SkinManger
             //save skin config to cache
             SingletonBase<AppContextManager>.Instance.SetSkinConfig(shouldChange);
             // Listeners registered for the ThemeChange token get the new skin name.
-            Messenger.Default.Send<string>(shouldChange, EnumType.MessageTokenType.ThemeChange);
+            Messenger.Default.Send<string>(shouldChange, MessageTokenType.ThemeChange);
         }
 
         public ResourceDictionary CurrentResource

@@ -13,8 +13,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using MVVMLight.Messaging;
-using static SelneTro.Models.Model.EnumType;
+using GalaSoft.MvvmLight.Messaging;
+using SelneTro.Models.Model.EnumType;
 
 namespace WelteTra.Views {
     /// <summary>

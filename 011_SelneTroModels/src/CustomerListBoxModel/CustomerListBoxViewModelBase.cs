@@ -97,12 +97,12 @@ namespace SelneTro.Models.CustomerListBoxModel
         }
 
         /// <summary>
-        /// Enabled while at least one item is neither downloaded nor downloading; a null
-        /// CurrentSelected throws here.
+        /// Enabled while at least one item is neither downloaded nor downloading; disabled with
+        /// nothing selected.
         /// </summary>
         bool CanDownloadAll(object obj)
         {
-            return CurrentSelected.ItemsInfo.Any(it => !it.IsDownload && !it.IsDownloading);
+            return CurrentSelected?.ItemsInfo?.Any(it => !it.IsDownload && !it.IsDownloading) == true;
         }
 
         public virtual void DoDoubleClickDnld(object obj)
@@ -177,9 +177,8 @@ namespace SelneTro.Models.CustomerListBoxModel
 
         private bool CanDoMouseMove(object obj)
         {
-            // Needs a downloaded MaterialModelProxy. The as-cast gives null for any other
-            // argument, and reading IsDownload then throws.
-            return canMove == true && (obj as MaterialModelProxy).IsDownload == true;
+            // Needs a downloaded MaterialModelProxy; any other argument disables the command.
+            return canMove == true && obj is MaterialModelProxy p && p.IsDownload;
         }
         private bool canMove = true;
 

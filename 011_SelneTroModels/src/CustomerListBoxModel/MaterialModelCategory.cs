@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using SelneTro.Common.Base;
@@ -54,9 +55,51 @@ namespace SelneTro.Models.CustomerListBoxModel
             }
         }
 
+        public List<ICategory> Children { get; set; }
+
+        public string ParentCategoryName { get; set; }
+
+        public int SortOrder { get; set; }
+
+        public string PathName
+        {
+            get
+            {
+                return string.IsNullOrEmpty(ParentCategoryName) ? CategoryName : ParentCategoryName + "." + CategoryName;
+            }
+        }
+
+        /// <summary>
+        /// The category shown first when the library opens.
+        /// </summary>
+        public bool Default { get; set; }
+
+        /// <summary>
+        /// Key of the category's display name in the language resources.
+        /// </summary>
+        public string TranslationKey { get; set; }
+
         public MaterialModelCategory()
         {
             ItemsInfo = new ObservableCollection<IListBoxItemData>();
+            Children = new List<ICategory>();
+        }
+
+        /// <summary>
+        /// A category of the element catalogue; its icon and new-flag are not shown by the lists.
+        /// </summary>
+        public MaterialModelCategory(string name, bool isDefault, int sortOrder, string icon, int count, bool isNew)
+            : this()
+        {
+            CategoryName = name;
+            Default = isDefault;
+            SortOrder = sortOrder;
+            Count = count;
+        }
+
+        public MaterialModelCategory(string name, int sortOrder, int count)
+            : this(name, false, sortOrder, string.Empty, count, false)
+        {
         }
 
         public void RemoveSelected()

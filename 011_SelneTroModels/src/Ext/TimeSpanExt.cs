@@ -33,10 +33,9 @@ namespace SelneTro.Models.Ext
         /// <returns></returns>
         public static string ToStringHHMMSSFrame(this TimeSpan obj)
         {
-            // Milliseconds are scaled to 25 per second: 480 ms gives 12, but 990 ms gives 25 and
-            // prints .25 rather than carrying into the seconds. Math.Round rounds half to even, so
-            // 500 ms gives 12.
-            return string.Format("{0:D2}:{1:D2}:{2:D2}.{3:D2}", obj.Hours, obj.Minutes, obj.Seconds, (int) Math.Round(obj.Milliseconds/1000.0*25, 0));
+            // Milliseconds are scaled to the frame within the second at 25 fps (0-24): 480 ms
+            // gives 12, 999 ms gives 24.
+            return string.Format("{0:D2}:{1:D2}:{2:D2}.{3:D2}", obj.Hours, obj.Minutes, obj.Seconds, obj.Milliseconds * 25 / 1000);
         }
     }
 }

@@ -32,6 +32,17 @@ namespace SelneTro.Models.JsonModels
         public ContentBase FilterContent { get; set; }
         public EffectAttributeModel AttributeInfo { get; set; }
         /// <summary>
+        /// An empty slot the media track shows after the last clip, not a clip of the project.
+        /// </summary>
+        public bool PlaceholderMedia { get; set; }
+        /// <summary>
+        /// Frames from BeginTime to EndTime, both included.
+        /// </summary>
+        public int Duration
+        {
+            get { return this.EndTime - this.BeginTime + 1; }
+        }
+        /// <summary>
         /// 插入片段入点位置（单位：帧数）
         /// </summary>
         private int _start;
@@ -113,6 +124,19 @@ namespace SelneTro.Models.JsonModels
         public AddClipContent()
         {
             this.EffectIds = new List<AddFilterContent>();
+        }
+
+        /// <summary>
+        /// Number n of the track "Track{n}" the clip lies on; -1 when its TrackID names none.
+        /// </summary>
+        public int GetTrackLevel()
+        {
+            int level;
+            if (this.TrackID != null && this.TrackID.StartsWith("Track") && int.TryParse(this.TrackID.Substring(5), out level))
+            {
+                return level;
+            }
+            return -1;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Xml.Serialization;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
@@ -12,6 +13,7 @@ namespace SelneTro.Models.JsonModels
     /// </summary>
     [Serializable]
     [DataContract]
+    [XmlInclude(typeof(AnimationModel))]
     public class AddFilterContent : ContentBase
     {
         /// <summary>
@@ -23,6 +25,7 @@ namespace SelneTro.Models.JsonModels
         /// 特效参数
         /// </summary>
         [DataMember]
+        [XmlIgnore]
         public Dictionary<object, object> Property { get; set; }
         /// <summary>
         /// Not serialized; only used on the client side.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Xml.Serialization;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
@@ -44,6 +45,7 @@ namespace SelneTro.Models.JsonModels
         /// 过渡特效的参数
         /// </summary>
         [DataMember]
+        [XmlIgnore]
         public Dictionary<Object, Object> Property { get; set; }
         /// <summary>
         /// 过渡类型

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using SelneTro.Models.JsonModels.Result;
 
 namespace SelneTro.Models.JsonModels
 {

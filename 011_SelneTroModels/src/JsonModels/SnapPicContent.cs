@@ -25,5 +25,11 @@ namespace SelneTro.Models.JsonModels
         /// </summary>
         [DataMember(Name = "Profile")]
         public string Profile { get; set; }
+
+        [DataMember(Name = "Width")]
+        public string Width { get; set; }
+
+        [DataMember(Name = "Height")]
+        public string Height { get; set; }
     }
 }

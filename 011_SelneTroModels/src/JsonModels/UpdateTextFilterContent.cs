@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using SelneTro.Models.JsonModels.Result;
 
 namespace SelneTro.Models.JsonModels
 {

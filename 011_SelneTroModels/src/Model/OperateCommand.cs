@@ -8,6 +8,10 @@ namespace SelneTro.Models.Model
         Add = 0,
         Del = 1,
         Import = 2,
+        AddText = 3,
+        Enter = 4,
+        ImportMaterial = 5,
+        ImportSourceMaterial = 6,
     }
 
     /// <summary>
@@ -26,5 +30,9 @@ namespace SelneTro.Models.Model
         ImportUserSourceMeteria = 7,
         AddUserSourceMeteria = 8,
         UserOperate = 9,
+        AddToTimeLine = 10,
+        MeterialUse = 11,
+        OceApplication = 12,
+        动画字幕 = 13,
     }
 }

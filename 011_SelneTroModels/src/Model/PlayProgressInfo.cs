@@ -10,5 +10,9 @@ namespace SelneTro.Models.Model
         /// </summary>
         public int Position { get; set; }
         public bool IsPure { get; set; }
+        public int CurrentFrameNo { get; set; }
+        public string CurrentTimeStr { get; set; }
+        public int TotalFrameNo { get; set; }
+        public string TotalTimeStr { get; set; }
     }
 }

@@ -219,14 +219,13 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
                         {
                             if (srcItem == mItem)
                             {
-                                // On split, ClipIn loses (split - source start) + 1. On undo it
-                                // only gets back (split - new start), with no +1, unlike the text
-                                // case.
+                                // On split, ClipIn loses (split - source start) + 1; on undo the
+                                // same amount is added back, as in the text case.
                                 separationAudio.ClipIn = System.Math.Max(separationAudio.ClipIn - (int)(currentTime - srcItem.StartTime) - 1, 0);
                             }
                             else
                             {
-                                separationAudio.ClipIn = System.Math.Max(separationAudio.ClipIn + (int)(currentTime - newItem.StartTime), 0);
+                                separationAudio.ClipIn = System.Math.Max(separationAudio.ClipIn + (int)(currentTime - newItem.StartTime) + 1, 0);
                             }
                         }
                     }

@@ -47,7 +47,7 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
             srcClipIn = (vItem.Tag as SeparationAudioClipContent).ClipIn;
             srcStartTick = (int)vItem.StartTick;
 
-            var data = (vItem.Tag as SeparationAudioClipContent).ClipData as AudioClipContent;
+            var data = (vItem.Tag as SeparationAudioClipContent).ClipData;
             // Out is held as a string in the clip data, so it is parsed here and written back as a
             // string on undo.
             srcOut = int.Parse(data.Out);
@@ -87,7 +87,7 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
             // separately.
             mediaVideoItem.EndTick = srcStartTick + srcDuration;
 
-            var data = (mediaVideoItem.Tag as SeparationAudioClipContent).ClipData as AudioClipContent;
+            var data = (mediaVideoItem.Tag as SeparationAudioClipContent).ClipData;
             data.Out = srcOut.ToString();
 
             CommandModel moveModel = new MediaVideoMove(srcClipIn, srcStartTick).Move(mediaVideoItem);

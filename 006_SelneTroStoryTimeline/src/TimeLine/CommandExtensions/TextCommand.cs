@@ -367,7 +367,7 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
             double time = 0;
             // The target is stored as a time, not a pixel position, so the move still lands right
             // after a zoom change.
-            tPanel.CalcuateStartTime(newLeft, out time);
+            tPanel.CalcuateStartTime(newLeft, ref time);
             this.moveTime = time;
             this.startTime = this.textItem.StartTime;
 
@@ -381,8 +381,8 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
                 // ClipIn is set to zero on the moved text; undo puts back the saved value.
                 textService.ClipIn = 0;
             }
-            double newLeft;
-            this.timeLinePanel.CalcuateLocation(this.moveTime, out newLeft);
+            double newLeft = 0;
+            this.timeLinePanel.CalcuateLocation(this.moveTime, ref newLeft);
             var textMove = new TextMove(0, 0, textItem.Duration);
             textMove.Move(this.srcPanel, this.desPanel, textItem, mItem, newLeft);
         }
@@ -394,8 +394,8 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
             {
                 textService.ClipIn = this.ClipIn;
             }
-            double startx;
-            this.timeLinePanel.CalcuateLocation(this.startTime, out startx);
+            double startx = 0;
+            this.timeLinePanel.CalcuateLocation(this.startTime, ref startx);
             var textMove = new TextMove(this.ClipIn, this.startTick, this.duration);
             textMove.Move(this.desPanel, this.srcPanel, this.textItem, this.oldMItem, startx);
         }
@@ -425,7 +425,7 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
            this.timeLinePanel= srcPanel.GetTimeLinePanel();
             double left = this.textItem.Left + changed;
             double time = 0;
-            this.timeLinePanel.CalcuateStartTime(left, out time);
+            this.timeLinePanel.CalcuateStartTime(left, ref time);
             this.moveTime = time;
             this.startTime = this.textItem.StartTime;
             this.srcmItem = srcPanel.GetTimeLinePanel().GetMediaPanel().GetMediaItemByID(textItem.ParentID);
@@ -434,9 +434,9 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
         }
         public void Execute()
         {
-            double newLeft;
+            double newLeft = 0;
 
-            this.timeLinePanel.CalcuateLocation(this.moveTime, out newLeft);
+            this.timeLinePanel.CalcuateLocation(this.moveTime, ref newLeft);
             // The move takes a distance from the current position, so it is recomputed from the
             // stored time on each run.
             var distance = newLeft - this.textItem.Left;
@@ -447,8 +447,8 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
 
         public void UnExecute()
         {
-            double newLeft;
-            this.timeLinePanel.CalcuateLocation(this.startTime, out newLeft);
+            double newLeft = 0;
+            this.timeLinePanel.CalcuateLocation(this.startTime, ref newLeft);
             var distance = newLeft - this.textItem.Left;
             textItem.StartTick = 0;
             // Undo reattaches the text to the media item it had at construction.

@@ -1,7 +1,5 @@
 namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
     using SelneTro.StoryTimeline.Manage;
-    using SelneTro.StoryTimeline.TimeLine.Audio;
-    using SelneTro.StoryTimeline.TimeLine.Time;
     using SelneTro.StoryTimeline.Unitity;
     using SelneTro.StoryTimeline.UndoRedo;
     using Common.Base;

@@ -2,14 +2,12 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
     using SelneTro.Bll.Services;
     using SelneTro.Common.Base;
     using SelneTro.StoryTimeline.Manage;
-    using SelneTro.StoryTimeline.TimeLine.Audio;
     using SelneTro.StoryTimeline.TimeLine.Unitity;
     using SelneTro.StoryTimeline.TimeLine.Video;
     using SelneTro.StoryTimeline.Unitity.Speed;
     using SelneTro.StoryTimeline.UndoRedo;
     using SelneTro.Models;
     using SelneTro.Models.JsonModels;
-    using SelneTro.StoryTimeline.MessageExtensions;
     using System;
     using System.IO;
     using System.Windows;
@@ -142,9 +140,9 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
             var vm = this.vItem.DataContext as VideoViewModel;
             // Ticks are first scaled back to source time with the old factor, then divided by the
             // new one. For example, start 100 and end 300 at factor 2 with new factor 4: start
-            // 200, duration (300-200)*2/4 = 50.
+            // 200, duration (600-200)/4 = 100.
             var newStartTick = srcStartTick * this.srcSpeedValue;
-            var newDuration = (this.srcEndTick - newStartTick) * this.srcSpeedValue;
+            var newDuration = this.srcEndTick * this.srcSpeedValue - newStartTick;
             newDuration /= this.newSpeedValue;
             // The result must fit the timeline and be at least one frame; otherwise nothing on the
             // item is touched.

@@ -1,5 +1,4 @@
 namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
-    using SelneTro.StoryTimeline.TimeLine.Audio;
     using SelneTro.StoryTimeline.TimeLine.Media;
     using SelneTro.StoryTimeline.TimeLine.Text;
     using SelneTro.StoryTimeline.Unitity;

@@ -1,8 +1,8 @@
 namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
     using SelneTro.StoryTimeline.Manage;
-    using SelneTro.StoryTimeline.TimeLine.Time;
     using SelneTro.StoryTimeline.TimeLine.Video;
     using SelneTro.StoryTimeline.Unitity;
+    using SelneTro.StoryTimeline.Unitity.Speed;
     using System.Windows;
     using Common.Base;
 

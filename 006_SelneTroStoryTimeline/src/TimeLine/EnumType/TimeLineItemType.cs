@@ -16,6 +16,18 @@ namespace SelneTro.StoryTimeline.TimeLine.EnumType
 		//图片/视频
 		MediaVideo,
 		//视频
-		Video
+		Video,
+
+		// Names other callers use for the same kinds share their value.
+		ImageClip = Media,
+		Transtion = Transition,
+		TextClip = Text,
+		TEXT = Text,
+		// 音乐
+		Audio = Video,
+		// 封面
+		CoverClip,
+		// 音频特效
+		AudioEffect
 	}
 }

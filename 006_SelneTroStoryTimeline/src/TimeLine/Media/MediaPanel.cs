@@ -7,10 +7,9 @@ using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.OperationFlow;
 using SelneTro.StoryTimeline.TimeLine.Interface;
-using SelneTro.StoryTimeline.TimeLine.Media.Undo;
 using SelneTro.StoryTimeline.TimeLine.Text;
 using SelneTro.StoryTimeline.TimeLine.Video;
-using SelneTro.UICommon.EnumType;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -22,6 +21,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using static SelneTro.StoryTimeline.TimeLine.TimeLinePanel;
+using SelneTro.StoryTimeline.Extensions;
+using SelneTro.StoryTimeline.Unitity;
 
 namespace SelneTro.StoryTimeline.TimeLine.Media
 {
@@ -170,6 +171,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Media
                 // held.
                 int index = Children.IndexOf(mediaItem);
                 Remove(mediaItem);
+                _dicMediaItem.Remove(clipContent.ID);
                 OnDeleteClipAfter(index);
             }
         }
@@ -1154,9 +1156,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Media
                 // The transition before the clip is emptied or replaced by Remove.
                 Remove(tiPre);
                 Children.Remove(mItem);
-                // The transition after the clip is removed outright, so both the original and any
-                // empty replacement leave.
-                Remove(tiNext);
+                // The transition after the clip is removed outright; no empty slot takes its place.
                 Children.Remove(tiNext);
 
                 if (Children.Count < minNum)

@@ -1,10 +1,11 @@
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model.EnumType;
-using SelneTro.UICommon.EnumType;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using SelneTro.StoryTimeline.Extensions;
 
 namespace SelneTro.StoryTimeline.TimeLine.Selector
 {

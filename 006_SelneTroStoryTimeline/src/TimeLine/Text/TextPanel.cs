@@ -1,9 +1,9 @@
-using SelneTro.Bll.UndoRedo;
+using SelneTro.StoryTimeline.UndoRedo;
 using SelneTro.DependencyInjection;
 using SelneTro.Infrastructure.Helpers;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.LogFactory;
-using SelneTro.LogFactory.ITF;
+using SelneTro.Common.Log4Net;
+using SelneTro.Common.Base;
 using SelneTro.Models;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model.EnumType;
@@ -11,7 +11,7 @@ using SelneTro.Models.Model.PropertyEditModel;
 using SelneTro.Models.OperationFlow;
 using SelneTro.StoryTimeline.TimeLine.Interface;
 using SelneTro.StoryTimeline.TimeLine.Media;
-using SelneTro.UICommon.EnumType;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -547,7 +547,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Text
                 double newStartTime = mItem.StartTime + item.Offset;
                 item.SetValue(TimeLineItemControl.StartTimeProperty, newStartTime);
 
-                double distance = TimeConverter.ConvertToDistance(newStartTime, UnitSize);
+                double distance = TimeConverter.ConvertToDistance(item.Offset, UnitSize);
                 item.Left = itemLeft + distance;
             }
         }
@@ -703,7 +703,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Text
 
         protected override void OnDrop(DragEventArgs e)
         {
-            base.OnPreviewDrop(e);
+            base.OnDrop(e);
             AddDrag(e, null);
             e.Handled = true;
         }

@@ -596,7 +596,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             var newIn = (int)itemControl.StartTime;
             itemControl.EndTick = newOut + 1;
             itemControl.Duration = itemControl.EndTick - itemControl.StartTick;
-            TrimAnimation(itemControl, newIn, newOut);
+            TrimAnimation(itemControl, newIn, newOut + newIn);
 
             // The second half is added as a new material starting at In 0, with FpsLength taken
             // from the original content's Out minus In.
@@ -746,7 +746,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             var newIn = (int)itemControl.StartTime;
             itemControl.EndTick = newOut;
             itemControl.Duration = itemControl.EndTick - itemControl.StartTick;
-            TrimAnimation(itemControl, newIn, newOut);
+            TrimAnimation(itemControl, newIn, newOut + newIn);
         }
         #endregion
     }

@@ -1,12 +1,10 @@
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;
-using SelneTro.Common.Helper;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.StoryTimeline.Manage;
-using SelneTro.StoryTimeline.Message;
 using SelneTro.StoryTimeline.TimeLine.Cache;
 using SelneTro.StoryTimeline.TimeLine.Media;
 using SelneTro.StoryTimeline.TimeLine.Video;
@@ -536,7 +534,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
         public void MergeMediaVideo(TimeLineItemControl itemControl, TimeLineItemControl newItem)
         {
             MediaVideoSplit mediaVideo = new MediaVideoSplit();
-            var newItemComtrol = mediaVideo.Merge(itemControl, newItem);
+            mediaVideo.Merge(itemControl, newItem);
         }
         #endregion
     }

@@ -99,7 +99,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
                 MltService = service,
                 Resource = data.PreviewPath,
                 Title = data.DisplayName,
-                Type = EnumType.ClipType.转场.ToString(),
+                Type = Models.Model.EnumType.ClipType.转场.ToString(),
                 TrackID = "Track0",
                 RawModel = data
             };
@@ -210,7 +210,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
                 vm.IsPicture = data.Category == MediaType.Pictures;
                 if (File.Exists(clipContent.RawModel.ThumImagePath))
                 {
-                    vm.DefaultImage = ImageSourceHelper.GetThumbImage(clipContent.RawModel.ThumImagePath);
+                    vm.DefaultImage = ImageSourceUtil.GetThumbImage(clipContent.RawModel.ThumImagePath);
                 }
             }
             item.ContainElement = true;

@@ -1067,9 +1067,9 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
                     //删除旧的
                     TransitionUtil.ChangedDuration(mediaPanel, item);
                     int index = mediaPanel.Children.IndexOf(item);
+                    item.Tag = newContent;
                     TransitionUtil.AppTransition(mediaPanel, item, index);
                     SendSeek(index);
-                    item.Tag = newContent;
                     item.Duration = TimeConverter.ConverterToFrame(newContent.Duration);
                     //增加新的
                     mediaPanel.UpdateAllStartTime();

@@ -12,6 +12,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
     using SelneTro.Models;
     using SelneTro.Models.Interfaces;
     using SelneTro.Models.JsonModels;
+    using SelneTro.Models.Model;
     using SelneTro.StoryTimeline.Extensions;
     using SelneTro.StoryTimeline.Manage;
     using SelneTro.StoryTimeline.Unitity;
@@ -83,7 +84,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             SingletonBase<CommandFactory>.Instance.AddCommand(command);
 
             // Other views are told which clip moved, keyed by the raw material ID.
-            MVVMLight.Messaging.Messenger.Default.Send(new List<string> { data.ClipData.RawModel.ID }, Models.Model.EnumType.MessageTokenType.VideoPositionChange1);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new List<string> { data.ClipData.RawModel.ID }, Models.Model.EnumType.MessageTokenType.VideoPositionChange1);
         }
 
         private TimeLineItemControl AddVideo(MaterialModel data, int index)
@@ -336,7 +337,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             this.parentPanel.InsertItem(index, res);
 
             
-            MVVMLight.Messaging.Messenger.Default.Send(new List<string> { content.ClipData.RawModel.ID }, Models.Model.EnumType.MessageTokenType.VideoPositionChange1);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new List<string> { content.ClipData.RawModel.ID }, Models.Model.EnumType.MessageTokenType.VideoPositionChange1);
 
             this.timeLinePanel.Seek((int)res.StartTime, true);
             return res;

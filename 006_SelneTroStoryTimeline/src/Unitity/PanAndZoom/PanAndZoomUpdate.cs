@@ -5,7 +5,6 @@ using SelneTro.Models;
 using SelneTro.Models.JsonModels;
 using SelneTro.StoryTimeline.Manage;
 using SelneTro.StoryTimeline.TimeLine;
-using SelneTro.StoryTimeline.TimeLine.Effect.Content;
 using SelneTro.StoryTimeline.TimeLine.Helper;
 
 namespace SelneTro.StoryTimeline.Unitity.PanAndZoom

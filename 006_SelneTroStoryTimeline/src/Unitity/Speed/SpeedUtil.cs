@@ -1,6 +1,5 @@
 using SelneTro.Bll.CoreServices;
 using SelneTro.Bll.Services;
-using SelneTro.Models.Constants;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
 using SelneTro.StoryTimeline.TimeLine;
@@ -38,7 +37,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
         /// <summary>
         /// Unknown labels give 1, the same as "Normal".
         /// </summary>
-        public static double GetUpdateSpeed(string speedParam)
+        public static double GetUpdateSpeed(this string speedParam)
         {
             double updateSpeed = 1;
             if (speedDictionary.ContainsKey(speedParam))
@@ -217,11 +216,11 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
         }
 
 
-        public static int GetPropertyLength(AddClipContent clipContent, bool isMusic)
+        public static int GetPropertyLength(this AddClipContent clipContent, bool isMusic)
         {
             return GetPropertyLength(clipContent.RawModel.PreviewPath ?? "", isMusic);
         }
-        public static int GetSpeedPropertyLength(AddClipContent clipContent, double speedValue, bool isMusic)
+        public static int GetSpeedPropertyLength(this AddClipContent clipContent, double speedValue, bool isMusic)
         {
             // Properties are read for a timewarp resource, so the length reflects the given speed.
             return GetPropertyLength($"{"timewarp"}:{speedValue}:{clipContent.RawModel.PreviewPath}", isMusic);

@@ -8,6 +8,7 @@ using SelneTro.Infrastructure;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model;
+using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.Model.ModelFactory;
 using WelteTra.Properties;
 using System;
@@ -29,7 +30,7 @@ using Drawing = System.Drawing;
 using IDataObject = System.Windows.Forms.IDataObject;
 using Size = System.Windows.Size;
 using SelneTro.Models.CustomerListBoxModel;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using SelneTro.Models.Model.MessageTokens;
 using WelteTra.Proxy;
 
@@ -120,7 +121,7 @@ namespace WelteTra.CustomControls.CusListBox
                   {
                       if (m_vm != null)
                       {
-                          Messenger.Default.Send(Tuple.Create(agrs.Item1, agrs.Item2, Visibility.Visible), EnumType.MessageTokenType.PreviewMedt);
+                          Messenger.Default.Send(Tuple.Create(agrs.Item1, agrs.Item2, Visibility.Visible), MessageTokenType.PreviewMedt);
                       }
                   }));
             }
@@ -274,7 +275,7 @@ namespace WelteTra.CustomControls.CusListBox
                 m_previewEventQueue.Clear();
                 m_isMouseOver = false;
                 Messenger.Default.Send(Tuple.Create(new Point(), (MaterialModel)null,
-                    Visibility.Hidden), EnumType.MessageTokenType.PreviewMedt);
+                    Visibility.Hidden), MessageTokenType.PreviewMedt);
             }
             else
             {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using WelteTra.Modules.EffectModule.Models;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;

@@ -7,7 +7,7 @@ using SelneTro.Infrastructure.Enums;
 using SelneTro.Infrastructure.Interfaces;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;

@@ -9,8 +9,6 @@ using SelneTro.Models.Model;
 using System;
 using System.Windows.Controls;
 using SelneTro.Common.Utls;
-using SelneTro.StoryTimeline.Message;
-using SelneTro.StoryTimeline.Utls;
 
 namespace WelteTra.Modules.MenuModule
 {
@@ -45,7 +43,7 @@ namespace WelteTra.Modules.MenuModule
 
             // The menu model is rebound on the radio's dispatcher because the message may arrive
             // off the UI thread. The handler does nothing until Initialize has found a radio.
-            MVVMLight.Messaging.Messenger.Default.Register<string>(this, SelneTro.Models.Model.EnumType.MessageTokenType.RefreshMenuContext, args =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>(this, SelneTro.Models.Model.EnumType.MessageTokenType.RefreshMenuContext, args =>
             {
                 if (m_radio != null)
                 {

@@ -1,25 +1,16 @@
-using WelteTra.Common;
 using WelteTra.Views;
 using SelneTro.Common.Base;
-using SelneTro.Common.CustomControl;
 using SelneTro.Infrastructure.Commands;
 using SelneTro.Infrastructure.Entities;
-using SelneTro.Infrastructure.Global;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.Infrastructure.SendMessages;
-using SelneTro.Infrastructure.Util;
 using SelneTro.Models;
 using SelneTro.Models.Base;
 using SelneTro.Models.JsonModels;
-using SelneTro.Models.NoneJsonModels;
-using SelneTro.Models.Single;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using SelneTro.Common.Util;
 using SelneTro.Common;
-using SelneTro.Infrastructure.Exceptions;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
@@ -113,11 +104,12 @@ namespace WelteTra.Modules.MusicSetModule
 
 
         /// <summary>
-        /// Loaded runs after the constructor, so it replaces Volume and resets the time text to
-        /// 00:00:00.
+        /// Loaded runs after the constructor; only the parameterless form (no Volume yet) gets a
+        /// new Volume and the time text 00:00:00, so a clip's values stay.
         /// </summary>
         private void MusicSetView_Loaded(object sender, RoutedEventArgs e)
         {
+            if (Volume != null) return;
             Volume = new VolumeProperty();
             pktime.Text = "00:00:00";
         }

@@ -6,8 +6,6 @@ using SelneTro.Infrastructure.Entities;
 using SelneTro.Infrastructure.Enums;
 using SelneTro.Infrastructure.Interfaces;
 using SelneTro.Models.JsonModels;
-using SelneTro.StoryTimeline.Adorners;
-using SelneTro.StoryTimeline.Message;
 using System;
 using System.Linq;
 using System.Windows.Controls;
@@ -38,7 +36,7 @@ namespace WelteTra.Modules.MusicSetingModule
         
      
             //监听工作区数据
-            MVVMLight.Messaging.Messenger.Default.Register<bool>(this, SelneTro.StoryTimeline.Extensions.TimeLineTokenType.ToggleWorkArea, t =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<bool>(this, SelneTro.StoryTimeline.Extensions.TimeLineTokenType.ToggleWorkArea, t =>
             {
                 //全屏     
                 if (isSave==0)
@@ -90,7 +88,7 @@ namespace WelteTra.Modules.MusicSetingModule
 
             // On a full-screen toggle the view closes, and pending changes are still published
             // unless they have already been saved.
-            MVVMLight.Messaging.Messenger.Default.Register<bool>(this, SelneTro.StoryTimeline.Extensions.TimeLineTokenType.ToggleWorkArea, t =>
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<bool>(this, SelneTro.StoryTimeline.Extensions.TimeLineTokenType.ToggleWorkArea, t =>
             {
                 //全屏
                 if (t)
@@ -215,6 +213,8 @@ namespace WelteTra.Modules.MusicSetingModule
         /// </summary>
         private void SaveInfo()
         {
+            // The parameterless form has no clip to save.
+            if (_audioClipData == null) return;
            
             // Converts back to the 25-per-second units. FadeOut is where the fade begins, counted
             // from clip start. Example: length 1000 and 4 s give 1000 - 100 = 900.
@@ -225,7 +225,7 @@ namespace WelteTra.Modules.MusicSetingModule
             // reading gain back.
             Volume.Gain = (pBarProVolume.Value / 100).ToString();
 
-            MVVMLight.Messaging.Messenger.Default.Send(Tuple.Create(_audioClipData, FadeIn, FadeOut,
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(Tuple.Create(_audioClipData, FadeIn, FadeOut,
                 Volume.Gain), SelneTro.Models.Model.EnumType.MessageTokenType.MusicSetSave);
 
             // Marks the state as published so a work-area toggle does not send it twice.

@@ -19,7 +19,7 @@ namespace WelteTra.Modules.PanAndZoomModule
             InitializeComponent();
             // The view model sends the selected materials here because the drag must start from a
             // UIElement.
-            MVVMLight.Messaging.Messenger.Default.Register<List<MaterialModel>>(this, PanAndZoomMsgTokenType.PanAndZoom_Token_MouseMove, DoMouseMove);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<List<MaterialModel>>(this, PanAndZoomMsgTokenType.PanAndZoom_Token_MouseMove, DoMouseMove);
         }
 
         private void DoMouseMove(IEnumerable<MaterialModel> obj)

@@ -535,10 +535,7 @@ namespace WelteTra.Modules.PlayerMainModel
         // 双击播放区域退出全屏
         private void playPanel_Click(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            if (this.CloseFull != null)
-            {
-                this.CloseFull(this.sliderVolum.Value);
-            }
+            // CloseFull is raised once, by Window_Closed.
             this.Close();
         }
         private void playPanel_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)

@@ -1,10 +1,9 @@
 using System;
-using System.ComponentModel.Composition;
 using SelneTro.Infrastructure.Attributes;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.Resource.DataSources;
 using WelteTra;
-using SelneTro.Models.Model;
+using SelneTro.Models.Interfaces;
+using WelteTra.AppStart;
 using System.Windows;
 
 namespace WelteTra.Modules.PlayerMainModel
@@ -32,6 +31,8 @@ namespace WelteTra.Modules.PlayerMainModel
         {
             PlayerMainView playerMainModule = new PlayerMainView();
             this.m_navService.LoadModuleView(playerMainModule);
+            // The timeline, the property panel, quick split and template mode resolve the player.
+            AppContextManager.Instance.RegisterService<IPlay>(PlayerMainVM.PlayManager);
             Console.WriteLine(">> PlayerModule Initialize Complete.");
         }
 

@@ -3,14 +3,13 @@ using SelneTro.Bll.Services;
 using SelneTro.Common;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
-using SelneTro.Components.ModuleWindows;
 using SelneTro.Infrastructure.Enums;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.Models.Model;
+using SelneTro.Models;
+using SelneTro.Models.Model.EnumType;
 using SelneTro.StoryTimeline;
 using SelneTro.StoryTimeline.Extensions;
-using SelneTro.StoryTimeline.Models;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -40,7 +39,7 @@ namespace WelteTra.Modules.PlayerMainModel
             Loaded += new RoutedEventHandler(PlayerMainView_Loaded);
             // Key presses come through the messenger instead of WPF routing, so the shortcuts
             // still fire when another control holds focus.
-            Messenger.Default.Register<KeyEventArgs>(this, EnumType.MessageTokenType.Token_KeyUp, t => this.UserControl_PreviewKeyUp(t));
+            Messenger.Default.Register<KeyEventArgs>(this, MessageTokenType.Token_KeyUp, t => this.UserControl_PreviewKeyUp(t));
             Messenger.Default.Register<bool>(this, TimeLineTokenType.RenameHtmlAfter_Token, isFulleScreen =>
             {
 

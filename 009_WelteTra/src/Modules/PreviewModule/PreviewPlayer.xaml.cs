@@ -16,8 +16,7 @@ using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.Bll.Factoty;
 using System.Windows.Interop;
-using MVVMLight.Messaging;
-using WelteTra.Components.Components;
+using GalaSoft.MvvmLight.Messaging;
 using SelneTro.Bll.CoreServices;
 using System.Linq;
 using System.Threading;
@@ -271,7 +270,7 @@ namespace WelteTra.Modules.PreviewModule
 
             var filePath = Path.Combine(PathUtils.HelpVideoAppPath, $"{helpVideoEnum}.webm");
             var plugID = "avformat";
-            Model.PropertiesInfo info = Services.FileOpration.GetVideoProperties(filePath, null,0);
+            Model.PropertiesInfo info = SelneTro.Bll.Services.FileOpration.GetVideoProperties(filePath, null,0);
             // Length minus one gives the last frame index, as for media items.
             var endTime = (info.Video.Length - 1).ToString();
             var addClip = new AddClipContent
@@ -408,7 +407,7 @@ namespace WelteTra.Modules.PreviewModule
             var filePath = m_tranClipB;
             // 124 is kept when the file's properties cannot be read.
             var endTime = 124.ToString();
-            var info = Services.FileOpration.GetVideoProperties(m_tranClipB, "", 0);
+            var info = SelneTro.Bll.Services.FileOpration.GetVideoProperties(m_tranClipB, "", 0);
             if (info != null && info.Video != null)
             {
                 endTime = info.Video.Length.ToString();
@@ -476,7 +475,7 @@ namespace WelteTra.Modules.PreviewModule
             var plugID = "avformat";
             var endTime = 124.ToString();
             // Uses the clip's real length when readable, otherwise the 124-frame default.
-            var info = Services.FileOpration.GetVideoProperties(clipFile, "", 0);
+            var info = SelneTro.Bll.Services.FileOpration.GetVideoProperties(clipFile, "", 0);
             if (info != null && info.Video != null)
             {
                 endTime = info.Video.Length.ToString();

@@ -1,15 +1,10 @@
-using WelteTra.Modules.TimelineModule;
 using SelneTro.Infrastructure.Commands;
 using SelneTro.Infrastructure.Enums;
 using SelneTro.Infrastructure.Events;
-using SelneTro.Infrastructure.Events.GridEvents;
-using SelneTro.Infrastructure.Events.UndoRedoEvents;
 using SelneTro.Infrastructure.Interfaces;
 using SelneTro.Models;
-using SelneTro.Models.Bll;
 using SelneTro.Models.Ext;
 using SelneTro.Models.JsonModels;
-using SelneTro.StoryTimeline.Events;
 using System;
 using System.Windows;
 using System.Windows.Controls;

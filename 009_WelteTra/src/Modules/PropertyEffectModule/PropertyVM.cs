@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -6,20 +6,17 @@ using System.Windows.Input;
 using System.IO;
 using SelneTro.Common;
 using SelneTro.Common.Base;
-using SelneTro.Common.Helpers;
 using SelneTro.Models;
-using SelneTro.Models.VM;
 using SelneTro.Models.Base;
 using SelneTro.Infrastructure.Enums;
-using SelneTro.Common.Progress;
 using SelneTro.Models.Ext;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.PropertyEffects;
 using SelneTro.Models.Model;
 using SelneTro.Common.Log4Net;
-using WelteTra.Modules.PropertyEffectModule.View.UserControls;
 using WelteTra.Modules.PropertyEffectModule.Service;
+using WelteTra.Modules.PropertyEffectModule.Models;
 using WelteTra.AppStart;
 using SelneTro.Models.Model.EnumType;
 
@@ -53,6 +50,7 @@ namespace WelteTra.Modules.PropertyEffectModule
             }
             set
             {
+                RecordSlider(value, m_clipContent.AttributeInfo.Contrast, "CVal");
                 m_clipContent.AttributeInfo.Contrast = value;
                 OnPropertyChanged(() => CVal);
             }
@@ -65,6 +63,7 @@ namespace WelteTra.Modules.PropertyEffectModule
             }
             set
             {
+                RecordSlider(value, m_clipContent.AttributeInfo.Saturation, "SVal");
                 m_clipContent.AttributeInfo.Saturation = value;
                 OnPropertyChanged(() => SVal);
             }
@@ -77,6 +76,7 @@ namespace WelteTra.Modules.PropertyEffectModule
             }
             set
             {
+                RecordSlider(value, m_clipContent.AttributeInfo.Brightness, "BVal");
                 m_clipContent.AttributeInfo.Brightness = value;
                 OnPropertyChanged(() => BVal);
             }
@@ -107,6 +107,7 @@ namespace WelteTra.Modules.PropertyEffectModule
                     return;
                 }
                 //重复设置同一effect;
+                if (RecordStep) RedoUndoManager.UndoStack.Push(new ComboboxIndexChangedCommand(this, value, m_clipContent.AttributeInfo.LUT3D));
                 m_clipContent.AttributeInfo.LUT3D = value;
                 OnPropertyChanged(() => SelectedLUT);
                 var key = value;
@@ -180,6 +181,8 @@ namespace WelteTra.Modules.PropertyEffectModule
 
         private OperationCmd m_optCmd;
         private AddClipContent m_clipContent;
+        // 003's RotateFlipStateManager has instance methods; the calls below go to this one.
+        private readonly RotateFlipStateManager RotateFlipStateManager = new RotateFlipStateManager();
 
         protected PropertyVM()
         {
@@ -427,6 +430,16 @@ namespace WelteTra.Modules.PropertyEffectModule
         }
 
         public bool RecordStep { get; set; }
+
+        /// <summary>
+        /// A slider change becomes one undo step (nothing is recorded while undoing or when the
+        /// value stays the same).
+        /// </summary>
+        private void RecordSlider(float newValue, float oldValue, string propertyName)
+        {
+            if (RecordStep && newValue != oldValue)
+                RedoUndoManager.UndoStack.Push(new SliderValueChangedCommand(this, newValue, oldValue, propertyName));
+        }
         
         private void UndoExcute(object obj)
         {
@@ -473,6 +486,7 @@ namespace WelteTra.Modules.PropertyEffectModule
             }
             set
             {
+                if (RecordStep) RedoUndoManager.UndoStack.Push(new FlipChangedCommand(this, value, m_clipContent.AttributeInfo.FlipV, "FlipV"));
                 m_clipContent.AttributeInfo.FlipV = value;
                 // DoFlip must run before GetRotateFlipJsonCmd, because it updates CurrentState and
                 // m_optCmd, which that method reads.
@@ -489,6 +503,7 @@ namespace WelteTra.Modules.PropertyEffectModule
             }
             set
             {
+                if (RecordStep) RedoUndoManager.UndoStack.Push(new FlipChangedCommand(this, value, m_clipContent.AttributeInfo.FlipH, "FlipH"));
                 m_clipContent.AttributeInfo.FlipH = value;
                 DoFlip(new KeyValuePair<string, string>("avfilter.hflip", m_clipContent.AttributeInfo.FlipH ? "1" : "0"), m_hID, m_hFlipName);
                 string rotateFlipJsonCmd = GetRotateFlipJsonCmd();
@@ -766,6 +781,8 @@ namespace WelteTra.Modules.PropertyEffectModule
         public int Angle {
             get { return _angle; }
             set {
+                // The angle is a rotation step: the step back is 360 minus it.
+                if (RecordStep) RedoUndoManager.UndoStack.Push(new AngleChangedCommand(this, value, 360 - value));
                 _angle = value;
                 DoRotate(_angle);
             }

@@ -42,7 +42,7 @@ namespace WelteTra.Modules.SplitTrim
             //注册菜单命令
             MenuCommand exportMenuCommand = new MenuCommand();
             // The can-execute predicate always returns true, so the menu entry is never disabled.
-            exportMenuCommand.MenuDelegateCommand = new CommandBase(new Action<object>(ShowModuleExecute_EventHandler), new Predicate<object>(CanShowModuleExecute_EventHandler));
+            exportMenuCommand.MenuDelegateCommand = new CommandBase(ShowModuleExecute_EventHandler, CanShowModuleExecute_EventHandler);
             exportMenuCommand.MenuCommandInfo = new MenuInfo(90, 90, "子系统", null
      , "ExportMainWindowStyle_MenuStyle", "ExportModule") { MenuType = TopMenuType.ModuleMenu };
             // The metadata is passed as an array holding only this one command, so each call to

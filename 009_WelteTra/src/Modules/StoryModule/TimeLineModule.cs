@@ -9,7 +9,6 @@ using System;
 using SelneTro.Bll.Services;
 using SelneTro.Models.Interfaces;
 using WelteTra.Modules.StoryModule.View;
-using WelteTra.Modules.MakeMusicModule;
 using SelneTro.Common.Base;
 using SelneTro.Common;
 using SelneTro.StoryTimeline.Extensions;
@@ -39,7 +38,7 @@ namespace WelteTra.Modules.StoryModule
 
             SelneTro.StoryTimeline.MessengerHelper.Register<Tuple<AddTransitionContent, OptManager>>(this, TimeLineTokenType.TransitionEdit, TransitionEdit);
 
-            SelneTro.StoryTimeline.MessengerHelper.Register<string>(this, TimeLineTokenType.EffectEdit, EffectEdit);
+            SelneTro.StoryTimeline.MessengerHelper.Register<bool>(this, TimeLineTokenType.EffectEdit, EffectEdit);
 
             SelneTro.StoryTimeline.MessengerHelper.Register<AddClipContent>(this, TimeLineTokenType.MediaEdit, MediaEdit);
 
@@ -64,7 +63,7 @@ namespace WelteTra.Modules.StoryModule
 
         void ShowDialog(DialogOptions options)
         {
-            DialogService.Instance.ShowMessageDialog(options);
+            SingletonBase<DialogService>.Instance.ShowMessageDialog(options);
         }
 
         void MediaEdit(AddClipContent content)
@@ -119,7 +118,7 @@ namespace WelteTra.Modules.StoryModule
             m_navService.LoadModuleView(edit);
         }
 
-        void EffectEdit(string dataID)
+        void EffectEdit(bool isEdit)
         {
 
         }

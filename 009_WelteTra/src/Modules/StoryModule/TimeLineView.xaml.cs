@@ -1,4 +1,4 @@
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using WelteTra.AppStart;
 using SelneTro.Common.Base;
 using SelneTro.Infrastructure.Enums;

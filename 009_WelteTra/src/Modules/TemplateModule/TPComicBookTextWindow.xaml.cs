@@ -1,9 +1,7 @@
 #region using
 
-using WelteTra.Modules.StoryTimelineModule.Views;
 using WelteTra.Modules.TemplateModule.ViewModels;
 using WelteTra.SkinManger;
-using SolreVio.Wpf.MvvmLightLibs;
 using SelneTro.Common.Utls;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
-using WelteTra.Modules.TemplateModule.Models;
 using System.IO;
 using WelteTra.Modules.TemplateModule;
 using SelneTro.Common.Base;
@@ -47,6 +44,8 @@ namespace WelteTra.Modules.TemplateModule
             InitializeComponent();
 
             InitFontFamily();
+            // The measuring labels take the private fonts before any text is measured.
+            SetLableFontFamily();
 
             // Both path fields still hold their relative initializer values here, because field
             // initializers run before the constructor body. Combining them makes them absolute

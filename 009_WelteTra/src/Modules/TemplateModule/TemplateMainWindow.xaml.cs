@@ -6,7 +6,7 @@ using WelteTra.Modules.TemplateModule.ViewModels;
 using SelneTro.Infrastructure.Interfaces;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Controls;
 using System.Windows.Data;
 using SelneTro.Common.Base;

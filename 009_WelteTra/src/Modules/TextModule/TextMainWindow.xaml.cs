@@ -1,4 +1,4 @@
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using WelteTra.Modules.TextModule.Models;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;

@@ -16,7 +16,7 @@ namespace WelteTra.Modules.TransitionModule
     using SelneTro.Infrastructure.Interfaces;
     using SelneTro.Models;
     using SelneTro.Models.Interfaces;
-    using MVVMLight.Messaging;
+    using GalaSoft.MvvmLight.Messaging;
     using SelneTro.Infrastructure.Enums;
     using SelneTro.Common.Base;
     using SelneTro.Common.Log4Net;

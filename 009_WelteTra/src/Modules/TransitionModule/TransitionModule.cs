@@ -1,7 +1,6 @@
 namespace WelteTra.Modules.TransitionModule
 {
     using System;
-    using WelteTra.Common;
     using WelteTra.Modules.TransitionModule.ViewModels;
     using SelneTro.Infrastructure.Attributes;
     using SelneTro.Infrastructure.Interfaces;

@@ -15,7 +15,7 @@ namespace WelteTra.Modules.TransitionSetModule
     using SelneTro.Models.JsonModels;
     using SelneTro.Models.Model.EnumType;
     using SelneTro.StoryTimeline.Extensions;
-    using MVVMLight.Messaging;
+    using GalaSoft.MvvmLight.Messaging;
     using SelneTro.Infrastructure.Enums;
     using WelteTra.AppStart;
     using SelneTro.Common.Base;
@@ -213,7 +213,7 @@ namespace WelteTra.Modules.TransitionSetModule
 
         /// <summary>
         /// Refills the list on every Loaded, so items are not duplicated when the view is shown
-        /// again.
+        /// again; the duration is selected again once the items exist.
         /// </summary>
         private void TransitionSetView_Loaded(object sender, RoutedEventArgs e)
         {
@@ -222,6 +222,8 @@ namespace WelteTra.Modules.TransitionSetModule
             {
                 this.tran_timeSpan_cbBEdit.Items.Add(item);
             }
+            if (m_setting != null)
+                RefreshDuration();
         }
 
         #region IView

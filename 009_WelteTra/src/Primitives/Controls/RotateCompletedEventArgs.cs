@@ -22,3 +22,8 @@ namespace WelteTra.Primitives.Controls
         }
     }
 }
+
+namespace WelteTra.Primitives.Controls
+{
+    public delegate void RotateCompletedEventHandler(object sender, RotateCompletedEventArgs e);
+}

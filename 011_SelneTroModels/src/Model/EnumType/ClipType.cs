@@ -10,6 +10,21 @@ namespace SelneTro.Models.Model.EnumType
         /// </summary>
         composite,
         audio,
-        video
+        video,
+        /// <summary>
+        /// Further clip kinds written into a clip's Type as text.
+        /// </summary>
+        Audio,
+        AudioClip,
+        Blank,
+        Image,
+        Other,
+        Standard,
+        Vedio,
+        Video,
+        _AUDIO_VOLUME,
+        _VIDEO,
+        commentary,
+        转场
     }
 }

@@ -19,6 +19,14 @@ namespace SelneTro.Models.Model.EnumType
         /// <summary>
         /// 图片（jpg, png, bmp）
         /// </summary>
-        picture
+        picture,
+
+        /// <summary>
+        /// Capitalised names written into Property.FileType as text.
+        /// </summary>
+        Audio,
+        Null,
+        Picture,
+        Video
     }
 }

@@ -6,6 +6,8 @@ namespace SelneTro.Models.Model.EnumType
     public enum HelpVideoEnum : uint
     {
         Speed = 1,
-        Motion = 2
+        Motion = 2,
+        BeginDynamics = 3,
+        SpeedVideo = 4
     }
 }

@@ -179,6 +179,75 @@ namespace SelneTro.Models.Model.EnumType
         /// <summary>
         /// Last member; new tokens go after it to keep earlier values.
         /// </summary>
-        SystemCollspse
+        SystemCollspse,
+
+        /// <summary>
+        /// Tokens the senders and listeners use by these names.
+        /// </summary>
+        AddDTOData,
+        AddMaterial,
+        AddTextMaterial,
+        ChangeAspectRatio,
+        ClientReset,
+        CloseAppWindow,
+        CloseTemplateMsg,
+        Close_ProWindow,
+        CultureChange,
+        DnldTemplateSuccess,
+        EditTransition,
+        EditedState,
+        EmptyView,
+        ExitApp,
+        FristPageSize,
+        Message_Token_AddAnimations,
+        Message_Token_AddEffects,
+        Message_Token_PrepareShowCchElements,
+        MusicSetSave,
+        PanAndZoomInfoReceived,
+        PropertyResizeModel,
+        RefreshMenuContext,
+        RemoveAllStory,
+        ResourceUpdate_UpdateResourceByRscType,
+        RootWindow,
+        SendPlayerMaxTime,
+        StopAllThumbLoading,
+        StopImportServerResourceThread,
+        ThemeChange,
+        UpdatePreviewEditSelectItem,
+        UpdateTransitionDependency,
+        VideoPositionChange1,
+        VideoRemove1,
+
+        /// <summary>
+        /// Second names of one message: sender and listener meet on the same value.
+        /// </summary>
+        DataBindCompleted = ResaveConfigs,
+        ElementsReceived1 = ReloadTransElems,
+        ElementsReceived2 = ReloadEffectElems,
+        ElementsReceived3 = ReloadTextElems,
+        ElementsReceived4 = ReloadPanZoomElems,
+        ElementsReceived8 = ReloadTemplateElems,
+        Import = ImportMediaFromPC_Token,
+        MediaDownloadSuccess = Media_Success_Token,
+        MediaRoomDeleteFile = Media_Delete_Token,
+        Message_Token_ReloadEffectElements = ReloadEffectElems,
+        ModuleLoadCompleted = ElemsInitialLoadOver,
+        NewProject = CreateProject_Token,
+        OpenProject = OpenProject_Token,
+        PlayViewMaxTImeChanged = SendPlayerMaxTime,
+        Preview = PreviewHelp_Token,
+        PreviewMedt = PreviewMaterial_Token,
+        PreviewTime = PreviewHelp_Token,
+        ReloadElementInfo = ReloadPanZoomElems,
+        ReloadText = ReloadTextElems,
+        ReloadTransition = ReloadTransElems,
+        SaveAsProject = SaveProjectAs_Token,
+        SaveProject = SaveProject_Token,
+        ShowImportMedia = ImportMediaFromPC_Token,
+        SkipCurrentView = MainWindowKeyUp_Token,
+        Token_KeyUp = MainWindowKeyUp_Token,
+        ViewHelpVideoPreview = PreviewHelp_Token,
+        ViewMaterialPreview = PreviewMaterial_Token,
+        WindowClosed = ExitApp,
     }
 }

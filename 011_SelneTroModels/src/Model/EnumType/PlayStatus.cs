@@ -7,6 +7,12 @@ namespace SelneTro.Models.Model.EnumType
     {
         Playing,
         Pause,
-        Stop
+        Stop,
+        PlayCompleted,
+        /// <summary>
+        /// Other spellings of Playing, only compared.
+        /// </summary>
+        PLAYING = Playing,
+        Play = Playing
     }
 }

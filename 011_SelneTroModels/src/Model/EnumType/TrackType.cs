@@ -14,6 +14,11 @@ namespace SelneTro.Models.Model.EnumType
         /// </summary>
         video_only,
         audio_only,
-        audio
+        audio,
+        /// <summary>
+        /// Spellings the callers give when they add a video track.
+        /// </summary>
+        V,
+        video
     }
 }

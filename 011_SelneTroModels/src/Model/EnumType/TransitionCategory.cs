@@ -7,6 +7,16 @@ namespace SelneTro.Models.Model.EnumType
         /// </summary>
         Common,
         Animation,
-        Music
+        Music,
+        AddAudio,
+        Audio,
+        AudioTransition,
+        Avfilter,
+        BOTTOM,
+        Composite,
+        Mix,
+        VIDEO,
+        Video,
+        transVideo
     }
 }

@@ -16,6 +16,24 @@ namespace SelneTro.Models.Model.EnumType
         /// <summary>
         /// 后置
         /// </summary>
-        Posfix
+        Posfix,
+        DISSOLVE,
+        FADE,
+        WIPE,
+        Simple,
+        Cut,
+        CutEntry,
+        CutGoOut,
+
+        /// <summary>
+        /// Other names of the three placements, as the timing code spells them.
+        /// </summary>
+        SuperPosition = Overlap,
+        Cross = Overlap,
+        InContact = Prefix,
+        In = Prefix,
+        Postfix = Posfix,
+        OutContact = Posfix,
+        Out = Posfix
     }
 }

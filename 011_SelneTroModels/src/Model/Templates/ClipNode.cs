@@ -1,4 +1,3 @@
-using SelneTro.Common.Templates;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

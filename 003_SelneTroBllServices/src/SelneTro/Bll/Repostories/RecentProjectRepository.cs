@@ -67,7 +67,7 @@ namespace SelneTro.Bll.Repostories
 
             // Count() enumerates the ordered query once more, and foreach does the same again.
             List<RecentProjectModel> result = new List<RecentProjectModel>(filesToValidate.Count());
-            ISerializer serilizer = SerializerFactory.GetSerilizer(SerializerProviderType.Json);
+            ISerializer serilizer = SerializerFactory.GetSerilizer(SerializerProviderType.XML);
             foreach (FileInfo file in filesToValidate)
             {
                 RecentProjectModel recent = serilizer.DeSerialize<RecentProjectModel>(file.FullName);

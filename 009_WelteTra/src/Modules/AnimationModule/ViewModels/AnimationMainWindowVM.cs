@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using WelteTra.Modules.AnimationModule.Models;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using SelneTro.StoryTimeline;
 using System.IO;
 using SelneTro.Common.Utls;
@@ -20,7 +20,7 @@ namespace WelteTra.Modules.AnimationModule.ViewModels
     {
         public AnimationMainWindowVM() : base()
         {
-            MessengerHelper.Register<ITimeLineItem>(this, TimeLineTokenType.Token_PlayerCurrentItemStateChanged, t =>
+            MessengerHelper.Register<ITimeLineItem>(this, TimeLineTokenType.CurrentSelectItem, t =>
                 IsTimeLineSelected = t != null && t.ContentData is AddClipContent);
         }
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using WelteTra.Modules.EffectModule.Models;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using SelneTro.StoryTimeline;
 using System.IO;
 using SelneTro.Common.Utls;
@@ -23,7 +23,7 @@ namespace WelteTra.Modules.EffectModule.ViewModels
         {
             // Tracks whether the timeline's current item holds clip content; null or any other
             // content clears the flag.
-            MessengerHelper.Register<ITimeLineItem>(this, TimeLineTokenType.Token_PlayerCurrentItemStateChanged, t =>
+            MessengerHelper.Register<ITimeLineItem>(this, TimeLineTokenType.CurrentSelectItem, t =>
                 IsTimeLineSelected = t != null && t.ContentData is AddClipContent);
             loader = new EffectLoader();
             // A resource update message brings a reload through ReloadElems.

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using WelteTra.AppStart;
 using WelteTra.Modules.MenuModule.Views;
 using WelteTra.SkinManger;
@@ -19,6 +19,7 @@ using SelneTro.Infrastructure.Enums;
 using SelneTro.Infrastructure.Interfaces;
 using SelneTro.Models.Base;
 using SelneTro.Models.Model;
+using SelneTro.Models.Model.EnumType;
 using SelneTro.StoryTimeline;
 using SelneTro.StoryTimeline.Extensions;
 using Application = System.Windows.Application;
@@ -85,7 +86,7 @@ namespace WelteTra.Modules.MenuModule.ViewModels
             SetSelectedSkinIconImgVisibility();
             // The message payload is passed on unchanged, so a CancelEventArgs sent here can be
             // cancelled by the user's choice in DoCmdExit.
-            Messenger.Default.Register<object>(this, EnumType.MessageTokenType.ExitApp, args => { DoCmdExit(args); });
+            Messenger.Default.Register<object>(this, MessageTokenType.ExitApp, args => { DoCmdExit(args); });
         }
 
         /// <summary>
@@ -128,12 +129,12 @@ namespace WelteTra.Modules.MenuModule.ViewModels
 
         private void DoCmdSaveProjectAs(object obj)
         {
-            Messenger.Default.Send<string>(string.Empty, EnumType.MessageTokenType.SaveAsProject);
+            Messenger.Default.Send<string>(string.Empty, MessageTokenType.SaveAsProject);
         }
 
         private void DoCmdSaveProject(object obj)
         {
-            Messenger.Default.Send<object>(obj, EnumType.MessageTokenType.SaveProject);
+            Messenger.Default.Send<object>(obj, MessageTokenType.SaveProject);
         }
 
         private void DoCmdOpenProject(object obj)
@@ -150,13 +151,13 @@ namespace WelteTra.Modules.MenuModule.ViewModels
             if (result != null && result.Count == 1)
             {
                 // The second tuple item is always false on this path.
-                Messenger.Default.Send<Tuple<string, bool>>(Tuple.Create(result.First(), false), EnumType.MessageTokenType.OpenProject);
+                Messenger.Default.Send<Tuple<string, bool>>(Tuple.Create(result.First(), false), MessageTokenType.OpenProject);
             }
         }
 
         private void DoCmdNewProject(object obj)
         {
-            Messenger.Default.Send<string>(string.Empty, EnumType.MessageTokenType.NewProject);
+            Messenger.Default.Send<string>(string.Empty, MessageTokenType.NewProject);
         }
 
         private void DoCmdManual(object obj)
@@ -175,7 +176,7 @@ namespace WelteTra.Modules.MenuModule.ViewModels
 
         private void DoCmdImportFormPC(object obj)
         {
-            Messenger.Default.Send<string>("DoCmdImportFormPC", EnumType.MessageTokenType.ShowImportMedia);
+            Messenger.Default.Send<string>("DoCmdImportFormPC", MessageTokenType.ShowImportMedia);
         }
 
         private void DoCmdAbout(object obj)
@@ -324,7 +325,7 @@ namespace WelteTra.Modules.MenuModule.ViewModels
                                 // The original event args go to the save handler. That handler may
                                 // set Handled or Cancel, for example if the save is aborted, and
                                 // the value is read back so shutdown is skipped.
-                                Messenger.Default.Send<object>(obj, EnumType.MessageTokenType.SaveProject);
+                                Messenger.Default.Send<object>(obj, MessageTokenType.SaveProject);
                                 //判断是路线1：cmd 保存的cancelvalue是否为true
                                 if (obj != null)
                                 {
@@ -343,8 +344,8 @@ namespace WelteTra.Modules.MenuModule.ViewModels
             if (!cancelValue)
             {
                 //清空资源列表
-                Messenger.Default.Send<string>(string.Empty, EnumType.MessageTokenType.RemoveAllStory);
-                Messenger.Default.Send<string>("", EnumType.MessageTokenType.StopAllThumbLoading);
+                Messenger.Default.Send<string>(string.Empty, MessageTokenType.RemoveAllStory);
+                Messenger.Default.Send<string>("", MessageTokenType.StopAllThumbLoading);
                 ProjectProcess.Instance.Clear();
                 SingletonBase<AppContextManager>.Instance.Stop();
             }

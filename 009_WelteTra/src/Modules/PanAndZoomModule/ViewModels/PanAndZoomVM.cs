@@ -10,11 +10,12 @@ using SelneTro.Models.CustomerListBoxModel;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
+using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.Model.ResourceUpdateModels;
 using SelneTro.StoryTimeline;
 using SelneTro.StoryTimeline.Extensions;
 using SelneTro.StoryTimeline.TimeLine;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 
 namespace WelteTra.Modules.PanAndZoomModule.ViewModels
 {
@@ -26,9 +27,9 @@ namespace WelteTra.Modules.PanAndZoomModule.ViewModels
         {
             // Knowing whether a clip is selected on the timeline lets the view model enable
             // actions that need one.
-            MessengerHelper.Register<ITimeLineItem>(this, TimeLineTokenType.SecondayMenu_Token, OnTimeLineItemSelected);
+            MessengerHelper.Register<ITimeLineItem>(this, TimeLineTokenType.CurrentSelectItem, OnTimeLineItemSelected);
             loader = new PanAndZoomLoader();
-            Messenger.Default.Register<List<ClientCategoryFile>>(this, EnumType.MessageTokenType.ReloadElementInfo,
+            Messenger.Default.Register<List<ClientCategoryFile>>(this, MessageTokenType.ReloadElementInfo,
                  ReloadElems);
         }
 
@@ -55,7 +56,7 @@ namespace WelteTra.Modules.PanAndZoomModule.ViewModels
             {
                 return;
             }
-            Messenger.Default.Send(materials, EnumType.MessageTokenType.PanAndZoomInfoReceived);
+            Messenger.Default.Send(materials, MessageTokenType.PanAndZoomInfoReceived);
         }
 
         #endregion
@@ -85,7 +86,7 @@ namespace WelteTra.Modules.PanAndZoomModule.ViewModels
                     {
                         // With the new config, failures are logged and the list stays null, so
                         // only the empty "All" category is shown.
-                        var data = ElementsService.GetElementsByRscType(ResourceTypes.Text);
+                        var data = ElementsService.GetElementsByRscType(ResourceTypes.PanAndZoom);
                         modelMaterial = loader.LoadMultipleMaterial(data).ToList();
                     }
                     catch (Exception ex)
@@ -158,7 +159,7 @@ namespace WelteTra.Modules.PanAndZoomModule.ViewModels
                 }
                 // Sent even when nothing loaded, so the import thread waiting on this load is
                 // always released.
-                Messenger.Default.Send(ResourceTypes.Text, EnumType.MessageTokenType.StopImportServerResourceThread);
+                Messenger.Default.Send(ResourceTypes.PanAndZoom, MessageTokenType.StopImportServerResourceThread);
             });
         }
 

@@ -1,25 +1,12 @@
-using WelteTra.Entities;
-using WelteTra.Modules.PropertyEffectModule.Service.Enums;
 using WelteTra.Modules.PropertyEffectModule.Service;
 using SelneTro.Bll;
-using SelneTro.Common.Util;
 using SelneTro.Common;
 using SelneTro.ElementsManager;
-using SelneTro.Infrastructure.Base;
-using SelneTro.Infrastructure.Global;
 using SelneTro.Infrastructure.Interfaces;
-using SelneTro.Infrastructure.SendMessages;
-using SelneTro.Infrastructure.Util;
 using SelneTro.Models;
 using SelneTro.Models.JsonModels;
-using SelneTro.Models.NoneJsonModels;
-using SelneTro.Models.NoneJsonModels.Composes;
-using SelneTro.Models.Single;
 using SelneTro.StoryTimeline;
 using Path = System.IO.Path;
-using PropertyValue=SelneTro.Infrastructure.Util.PropertyValue;
-using SelneTro.Common.Trans;
-using SelneTro.Models.JsonModels.Generics;
 using System.IO;
 using System.Collections.Concurrent;
 using System.Windows;
@@ -40,7 +27,8 @@ namespace WelteTra.Modules.PropertyEffectModule.Models
         private int m_oldAngle;
 
         /// <summary>
-        /// Both angles are stored, but Undo reads only the new one.
+        /// The angle is a rotation step, so the old angle is the step that turns it back
+        /// (360 minus the new one).
         /// </summary>
         public AngleChangedCommand(PropertyVM vm, int newValue, int oldValue)
         {
@@ -55,12 +43,11 @@ namespace WelteTra.Modules.PropertyEffectModule.Models
         }
 
         /// <summary>
-        /// Undo sets the angle to 360 minus the new angle rather than restoring the stored old one;
-        /// for example, a new angle of 90 gives 270 on undo.
+        /// Restores the stored old angle; for a new angle of 90 that is 270.
         /// </summary>
         public void Undo()
         {
-            m_mv.Angle = 360 - m_newAngle;
+            m_mv.Angle = m_oldAngle;
         }
     }
 }

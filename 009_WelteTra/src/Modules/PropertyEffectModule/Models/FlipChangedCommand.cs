@@ -1,4 +1,3 @@
-using WelteTra.Modules.PropertyEffectModule.Service.Enums;
 using WelteTra.Modules.PropertyEffectModule.Service;
 
 namespace WelteTra.Modules.PropertyEffectModule.Models

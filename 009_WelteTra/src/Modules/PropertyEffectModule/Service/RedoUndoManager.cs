@@ -1,5 +1,4 @@
 using WelteTra.Modules.PropertyEffectModule.Service;
-using WelteTra.Modules.PropertyEffectModule.Service.Enums;
 using System.Collections.Generic;
 
 namespace WelteTra.Modules.PropertyEffectModule.Service

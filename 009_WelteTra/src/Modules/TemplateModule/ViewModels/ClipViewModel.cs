@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using WelteTra.DialogViews;
 using SelneTro.Bll.Factoty;
-using SelneTro.Bll.Msg;
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
@@ -11,7 +10,7 @@ using SelneTro.Infrastructure.Enums;
 using SelneTro.Models;
 using SelneTro.Models.Base;
 using SelneTro.Models.JsonModels;
-using SelneTro.Models.Model.Base;
+using SelneTro.Models.Model;
 using SelneTro.Models.Model.Templates;
 using System;
 using System.Collections.Generic;
@@ -28,10 +27,8 @@ using System.Windows.Input;
 using SelneTro.Models.Conf;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model.EnumType;
-using SelneTro.MvvmDialog.Service;
 using SelneTro.Bll.CoreServices;
 using SystemWindow = System.Windows;
-using WelteTra.Components.Views;
 
 namespace WelteTra.Modules.TemplateModule.ViewModels
 {

@@ -5,8 +5,6 @@ using SelneTro.Models.Interfaces;
 using System.Windows.Input;
 using System.Windows;
 using SelneTro.Models.Model;
-using SelneTro.Common.Resources;
-using SelneTro.Common.Helper;
 using SelneTro.Models.Model.EnumType;
 
 namespace WelteTra.Modules.TemplateModule.ViewModels

@@ -1,17 +1,9 @@
-using WelteTra.Modules.TemplateModule.Enums;
 using SelneTro.Common.Base;
-using SelneTro.Common.Helper;
-using SelneTro.Models.Enum;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.Model.ProjectManagementModel;
-using SelneTro.StoryTimeline.Common.SingletonClass;
-using SelneTro.StoryTimeline.Common.SingletonClass.ModificationNotifier;
-using SelneTro.StoryTimeline.Common.SingletonClass.ModificationNotifier.EventArgss;
-using SelneTro.StoryTimeline.Interface.Model.Sub;
-using SelneTro.StoryTimeline.Model;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,4 +1,4 @@
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using WelteTra.Modules.TextModule.Models;
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;
@@ -28,7 +28,7 @@ namespace WelteTra.Modules.TextModule.ViewModels
 		{
 			// Tracks timeline selection so IsTimeLineSelected is true only when the checked item
 			// holds AddClipContent.
-			MessengerHelper.Register<ITimeLineItem>(this, SelneTro.StoryTimeline.Extensions.TimeLineTokenType.TimeLineChecked, OnTimeLineItemChecked);
+			MessengerHelper.Register<ITimeLineItem>(this, SelneTro.StoryTimeline.Extensions.TimeLineTokenType.CurrentSelectItem, OnTimeLineItemChecked);
 			loader = new TextLoader();
 			Messenger.Default.Register<List<ClientCategoryFile>>(this, MessageTokenType.ReloadText, ReloadElems);
 		}

@@ -1,4 +1,4 @@
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using WelteTra.Modules.TransitionModule.Models;
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;

@@ -1,12 +1,18 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace SelneTro.Bll.Services
+namespace SelneTro.Common.Utls
 {
-    public class DESHelper
+    public class FTPUtl
     {
+        // Feedback FTP server, from appSettings; Rpt_Url ends with '/'. Unset, feedback is not uploaded.
+        public static string Rpt_Url = ConfigurationManager.AppSettings["Rpt_Url"];
+        public static string Rpt_User = ConfigurationManager.AppSettings["Rpt_User"];
+        public static string Rpt_Pwd = ConfigurationManager.AppSettings["Rpt_Pwd"];
+
         public static byte[] _KEY = Encoding.ASCII.GetBytes("KEY_HERE");       // 定义密钥(64 bit , 8 byte)
         public static byte[] _IV = { 0x08, 0x07, 0x06, 0x05, 0x04, 0x03, 0x02, 0x01 };        // 定义向量IV(64bit , 8 byte)
 
@@ -15,7 +21,7 @@ namespace SelneTro.Bll.Services
         /// </summary>
         /// <param name="normalTxt">正文</param>
         /// <returns>密文</returns>
-        public string DesEncrypt(string normalTxt)
+        public static string DesEncrypt(string normalTxt)
         {
             DESCryptoServiceProvider provider = new DESCryptoServiceProvider();
             MemoryStream stream = new MemoryStream(); // 直接实例化一个memory用于存储CryptoStream的加密结果
@@ -35,7 +41,7 @@ namespace SelneTro.Bll.Services
         /// </summary>
         /// <param name="securityTxt">密文</param>
         /// <returns>正文</returns>
-        public string DesDecrypt(string securityTxt)
+        public static string DesDecrypt(string securityTxt)
         {
             Byte[] Result;
             try

@@ -8,7 +8,7 @@ using SelneTro.Common.Log4Net;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.JsonModels;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 
 namespace SelneTro.StoryTimeline.Manage
 {

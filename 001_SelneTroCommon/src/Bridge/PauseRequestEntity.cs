@@ -1,0 +1,11 @@
+using System;
+
+namespace SelneTro.Bridge
+{
+    public class PauseRequestEntity
+    {
+        public bool NotifyStatus { get; set; }
+
+        public Action ExecFinish { get; set; }
+    }
+}

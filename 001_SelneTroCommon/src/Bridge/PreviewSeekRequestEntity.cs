@@ -1,0 +1,9 @@
+namespace SelneTro.Bridge
+{
+    public class PreviewSeekRequestEntity
+    {
+        public string Source { get; set; }
+
+        public int Frame { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelneTro.Bridge
+{
+    public class ResponseEntity
+    {
+        public object Data { get; set; }
+    }
+}

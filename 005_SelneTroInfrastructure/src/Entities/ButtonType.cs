@@ -1,0 +1,22 @@
+namespace SelneTro.Infrastructure.Entities
+{
+    /// <summary>
+    /// Buttons a message dialog shows.
+    /// </summary>
+    public enum ButtonType
+    {
+        OK,
+        OKCancel,
+        YesNo,
+        YesNoCancel,
+        ContinueExit,
+        Warning,
+        Cancel,
+        Yes,
+        /// <summary>
+        /// Other spellings of OK and OKCancel.
+        /// </summary>
+        Ok = OK,
+        OkCancel = OKCancel
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelneTro.Models.WebConfig
+{
+    /// <summary>
+    /// An ad message of the web config.
+    /// </summary>
+    public class AdMessageInfo
+    {
+    }
+}

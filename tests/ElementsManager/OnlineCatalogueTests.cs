@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using SelneTro.Common.Base;
+using SelneTro.Common.Log4Net;
+using SelneTro.Common.Utls;
+using SelneTro.ElementsManager.Impl;
+using SelneTro.Models.Model.ResourceUpdateModels;
+using Xunit;
+
+namespace WelteTra.Tests.ElementsManager
+{
+    public class OnlineCatalogueTests
+    {
+        private static string Catalogue(Guid id, string version, string icons, Guid element, string name, string extra)
+        {
+            return "{\"ID\":\"" + id + "\",\"Version\":\"" + version + "\",\"Preview_Icons\":" + icons +
+                ",\"Categories\":[{\"Titles\":{\"en\":\"Basic\"},\"SortOrder\":1,\"Children\":[{\"Titles\":{\"en\":\"Fades\"},\"Elements\":[\"" + element + "\"]}]}]," +
+                "\"Elements\":[{\"ID\":\"" + element + "\",\"Titles\":{\"en\":\"" + name + "\"},\"Enable\":true,\"Extra\":{" + extra + "}}]}";
+        }
+
+        [Fact]
+        public async Task BundledAndNewerOnlineTransitionsAreMergedWithTheirTrendingList()
+        {
+            string run = Guid.NewGuid().ToString("N");
+            Guid config = Guid.NewGuid(), fade = Guid.NewGuid(), wipe = Guid.NewGuid();
+            string appConfigs = Path.Combine(Path.GetTempPath(), "cfg" + run);
+            string icons = Path.Combine(Path.GetTempPath(), "icons" + run);
+            string fadeDir = Path.Combine(PathUtils.LocalConfigsPath, fade.ToString());
+            Directory.CreateDirectory(appConfigs);
+            Directory.CreateDirectory(icons);
+            Directory.CreateDirectory(fadeDir);
+            File.WriteAllText(Path.Combine(appConfigs, "transition.json"), Catalogue(config, "1.0", "null", fade, "Fade", "\"ResourcePathKey\":[\"mask\"]"));
+            File.WriteAllText(Path.Combine(fadeDir, "Fade.xml"), "<root><effect name=\"fade\" type=\"overlap\"><property name=\"mask\">m.png</property></effect></root>");
+            File.WriteAllBytes(Path.Combine(icons, fade + ".png"), new byte[] { 1 });
+            File.WriteAllBytes(Path.Combine(icons, wipe + ".png"), new byte[] { 2 });
+            CompressUtl.CompressDirectory(icons, icons + ".gz");
+            using (var server = new LoopbackServer())
+            {
+                server.Files["icons.gz"] = File.ReadAllBytes(icons + ".gz");
+                server.Files["transition.json"] = Encoding.UTF8.GetBytes(Catalogue(config, "1.1", "\"" + server.BaseUrl + "icons.gz\"", wipe, "Wipe", ""));
+                server.Files["versions.json"] = Encoding.UTF8.GetBytes("[{\"ID\":\"" + config + "\",\"Version\":\"1.1\",\"Url\":\"" + server.BaseUrl + "transition.json\",\"Type\":\"Transition\",\"Suport_apps\":[\"2.0\"]}]");
+                server.Files["trending-list.json"] = Encoding.UTF8.GetBytes("[{\"Version\":\"1.0\",\"Url\":\"" + server.BaseUrl + "trending.json\",\"Suport_apps\":[\"2.0\"]}]");
+                server.Files["trending.json"] = Encoding.UTF8.GetBytes("{\"Version\":\"1.0\",\"Materials\":[{\"MaterialType\":\"Transition\",\"Category\":\"Basic\",\"NoneId\":\"" + fade + "\",\"Trending\":[\"" + wipe + "\"]}]}");
+                try
+                {
+                    var service = new ElementsServiceImpl(PathUtils.LocalConfigsPath, appConfigs, SingletonBase<SolreVioLoger>.Instance, null);
+                    await service.InitiateOnlineVersion(server.BaseUrl + "versions.json", "2.0");
+                    await service.InitOnlineTrendingConfig(server.BaseUrl + "trending-list.json", "2.0");
+                    var result = service.LoadMaterials(ResourceTypes.Transition);
+
+                    var basic = Assert.Single(result.Item1);
+                    Assert.Equal(new[] { "Trending", "Fades" }, basic.Children.Select(c => c.CategoryName));
+                    Assert.Equal(new[] { "Wipe", "Fade" }, result.Item2.Where(m => m.Category == "Fades").Select(m => m.DisplayName));
+                    var trending = result.Item2.Where(m => m.Category == "Trending").ToList();
+                    Assert.Equal(new[] { "Wipe", "Fade" }, trending.Select(m => m.DisplayName));
+                    // The "none" item is resolved like the listed ones: its path keys are made absolute.
+                    Assert.Equal(9999, trending[1].SortIndex);
+                    Assert.Equal(Path.Combine(fadeDir, "m.png"), trending[1].EffectJson["mask"]);
+                }
+                finally
+                {
+                    Directory.Delete(appConfigs, true);
+                    Directory.Delete(icons, true);
+                    Directory.Delete(fadeDir, true);
+                    File.Delete(icons + ".gz");
+                    foreach (var name in new[] { "transition.json", "config_trending.json", "images/" + fade + ".png", "images/" + wipe + ".png" })
+                        File.Delete(Path.Combine(PathUtils.LocalConfigsPath, name));
+                    File.Delete(Path.Combine(PathUtils.CachePath, "config_version_content.json"));
+                }
+            }
+        }
+    }
+}
