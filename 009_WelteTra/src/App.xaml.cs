@@ -15,7 +15,6 @@ using SelneTro.Bll.Repostories;
 using SelneTro.Bll.Services;
 using SelneTro.Common;
 using SelneTro.Common.Base;
-using SelneTro.Common.EventMessages;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
 using SelneTro.Infrastructure.Entities;

@@ -25,14 +25,12 @@ using SelneTro.Common.Utls;
 using SelneTro.Common.Log4Net;
 using SelneTro.Models.Model;
 
-using SelneTro.Common.Helpers;
 using System.Threading.Tasks;
 using SelneTro.Common.Base;
 using System.Diagnostics;
 
 using SelneTro.Bll.Services;
 using SelneTro.Bll.Repostories;
-using SelneTro.Bll.DTOModels; 
 using SelneTro.Bll.CoreServices;
 using SelneTro.Models;
 

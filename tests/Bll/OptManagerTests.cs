@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SelneTro.Bll.Services;
@@ -65,6 +66,24 @@ namespace WelteTra.Tests.Bll
             Assert.False(await opt.DefaultMediaOpt.ChangeMediaIndexAsync(0, 1, null, null, null));
             await Task.Delay(200);
             Assert.Single(client.Commands);
+        }
+
+        [Fact]
+        public async Task ATransitionEffectReplacesTheClipsOldOneEvenWhenItIsMissingFromTheLog()
+        {
+            var client = new RecordingEngineClient();
+            var opt = new OptManager(client);
+            var clip = (AddClipContent)await opt.DefaultMediaOpt.AddMediaAsync(Video("a"));
+            client.WaitFor(1);
+            var stale = new AddFilterContent { RawModel = new MaterialModel { _Type = MaterialType.Transition } };
+            clip.EffectIds.Add(stale);
+
+            var added = await opt.BasicFilterService.AddFilterAsync(clip.ID, new MaterialModel { _Type = MaterialType.Transition, EffectName = "fade", EffectJson = new Dictionary<string, string>() }, null);
+
+            Assert.NotNull(added);
+            Assert.Equal(new[] { added }, clip.EffectIds.ToArray());
+            Assert.Equal(new[] { "CMD_ADD_FILTER" }, client.WaitFor(2));
+            Assert.Equal("99", added.Out);
         }
     }
 }

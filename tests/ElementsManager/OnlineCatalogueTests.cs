@@ -14,33 +14,41 @@ namespace WelteTra.Tests.ElementsManager
 {
     public class OnlineCatalogueTests
     {
-        private static string Catalogue(Guid id, string version, string icons, Guid element, string name, string extra)
+        private static string Element(Guid id, string name, int order, string extra)
         {
+            return "{\"ID\":\"" + id + "\",\"Titles\":{\"en\":\"" + name + "\"},\"SortOrder\":" + order + ",\"Enable\":true,\"Extra\":{" + extra + "}}";
+        }
+
+        private static string Catalogue(Guid id, string version, string icons, params string[] elements)
+        {
+            var ids = elements.Select(e => e.Substring(7, 36));
             return "{\"ID\":\"" + id + "\",\"Version\":\"" + version + "\",\"Preview_Icons\":" + icons +
-                ",\"Categories\":[{\"Titles\":{\"en\":\"Basic\"},\"SortOrder\":1,\"Children\":[{\"Titles\":{\"en\":\"Fades\"},\"Elements\":[\"" + element + "\"]}]}]," +
-                "\"Elements\":[{\"ID\":\"" + element + "\",\"Titles\":{\"en\":\"" + name + "\"},\"Enable\":true,\"Extra\":{" + extra + "}}]}";
+                ",\"Categories\":[{\"Titles\":{\"en\":\"Basic\"},\"SortOrder\":1,\"Children\":[{\"Titles\":{\"en\":\"Fades\"},\"Elements\":[\"" + string.Join("\",\"", ids) + "\"]}]}]," +
+                "\"Elements\":[" + string.Join(",", elements) + "]}";
         }
 
         [Fact]
         public async Task BundledAndNewerOnlineTransitionsAreMergedWithTheirTrendingList()
         {
             string run = Guid.NewGuid().ToString("N");
-            Guid config = Guid.NewGuid(), fade = Guid.NewGuid(), wipe = Guid.NewGuid();
+            Guid config = Guid.NewGuid(), fade = Guid.NewGuid(), cut = Guid.NewGuid(), wipe = Guid.NewGuid();
             string appConfigs = Path.Combine(Path.GetTempPath(), "cfg" + run);
             string icons = Path.Combine(Path.GetTempPath(), "icons" + run);
             string fadeDir = Path.Combine(PathUtils.LocalConfigsPath, fade.ToString());
             Directory.CreateDirectory(appConfigs);
             Directory.CreateDirectory(icons);
             Directory.CreateDirectory(fadeDir);
-            File.WriteAllText(Path.Combine(appConfigs, "transition.json"), Catalogue(config, "1.0", "null", fade, "Fade", "\"ResourcePathKey\":[\"mask\"]"));
+            File.WriteAllText(Path.Combine(appConfigs, "transition.json"), Catalogue(config, "1.0", "null",
+                Element(fade, "Fade", 1, "\"ResourcePathKey\":[\"mask\"]"), Element(cut, "Cut", 2, "")));
             File.WriteAllText(Path.Combine(fadeDir, "Fade.xml"), "<root><effect name=\"fade\" type=\"overlap\"><property name=\"mask\">m.png</property></effect></root>");
             File.WriteAllBytes(Path.Combine(icons, fade + ".png"), new byte[] { 1 });
             File.WriteAllBytes(Path.Combine(icons, wipe + ".png"), new byte[] { 2 });
+            File.WriteAllBytes(Path.Combine(icons, cut + ".png"), new byte[] { 3 });
             CompressUtl.CompressDirectory(icons, icons + ".gz");
             using (var server = new LoopbackServer())
             {
                 server.Files["icons.gz"] = File.ReadAllBytes(icons + ".gz");
-                server.Files["transition.json"] = Encoding.UTF8.GetBytes(Catalogue(config, "1.1", "\"" + server.BaseUrl + "icons.gz\"", wipe, "Wipe", ""));
+                server.Files["transition.json"] = Encoding.UTF8.GetBytes(Catalogue(config, "1.1", "\"" + server.BaseUrl + "icons.gz\"", Element(wipe, "Wipe", 0, "")));
                 server.Files["versions.json"] = Encoding.UTF8.GetBytes("[{\"ID\":\"" + config + "\",\"Version\":\"1.1\",\"Url\":\"" + server.BaseUrl + "transition.json\",\"Type\":\"Transition\",\"Suport_apps\":[\"2.0\"]}]");
                 server.Files["trending-list.json"] = Encoding.UTF8.GetBytes("[{\"Version\":\"1.0\",\"Url\":\"" + server.BaseUrl + "trending.json\",\"Suport_apps\":[\"2.0\"]}]");
                 server.Files["trending.json"] = Encoding.UTF8.GetBytes("{\"Version\":\"1.0\",\"Materials\":[{\"MaterialType\":\"Transition\",\"Category\":\"Basic\",\"NoneId\":\"" + fade + "\",\"Trending\":[\"" + wipe + "\"]}]}");
@@ -53,7 +61,7 @@ namespace WelteTra.Tests.ElementsManager
 
                     var basic = Assert.Single(result.Item1);
                     Assert.Equal(new[] { "Trending", "Fades" }, basic.Children.Select(c => c.CategoryName));
-                    Assert.Equal(new[] { "Wipe", "Fade" }, result.Item2.Where(m => m.Category == "Fades").Select(m => m.DisplayName));
+                    Assert.Equal(new[] { "Wipe", "Fade", "Cut" }, result.Item2.Where(m => m.Category == "Fades").Select(m => m.DisplayName));
                     var trending = result.Item2.Where(m => m.Category == "Trending").ToList();
                     Assert.Equal(new[] { "Wipe", "Fade" }, trending.Select(m => m.DisplayName));
                     // The "none" item is resolved like the listed ones: its path keys are made absolute.
@@ -66,7 +74,7 @@ namespace WelteTra.Tests.ElementsManager
                     Directory.Delete(icons, true);
                     Directory.Delete(fadeDir, true);
                     File.Delete(icons + ".gz");
-                    foreach (var name in new[] { "transition.json", "config_trending.json", "images/" + fade + ".png", "images/" + wipe + ".png" })
+                    foreach (var name in new[] { "transition.json", "config_trending.json", "images/" + fade + ".png", "images/" + wipe + ".png", "images/" + cut + ".png" })
                         File.Delete(Path.Combine(PathUtils.LocalConfigsPath, name));
                     File.Delete(Path.Combine(PathUtils.CachePath, "config_version_content.json"));
                 }

@@ -138,5 +138,22 @@ namespace WelteTra.Tests.StoryTimeline
             Assert.True(factory.IsCommandComplete());
             client.Gate.Set();
         }
+
+        [Fact]
+        public void BatchAddSendsAllClipsAsOneUploadAction()
+        {
+            var client = new FakeClient();
+            var factory = new CommandFactory();
+            factory.BuildCommand(client, null);
+            var model = new CommandModel { IsBatchAdd = true };
+            model.Add(MovieCommand.ADD_CLIP, new { Name = "one" });
+            model.Add(MovieCommand.ADD_CLIP, new { Name = "two" });
+            factory.AddCommand(model);
+            WaitForSent(client, 1);
+            string json = client.Sent.Single();
+            Assert.Contains("BatchAddClipUploadInfo", json);
+            Assert.DoesNotContain("ADD_CLIP", json);
+            Assert.True(json.IndexOf("one") < json.IndexOf("two"));
+        }
     }
 }

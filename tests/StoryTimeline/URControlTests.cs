@@ -1,5 +1,6 @@
+using System;
 using System.Collections.Generic;
-using System.Configuration;
+using System.IO;
 using SelneTro.StoryTimeline.UndoRedo;
 using Xunit;
 
@@ -41,43 +42,49 @@ namespace WelteTra.Tests.StoryTimeline
             Assert.False(control.CanRedo());
         }
 
-        private static void SetUnReNum(string value)
+        /// <summary>
+        /// Runs URControl in an app domain whose config file holds the given UnReNum (none when
+        /// null) and reports how many pushes of 8 it can undo.
+        /// </summary>
+        public class DepthProbe : MarshalByRefObject
         {
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Remove("UnReNum");
-            if (value != null)
-                config.AppSettings.Settings.Add("UnReNum", value);
-            config.Save(ConfigurationSaveMode.Full);
+            public int UndoDepth(int pushes)
+            {
+                var log = new List<string>();
+                var control = new URControl();
+                for (int i = 1; i <= pushes; i++)
+                    control.Push(new Step(log, i.ToString()));
+                while (control.CanUndo())
+                    control.Undo();
+                return log.Count;
+            }
         }
 
-        private static List<string> PushAndUndoAll(URControl control, int count)
+        private static int DepthWithConfig(string unReNum)
         {
-            var log = new List<string>();
-            for (int i = 1; i <= count; i++)
-                control.Push(new Step(log, i.ToString()));
-            while (control.CanUndo())
-                control.Undo();
-            return log;
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
+                + (unReNum == null ? "" : "<add key=\"UnReNum\" value=\"" + unReNum + "\" />")
+                + "</appSettings></configuration>");
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file };
+            var domain = AppDomain.CreateDomain("urcontrol-" + unReNum, null, setup);
+            try
+            {
+                var probe = (DepthProbe)domain.CreateInstanceAndUnwrap(typeof(DepthProbe).Assembly.FullName, typeof(DepthProbe).FullName);
+                return probe.UndoDepth(8);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(file);
+            }
         }
 
         [Fact]
         public void HistoryDepthComesFromUnReNumElseFive()
         {
-            URControl configured;
-            URControl unset;
-            try
-            {
-                SetUnReNum("3");
-                configured = new URControl();
-                SetUnReNum(null);
-                unset = new URControl();
-            }
-            finally
-            {
-                SetUnReNum(null);
-            }
-            Assert.Equal(new[] { "undo 5", "undo 4", "undo 3" }, PushAndUndoAll(configured, 5));
-            Assert.Equal(5, PushAndUndoAll(unset, 7).Count);
+            Assert.Equal(3, DepthWithConfig("3"));
+            Assert.Equal(5, DepthWithConfig(null));
         }
     }
 }

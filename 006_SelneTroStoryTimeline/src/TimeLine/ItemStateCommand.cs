@@ -50,7 +50,8 @@ namespace SelneTro.StoryTimeline.TimeLine
                 content.BeginTime = (int)start;
                 content.EndTime = (int)start + TimeConverter.GetOut((int)duration);
             }
-            item.Left = TimeConverter.ConvertToDistance(start, item.UnitSize);
+            var panel = VisualHelper.FindVisualParent<TimeLineItemPanel>(item);
+            item.Left = panel != null ? panel.GetLeft(start) : TimeConverter.ConvertToDistance(start, item.UnitSize);
             item.PlaceOnCanvas();
         }
     }

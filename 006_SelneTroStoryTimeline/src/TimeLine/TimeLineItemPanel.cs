@@ -86,8 +86,18 @@ namespace SelneTro.StoryTimeline.TimeLine
             itemControl.UnitSize = UnitSize;
             int index = GetIndexByTime((int)itemControl.StartTime);
             InsertItem(index, itemControl);
-            itemControl.Left = TimeConverter.ConvertToDistance(itemControl.StartTime, UnitSize);
+            itemControl.Left = GetLeft(itemControl.StartTime);
             itemControl.PlaceOnCanvas();
+        }
+
+        /// <summary>
+        /// The pixel position of a timeline frame, as the media strip lays time out.
+        /// </summary>
+        internal double GetLeft(double startTime)
+        {
+            double left = TimeConverter.ConvertToDistance(startTime, UnitSize);
+            GetTimeLinePanel()?.CalcuateLocation(startTime, ref left);
+            return left;
         }
 
         internal virtual void InsertItem(int index, TimeLineItemControl itemControl)
@@ -124,7 +134,7 @@ namespace SelneTro.StoryTimeline.TimeLine
             }
             foreach (var item in Children.OfType<TimeLineItemControl>())
             {
-                item.Left = TimeConverter.ConvertToDistance(item.StartTime, UnitSize);
+                item.Left = GetLeft(item.StartTime);
                 item.PlaceOnCanvas();
             }
         }
@@ -142,7 +152,7 @@ namespace SelneTro.StoryTimeline.TimeLine
             {
                 if (Children[i] is TimeLineItemControl item)
                 {
-                    item.Left = TimeConverter.ConvertToDistance(item.StartTime, UnitSize);
+                    item.Left = GetLeft(item.StartTime);
                     item.PlaceOnCanvas();
                 }
             }

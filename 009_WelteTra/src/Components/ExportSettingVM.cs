@@ -1,6 +1,5 @@
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
-using SelneTro.Common.Utilities;
 using SelneTro.Models.Base;
 using SelneTro.Models.Model.Export;
 using System;

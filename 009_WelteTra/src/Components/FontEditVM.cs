@@ -1,11 +1,8 @@
 using WelteTra.AppStart;
 using WelteTra.Modules.PlayerMainModel;
-using WelteTra.Components.RightPanel;
-using SelneTro.Bll.Activity;
 using SelneTro.Bll.CoreServices;
 using SelneTro.Bll.Factoty;
 using SelneTro.Bll.Services;
-using SelneTro.Bll.Utls;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
@@ -15,13 +12,11 @@ using SelneTro.Models.Base;
 using SelneTro.Models.CustomerListBoxModel;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
-using SelneTro.Models.ProjectEvents;
 using SelneTro.StoryTimeline;
 using SelneTro.StoryTimeline.Extensions;
 using SelneTro.StoryTimeline.Manage;
 using SelneTro.StoryTimeline.TimeLine.Helper;
 using SelneTro.StoryTimeline.Unitity.Speed;
-using SelneTro.Toast;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -35,8 +30,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using WelteTra.Primitives.Controls;
-using SelneTro.RightMenu;
-using WelteTra.DataManagement;
 using WelteTra.Components.FontPropertyEdit;
 using Image = System.Windows.Controls.Image;
 using SelneTro.Feedback;
@@ -670,7 +663,7 @@ namespace WelteTra.Components
                     commandModel2.Add(SelneTro.Models.MovieCommand.DeleteFilter, _delete);
                     commandModel2.Add(SelneTro.Models.MovieCommand.ModifyFilter, _filter);
 
-                    ProjectManagerImpl.Instance.Changed = true;
+                    SingletonBase<ProjectManagerImpl>.Instance.Changed = true;
 
                     CommandFactory.Instance.AddCommand(commandModel2);
                 }

@@ -321,14 +321,13 @@ namespace WelteTra.Components
                 }
 
 
-                if (!string.IsNullOrWhiteSpace(sourceFullPath))
+                // The music of sourceFullPath (the default one when none was chosen); without it
+                // only the delete actions above are sent.
+                MaterialModel model = string.IsNullOrWhiteSpace(sourceFullPath) ? null
+                    : (ItemsInfo.FirstOrDefault(t => (t as MaterialModelProxy)?.RealData.SourceFileAddress == sourceFullPath) as MaterialModelProxy)?.RealData;
+                if (model != null)
                 {
                     //更换clip背景
-                    MaterialModel model = (SelectedItemInfo as MaterialModelProxy)?.RealData;
-                    if (model == null)
-                    {
-                        return;
-                    }
 
 
                     // Out is an inclusive last-frame index, so a track of FpsLength frames ends at
@@ -546,7 +545,7 @@ namespace WelteTra.Components
         {
             // Preview uses its own context. Each play closes the preview project and rebuilds it
             // with a single track and clip.
-            var command = CommandBuilder.BuildCommand(MovieCommand.CloseProject);
+            var command = CommandBuilder.BuildCommand(MovieCommand.CloseProject, null);
             bool result = SelneTroClient.PreviewContext.SendCommand(command);
 
             //添加track
@@ -579,7 +578,7 @@ namespace WelteTra.Components
         {
             try
             {
-                string strCmd = CommandBuilder.BuildCommand(MovieCommand.GetPlayControlFrameIndex);
+                string strCmd = CommandBuilder.BuildCommand(MovieCommand.GetPlayControlFrameIndex, null);
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.Info, "ReplaceMusicVM -- UpdatePro " + strCmd);
 
                 int framePos = SelneTroClient.PreviewContext.GetFramePos(strCmd);
@@ -688,7 +687,7 @@ namespace WelteTra.Components
         /// </summary>        
         public void PauseMusic(MaterialModelProxy model)
         {
-            string cmd = CommandBuilder.BuildCommand(MovieCommand.StopControl);
+            string cmd = CommandBuilder.BuildCommand(MovieCommand.StopControl, null);
             SelneTroClient.PreviewContext.PlayControl(cmd);
             SingletonBase<SolreVioLoger>.Instance.Log(LogType.Info, "ReplaceMusicVM -- PauseMusic " + cmd);
 

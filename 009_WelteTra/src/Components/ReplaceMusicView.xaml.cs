@@ -7,6 +7,7 @@ using WelteTra.CustomControls;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
+using SelneTro.Models.CustomerListBoxModel;
 
 namespace WelteTra.Components
 {
@@ -44,7 +45,7 @@ namespace WelteTra.Components
             {
                 // Playback is paused before saving so a preview does not keep playing after the
                 // dialog has gone.
-                _ViewModel.PauseMusic();
+                _ViewModel.PauseMusic(_ViewModel.SelectedItemInfo as MaterialModelProxy);
                 // DialogResult.Value throws if DialogResult was never set, for example when the
                 // window is closed by Alt+F4; the catch below logs that and the imported tracks
                 // are then not saved.

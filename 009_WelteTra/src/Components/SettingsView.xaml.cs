@@ -1,9 +1,7 @@
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
-using SelneTro.Common.Utilities;
 using SelneTro.Models.Base;
 using SelneTro.Models.Model.Export;
-using SelneTro.Models.ViewModels;
 using System;
 using System.Linq;
 using System.Windows;

@@ -2,12 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using WelteTra.CustomControls;
-using WelteTra.Windows;
 using SelneTro.Common;
-using SelneTro.Common.Dispatcher;
-using SelneTro.Common.Logging;
-using SelneTro.ElementsManager.CommonStrTpl.ActionStr;
-using SelneTro.Infrastructures.App;
 using SelneTro.Models;
 
 namespace WelteTra.Shell

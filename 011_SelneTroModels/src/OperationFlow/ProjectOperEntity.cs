@@ -23,6 +23,7 @@ namespace SelneTro.Models.OperationFlow
         public ProjectSelectionEntity Selection { get; set; }
         public AspectRatioModel AspectRatio { get; set; }
         public RefreshUIProperty RefreshProperty { get; set; }
+        public AudioClipContent AudioContent { get; set; }
     }
 
     /// <summary>

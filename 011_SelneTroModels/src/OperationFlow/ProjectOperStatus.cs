@@ -61,7 +61,15 @@ namespace SelneTro.Models.OperationFlow
         TransitionDisabledApplyAll,
         TransitionEdit,
         TrimTextAnimationTime,
-        UpdateMediaPanel
+        UpdateMediaPanel,
+        /// <summary>
+        /// Music-track events (VideoPanel): AudioContent is the clip added, removed or changed.
+        /// </summary>
+        AudioAdd,
+        AudioDelete,
+        AfterAudioTrim,
+        AfterAudioMove,
+        AfterAudioSpeedChange
     }
 
     /// <summary>

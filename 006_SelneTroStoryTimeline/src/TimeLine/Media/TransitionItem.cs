@@ -44,6 +44,17 @@ namespace SelneTro.StoryTimeline.TimeLine.Media
         }
 
         /// <summary>
+        /// An empty slot keeps no width.
+        /// </summary>
+        protected override void OnUnitSizeChanged()
+        {
+            if (ContainElement)
+            {
+                base.OnUnitSizeChanged();
+            }
+        }
+
+        /// <summary>
         /// The clip before the slot.
         /// </summary>
         public Guid LeftParentID { get; set; }

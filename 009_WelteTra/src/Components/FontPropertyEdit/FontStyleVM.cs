@@ -4,6 +4,7 @@ namespace WelteTra.Components.FontPropertyEdit
     using SelneTro.Common.Base;
     using SelneTro.Common.Log4Net;
     using SelneTro.Models;
+    using CustomerListBoxModel = SelneTro.Models.CustomerListBoxModel;
     using SelneTro.Models.Base;
     using System;
     using System.Collections.Generic;

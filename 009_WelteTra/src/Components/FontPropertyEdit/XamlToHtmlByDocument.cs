@@ -52,8 +52,9 @@ namespace WelteTra.Components.FontPropertyEdit
                     if (svgContainerElement != null)
                     {
                         GetHtmlElementStyleProperty(svgContainerElement, inlineStyles);
-                        // Add throws on a duplicate key. GetFormattingProperties clears this
-                        // dictionary, which it does during each font item's section write.
+                        // Add throws on a duplicate key, so the styles the previous text box's
+                        // section write left behind are dropped first.
+                        writtenStyles.Clear();
                         writtenStyles.Add("width", string.Format("{0}px", fontItem.HtmlWidht * screenScale));
                         writtenStyles.Add("height", string.Format("{0}px", fontItem.HtmlHeight * screenScale)); ;
 

@@ -6,9 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Shapes;
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;
-using SelneTro.Common.Factorys;
-using SelneTro.Common.Interfaces;
-using SelneTro.Common.Messages;
 using SelneTro.Common.Utls;
 using SelneTro.Models;
 

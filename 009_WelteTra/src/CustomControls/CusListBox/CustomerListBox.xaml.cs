@@ -1,15 +1,12 @@
 using WelteTra.Helpers;
+using SelneTro.StoryTimeline.TimeLine;
 using SelneTro.Common.Base;
-using SelneTro.Common.Msg;
 using SelneTro.Common.Utls;
-using SelneTro.ElementsManager.MSgTokens;
-using SelneTro.ElementsManager.UI;
 using SelneTro.Infrastructure;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
-using SelneTro.Models.Model.ModelFactory;
 using WelteTra.Properties;
 using System;
 using System.Collections.Generic;
@@ -31,8 +28,6 @@ using IDataObject = System.Windows.Forms.IDataObject;
 using Size = System.Windows.Size;
 using SelneTro.Models.CustomerListBoxModel;
 using GalaSoft.MvvmLight.Messaging;
-using SelneTro.Models.Model.MessageTokens;
-using WelteTra.Proxy;
 
 namespace WelteTra.CustomControls.CusListBox
 {

@@ -23,12 +23,11 @@ namespace SelneTro.Models.Model.ProjectManagementModel
         public bool CanUse { get; set; }
 
         /// <summary>
-        /// Usable only while both project files it names (C# and C++) are on disk.
+        /// Usable only while the project file it names is on disk.
         /// </summary>
         public void VerifyCanUse()
         {
-            this.CanUse = !string.IsNullOrEmpty(this.CsharpSavePath) && File.Exists(this.CsharpSavePath)
-                && !string.IsNullOrEmpty(this.CppSavePath) && File.Exists(this.CppSavePath);
+            this.CanUse = !string.IsNullOrEmpty(this.SavePath) && File.Exists(this.SavePath);
         }
 
         /// <summary>
