@@ -308,6 +308,11 @@ namespace WelteTra.Tests.Bridge
             Assert.Equal(new[] { ProjectOperStatus.ClearAll, ProjectOperStatus.RestoreProject }, Events());
             Assert.All((List<RestoreProjectEntity>)undo[1].Tag, r => Assert.Empty(r.ProjectOpers));
 
+            // An edit of a clip the project does not hold changes nothing and keeps the redo step.
+            Call("TrimMedia", new MedisTrimEntity { ClipContent = new AddClipContent { In = "0", Out = "9" }, TrimLeft = 1 });
+            Assert.True((bool)Call("CanRedo"));
+            Assert.Empty(Events());
+
             Call("Redo");
             Assert.Equal("a", Videos.Single().Title);
             Assert.False((bool)Call("CanRedo"));

@@ -44,11 +44,11 @@ namespace WelteTra.Tests.StoryTimeline
 
         /// <summary>
         /// Runs URControl in an app domain whose config file holds the given UnReNum (none when
-        /// null) and reports how many pushes of 8 it can undo.
+        /// null), pushes 8 commands and reports the undos it can run.
         /// </summary>
         public class DepthProbe : MarshalByRefObject
         {
-            public int UndoDepth(int pushes)
+            public string[] UndoAll(int pushes)
             {
                 var log = new List<string>();
                 var control = new URControl();
@@ -56,11 +56,11 @@ namespace WelteTra.Tests.StoryTimeline
                     control.Push(new Step(log, i.ToString()));
                 while (control.CanUndo())
                     control.Undo();
-                return log.Count;
+                return log.ToArray();
             }
         }
 
-        private static int DepthWithConfig(string unReNum)
+        private static string[] UndosWithConfig(string unReNum)
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
             File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
@@ -71,7 +71,7 @@ namespace WelteTra.Tests.StoryTimeline
             try
             {
                 var probe = (DepthProbe)domain.CreateInstanceAndUnwrap(typeof(DepthProbe).Assembly.FullName, typeof(DepthProbe).FullName);
-                return probe.UndoDepth(8);
+                return probe.UndoAll(8);
             }
             finally
             {
@@ -83,8 +83,8 @@ namespace WelteTra.Tests.StoryTimeline
         [Fact]
         public void HistoryDepthComesFromUnReNumElseFive()
         {
-            Assert.Equal(3, DepthWithConfig("3"));
-            Assert.Equal(5, DepthWithConfig(null));
+            Assert.Equal(new[] { "undo 8", "undo 7", "undo 6" }, UndosWithConfig("3"));
+            Assert.Equal(5, UndosWithConfig(null).Length);
         }
     }
 }

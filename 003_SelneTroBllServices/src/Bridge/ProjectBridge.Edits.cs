@@ -1,4 +1,5 @@
 using SelneTro.Bll.Services;
+using SelneTro.Common.Utls;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using SelneTro.Models.JsonModels;
@@ -6,6 +7,7 @@ using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.OperationFlow;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace SelneTro.Bll.Bridge
@@ -268,13 +270,26 @@ namespace SelneTro.Bll.Bridge
             if (material.EffectJson != null)
                 foreach (var kv in material.EffectJson)
                     filter.Property[kv.Key] = kv.Value;
-            filter.Property["resource"] = material.PreviewPath;
+            filter.Property["resource"] = IsAnimation(clip) ? material.PreviewPath : CopyHtml(material, clip.ID);
             lock (Logs._filters)
                 Logs._filters.Add(filter);
             Send(MovieCommand.AddFilter, filter);
             m_texts[clip.ID] = clip;
             Raise(TextAddStatus(clip), e => e.ClipContent = clip);
             return clip;
+        }
+
+        /// <summary>
+        /// A text is drawn from a copy of its page, TempFiles\{id}.HTML (the name TextFilter and the
+        /// timeline's FileHelper give it; a project carries these pages with it).
+        /// </summary>
+        private static string CopyHtml(MaterialModel material, string id)
+        {
+            Directory.CreateDirectory(PathUtils.TempFilesCachPath);
+            string html = Path.Combine(PathUtils.TempFilesCachPath, id + ".HTML");
+            if (File.Exists(material.PlayUrl))
+                File.Copy(material.PlayUrl, html, true);
+            return html;
         }
 
         /// <summary>
@@ -313,13 +328,10 @@ namespace SelneTro.Bll.Bridge
             if (medias.Count > 0)
             {
                 seek = medias.Min(c => StartOf(c));
-                foreach (var clip in medias)
-                {
-                    // The clip's transitions on both sides go with it.
-                    int pos = Videos.IndexOf(clip);
-                    if (pos > 0) RaiseTransitionDeleteAfter(Videos[pos - 1]);
+                // The clips' transitions on both sides go with them, each told once.
+                var sides = medias.SelectMany(c => new[] { Videos.IndexOf(c) > 0 ? Videos[Videos.IndexOf(c) - 1] : null, c }).Distinct();
+                foreach (var clip in sides.ToList())
                     RaiseTransitionDeleteAfter(clip);
-                }
                 m_opt.DefaultMediaOpt.DeleteMedias(medias.Select(c => c.ID).ToList());
                 Renumber();
                 foreach (var clip in medias)

@@ -35,6 +35,7 @@ namespace SelneTro.Bll.Bridge
         private OptManager m_opt;
         private ProjectManagementModel m_project;
         private Action<ProjectOperEntity> m_onEvent;
+        private int m_raised;
         // Text tracks in the order the timeline numbers them (TrackLevel 1 = first).
         private List<AddTrackContent> m_textTracks = new List<AddTrackContent>();
         // The text and animation clips the timeline items hold, by ID.
@@ -68,6 +69,7 @@ namespace SelneTro.Bll.Bridge
         {
             var oper = new ProjectOperEntity { Status = status };
             fill?.Invoke(oper);
+            m_raised++;
             m_onEvent?.Invoke(oper);
         }
 
@@ -132,15 +134,19 @@ namespace SelneTro.Bll.Bridge
         }
 
         /// <summary>
-        /// Runs one undoable edit: the state before it goes on the undo stack.
+        /// Runs one undoable edit: the state before it goes on the undo stack. An edit that
+        /// raised nothing did nothing (its item was not found) and leaves the stacks as they were.
         /// </summary>
         public void Edit(Action edit)
         {
             lock (m_lock)
             {
-                m_undo.Push(TakeSnapshot());
-                m_redo.Clear();
+                int raised = m_raised;
+                var before = TakeSnapshot();
                 edit();
+                if (m_raised == raised) return;
+                m_undo.Push(before);
+                m_redo.Clear();
                 m_projectManager.Changed = true;
             }
         }
@@ -367,11 +373,16 @@ namespace SelneTro.Bll.Bridge
         /// </summary>
         public bool SaveProject(string path, bool isSaveAs)
         {
-            var project = m_project ?? m_projectManager.CurrentProject;
-            if (project == null) return false;
             if (string.IsNullOrEmpty(path))
-                path = project.SavePath;
+                path = m_project?.SavePath;
             if (string.IsNullOrEmpty(path)) return false;
+            if (m_project == null)
+            {
+                // Edits made before any project was created are saved as a new one.
+                m_project = m_projectManager.CreateProject(null);
+                SetLog(Logs);
+            }
+            var project = m_project;
             string error;
             return isSaveAs
                 ? m_projectManager.SaveAsProject(path, project, out error)

@@ -35,6 +35,11 @@ namespace SelneTro.StoryTimeline.TimeLine
             {
                 timeLinePanel.SelectionService.BeginDragSelection();
             }
+            else
+            {
+                // The owner follows the mouse itself, so the rectangle must not take its events.
+                IsHitTestVisible = false;
+            }
         }
 
         public void UpdateVisual(Point point)
@@ -86,8 +91,11 @@ namespace SelneTro.StoryTimeline.TimeLine
         protected override void OnRender(DrawingContext dc)
         {
             base.OnRender(dc);
-            // A transparent background keeps the adorner hit-testable while it follows the mouse.
-            dc.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
+            if (timeLinePanel != null)
+            {
+                // A transparent background keeps the adorner hit-testable while it follows the mouse.
+                dc.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
+            }
             if (StartPoint.HasValue && EndPoint.HasValue)
             {
                 dc.DrawRectangle(rubberbandBrush, rubberbandPen, new Rect(StartPoint.Value, EndPoint.Value));

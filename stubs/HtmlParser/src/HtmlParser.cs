@@ -172,7 +172,21 @@ namespace WelteTra.Primitives.MarkupConverter
                 if (end < 0)
                     end = html.Length;
                 if (end > i)
-                    element.AppendChild(doc.CreateTextNode(html.Substring(i, end - i)));
+                {
+                    string raw = html.Substring(i, end - i);
+                    if (raw.IndexOfAny(new[] { '<', '&' }) < 0)
+                    {
+                        element.AppendChild(doc.CreateTextNode(raw));
+                    }
+                    else
+                    {
+                        // Kept unescaped when written back: /*<![CDATA[*/ ... /*]]>*/ is read as
+                        // comments around the code by both script and CSS.
+                        element.AppendChild(doc.CreateTextNode("/*"));
+                        element.AppendChild(doc.CreateCDataSection("*/" + raw + "/*"));
+                        element.AppendChild(doc.CreateTextNode("*/"));
+                    }
+                }
                 int close = html.IndexOf('>', end);
                 return close < 0 ? html.Length : close + 1;
             }

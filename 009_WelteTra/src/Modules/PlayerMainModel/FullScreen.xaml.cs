@@ -5,7 +5,6 @@ using SelneTro.Common.Log4Net;
 using SelneTro.Models;
 using SelneTro.Models.Model;
 using SelneTro.Models.Model.EnumType;
-using SelneTro.Models.Model.FullScreen;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -334,6 +333,7 @@ namespace WelteTra.Modules.PlayerMainModel
                         this.BtnPlay.Visibility = Visibility.Visible;
                         break;
                     case PlayStatus.Stop:
+                    case PlayStatus.PlayCompleted:
 
                         this.BtnStop.Visibility = Visibility.Hidden;
                         this.BtnPlay.Visibility = Visibility.Visible;
@@ -516,6 +516,7 @@ namespace WelteTra.Modules.PlayerMainModel
                     PlayerMainVM.PlayManager.Play(PlayerMainVM.PlayManager.CurrentFrameNo);
                     break;
                 case PlayStatus.Stop:
+                case PlayStatus.PlayCompleted:
                     PlayerMainVM.PlayManager.Play(PlayerMainVM.PlayManager.CurrentFrameNo);
                     break;
             }

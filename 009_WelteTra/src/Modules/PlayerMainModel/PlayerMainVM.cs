@@ -43,6 +43,8 @@ namespace WelteTra.Modules.PlayerMainModel
             {
                 CurrentTimeStr = e.CurrentTimeStr;
                 TotalTimeStr = e.TotalTimeStr;
+                TotalFrameNo = e.TotalFrameNo;
+                CurrentFrameNo = e.CurrentFrameNo;
             };
             Messenger.Default.Register<Tuple<int, int>>(this, MessageTokenType.SendPlayerMaxTime, t =>
             {
@@ -83,6 +85,24 @@ namespace WelteTra.Modules.PlayerMainModel
         {
             get { return _totalTimeStr; }
             set { _totalTimeStr = value; OnPropertyChanged("TotalTimeStr"); }
+        }
+
+        int _currentFrameNo;
+        int _totalFrameNo;
+
+        /// <summary>
+        /// Position and length of the progress slider, in frames.
+        /// </summary>
+        public int CurrentFrameNo
+        {
+            get { return _currentFrameNo; }
+            set { _currentFrameNo = value; OnPropertyChanged("CurrentFrameNo"); }
+        }
+
+        public int TotalFrameNo
+        {
+            get { return _totalFrameNo; }
+            set { _totalFrameNo = value; OnPropertyChanged("TotalFrameNo"); }
         }
 
         public int Soundvolume { get; set; } = 100;

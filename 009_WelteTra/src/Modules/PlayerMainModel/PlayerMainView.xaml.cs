@@ -36,6 +36,8 @@ namespace WelteTra.Modules.PlayerMainModel
         public PlayerMainView()
         {
             this.InitializeComponent();
+            // The caption editing overlay lies over the video.
+            this.diagramCanvas.Content = DiagramCanvasManagement.Get_Instance.DiagramCanvas;
             Loaded += new RoutedEventHandler(PlayerMainView_Loaded);
             // Key presses come through the messenger instead of WPF routing, so the shortcuts
             // still fire when another control holds focus.
