@@ -149,6 +149,8 @@ namespace WelteTra.AppStart
             {
 
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "Start");
+                // The project side answers the timeline's Project.* requests before any module builds the timeline.
+                SelneTro.Bll.Bridge.ProjectApi.Register();
                 Init();  // 初始化主要模块
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "InitialService Complete");
                 // Must follow Init, because NavService is only assigned inside Init; if Init
