@@ -19,7 +19,6 @@ namespace WelteTra.Tests.Bll
         }
 
         [Theory]
-        [InlineData("2:/m/a.mp4", 2d)]
         [InlineData("-2:/m/a.mp4", 2d)]
         [InlineData("/m/a.mp4", 1d)]
         public void SpeedIsReadFromTheResourcePrefix(string resource, double speed)

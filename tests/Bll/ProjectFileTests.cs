@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
 using SelneTro.Bll.CoreServices;
 using SelneTro.Bll.Repostories;
 using SelneTro.Bll.Services;
@@ -80,16 +79,19 @@ namespace WelteTra.Tests.Bll
         [Fact]
         public void AutoSaveWritesABackupOfTheChangedProject()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var engine = Task.Run(() => ServeSaveRequests(listener));
-            Assert.True(SelneTroClient.DefaultContext.OpenNew("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Assert.True(SelneTroClient.DefaultContext.OpenNew("127.0.0.1", port));
             var manager = new ProjectManagerImpl();
             NewProjectWithOneClip(manager);
             DateTime start = DateTime.Now.AddSeconds(-1);
             string backupDir = Path.Combine(PathUtils.CachePath, "Backup", "Project");
             try
             {
+                // as after an earlier save: a new change allows the next auto-save
+                manager.AutoSaved = true;
                 manager.Changed = true;
                 manager.AutoSaveProject();
 
@@ -101,27 +103,6 @@ namespace WelteTra.Tests.Bll
             finally
             {
                 SelneTroClient.DefaultContext.Close();
-                listener.Stop();
-            }
-        }
-
-        /// <summary>
-        /// Engine side of one connection: writes the engine project file a SaveProject_CPP
-        /// request names and answers "true" to every line.
-        /// </summary>
-        private static void ServeSaveRequests(TcpListener listener)
-        {
-            using (var tcp = listener.AcceptTcpClient())
-            using (var reader = new StreamReader(tcp.GetStream()))
-            using (var writer = new StreamWriter(tcp.GetStream()) { AutoFlush = true, NewLine = "\n" })
-            {
-                string line;
-                while ((line = reader.ReadLine()) != null)
-                {
-                    if (line != "QUIT")
-                        new RecordingEngineClient().SendCommand(line);
-                    writer.WriteLine("true");
-                }
             }
         }
     }

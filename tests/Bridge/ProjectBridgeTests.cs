@@ -289,16 +289,33 @@ namespace WelteTra.Tests.Bridge
             Assert.Equal(new[] { ProjectOperStatus.TransitionDelete, ProjectOperStatus.DeleteTextAnimation, ProjectOperStatus.TrackDelete,
                 ProjectOperStatus.AudioDelete, ProjectOperStatus.BatchMaterialDeleteEnd }, Events());
             Commands("DELETE_TRANSITION", "DeleteFilter", "DELETE_TRACK", "DELETE_CLIP");
+
+            // A clip put after the one that has the last transition drops it; a pair with a clip
+            // too short for a transition (and none to take out) is left out of the apply-all.
+            var left = Videos.Single(v => v.ID == logs._transitions.Single().ClipAID);
+            Call("MaterialAddFromMaterial", new BatchMaterialAddEntity
+            {
+                Media = new BatchMediaAddEntity { Materials = new List<MaterialModel> { Material(MaterialType.Media, "d", 10) }, Index = Videos.IndexOf(left) + 1 }
+            });
+            Assert.Empty(logs._transitions);
+            Assert.Equal(left.ID, m_events[0].TransitionContent.ClipAID);
+            Assert.Equal(new[] { ProjectOperStatus.TransitionDelete, ProjectOperStatus.MedisAdd, ProjectOperStatus.BatchMaterialAdd }, Events());
+            Call("TransitionApplyAll", new TransitionApplyAllEntity { Material = fade });
+            Assert.Equal(new[] { ProjectOperStatus.TransitionApplyAll }, ((List<ProjectOperEntity>)m_events.Single().Tag).Select(e => e.Status).ToArray());
         }
 
         [Fact]
         public void UndoAndRedoOfAnAddRebuildEngineAndTimeline()
         {
             Assert.False((bool)Call("CanUndo"));
+            // The events of an edit come once it is done (and kept for undo), out of its lock.
+            var undoable = new List<bool>();
+            Call("SetProjectOperEvent", new ProjectOperEventEntity { OnProjectOperEvent = e => undoable.Add((bool)Call("CanUndo")) });
             AddMedia("a");
+            Assert.Equal(new[] { true, true }, undoable);
+            Call("SetProjectOperEvent", new ProjectOperEventEntity { OnProjectOperEvent = m_events.Add });
             Commands("AddVideo");
             Events();
-            Assert.True((bool)Call("CanUndo"));
 
             Call("Undo");
             Assert.Empty(Videos);
@@ -358,7 +375,7 @@ namespace WelteTra.Tests.Bridge
                 Assert.Equal(new[] { ProjectOperStatus.MedisAdd }, parts[RestoreEnum.Media]);
                 Assert.Equal(new[] { ProjectOperStatus.TrackAdd, ProjectOperStatus.AddText }, parts[RestoreEnum.Text]);
                 var text = ((List<RestoreProjectEntity>)restore.Tag).Single(r => r.Type == RestoreEnum.Text).ProjectOpers[1].ClipContent;
-                Assert.Equal(Tuple.Create("Track1", 5, 34), Tuple.Create(text.TrackID, text.BeginTime, text.EndTime));
+                Assert.Equal(Tuple.Create("Track1", 5, 34, MaterialType.Text), Tuple.Create(text.TrackID, text.BeginTime, text.EndTime, text.RawModel._Type));
                 Assert.Contains("CLEAR_PROJECT", Commands("CLEAR_PROJECT"));
             }
             finally

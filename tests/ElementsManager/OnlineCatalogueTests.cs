@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
+using SelneTro.ElementsManager;
 using SelneTro.ElementsManager.Impl;
+using SelneTro.Models;
 using SelneTro.Models.Model.ResourceUpdateModels;
 using Xunit;
 
@@ -61,7 +63,9 @@ namespace WelteTra.Tests.ElementsManager
 
                     var basic = Assert.Single(result.Item1);
                     Assert.Equal(new[] { "Trending", "Fades" }, basic.Children.Select(c => c.CategoryName));
-                    Assert.Equal(new[] { "Wipe", "Fade", "Cut" }, result.Item2.Where(m => m.Category == "Fades").Select(m => m.DisplayName));
+                    var fades = result.Item2.Where(m => m.Category == "Fades").ToList();
+                    Assert.Equal(new[] { "Wipe", "Fade", "Cut" }, fades.Select(m => m.DisplayName));
+                    Assert.Equal(new[] { false, true, false }, fades.Select(m => m.IsDownload));
                     var trending = result.Item2.Where(m => m.Category == "Trending").ToList();
                     Assert.Equal(new[] { "Wipe", "Fade" }, trending.Select(m => m.DisplayName));
                     // The "none" item is resolved like the listed ones: its path keys are made absolute.
@@ -78,6 +82,26 @@ namespace WelteTra.Tests.ElementsManager
                         File.Delete(Path.Combine(PathUtils.LocalConfigsPath, name));
                     File.Delete(Path.Combine(PathUtils.CachePath, "config_version_content.json"));
                 }
+            }
+        }
+
+        [Fact]
+        public async Task OnlineMaterialTypesTellWhichCatalogueOfThisAppVersionIsNew()
+        {
+            using (var server = new LoopbackServer())
+            {
+                server.Files["music.json"] = Encoding.UTF8.GetBytes("{\"Version\":\"1.3\",\"IsNew\":true}");
+                server.Files["versions.json"] = Encoding.UTF8.GetBytes(
+                    "[{\"Version\":\"1.3\",\"Url\":\"" + server.BaseUrl + "music.json\",\"Type\":\"Music\",\"Suport_apps\":[\"2.0\"]}," +
+                    "{\"Version\":\"1.0\",\"Url\":\"" + server.BaseUrl + "music.json\",\"Type\":\"Text\",\"Suport_apps\":[\"1.0\"]}]");
+
+                var types = await new OnlineMaterialTypeService(SingletonBase<SolreVioLoger>.Instance).LoadOnlineMaterialType(server.BaseUrl + "versions.json", "2.0");
+
+                Assert.Equal(6, types.Count);
+                var music = types.Single(t => t.MaterialType == MaterialType.Audio);
+                Assert.True(music.IsNew);
+                Assert.Equal("1.3", music.Version);
+                Assert.False(types.Single(t => t.MaterialType == MaterialType.Text).IsNew);
             }
         }
     }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using SelneTro.Models;
@@ -11,7 +10,7 @@ namespace WelteTra.Tests.Models
     public class EngineCommandTests
     {
         [Fact]
-        public void CommandTextCarriesTheCommandNameAndOnlyTheDataMembersOfItsContent()
+        public void CommandTextCarriesTheCommandNamesAndOnlyTheDataMembersOfTheirContent()
         {
             var clip = new AddClipContent
             {
@@ -24,15 +23,22 @@ namespace WelteTra.Tests.Models
                 RawModel = new MaterialModel { DisplayName = "a" },
                 Start = 5
             };
+            var filter = new AddFilterContent { Index = 1, Title = "piceq" };
+            filter.Property.Add("brightness", "0.5");
+            var transition = new AddTransitionContent { TrackType = TransitionCategory.BOTTOM, Title = "composite" };
+            var alter = new AlterMultiClipContent { Index = 3, IndexOld = 1 };
             var message = new JsonModelBase();
             message.Action.Add(new JsonActionBase(MovieCommand.ADD_CLIP, clip));
+            message.Action.Add(new JsonActionBase(MovieCommand.ADD_FILTER, filter));
+            message.Action.Add(new JsonActionBase("ADD_TRANSITION", transition));
+            message.Action.Add(new JsonActionBase(MovieCommand.ALTER_COMPOSE_CLIP, alter));
 
             var json = JObject.Parse(message.ToString());
 
             Assert.Equal(message.ID, (string)json["ID"]);
-            var action = (JObject)json["Action"].Single();
-            Assert.Equal("ADD_CLIP", (string)action["Command"]);
-            var content = (JObject)action["Content"];
+            var actions = json["Action"];
+            Assert.Equal(new[] { "ADD_CLIP", "ADD_FILTER", "ADD_TRANSITION", "ALTER_COMPOSE_CLIP" }, actions.Select(a => (string)a["Command"]));
+            var content = (JObject)actions[0]["Content"];
             Assert.Equal(clip.ID, (string)content["ID"]);
             Assert.Equal("99", (string)content["Out"]);
             Assert.Equal(2, (int)content["Index"]);
@@ -42,37 +48,13 @@ namespace WelteTra.Tests.Models
             Assert.Null(content["EffectIds"]);
             Assert.Null(content["Start"]);
             Assert.Null(content["BeginTime"]);
-        }
-
-        [Fact]
-        public void FilterPropertiesGoAsAnObjectAndTheTrackTypeAsANumber()
-        {
-            var filter = new AddFilterContent { Index = 1, Title = "piceq" };
-            filter.Property.Add("brightness", "0.5");
-            var transition = new AddTransitionContent { TrackType = TransitionCategory.BOTTOM, Title = "composite" };
-            var message = new JsonModelBase();
-            message.Action.Add(new JsonActionBase(MovieCommand.ADD_FILTER, filter));
-            message.Action.Add(new JsonActionBase("ADD_TRANSITION", transition));
-
-            var actions = JObject.Parse(message.ToString())["Action"];
-
-            Assert.Equal("0.5", (string)actions[0]["Content"]["Property"]["brightness"]);
-            Assert.Equal("ADD_TRANSITION", (string)actions[1]["Command"]);
-            Assert.Equal((int)TransitionCategory.BOTTOM, (int)actions[1]["Content"]["TrackType"]);
-        }
-
-        [Fact]
-        public void AlteredCompositeClipSendsItsNewIndexAsIndexNew()
-        {
-            var alter = new AlterMultiClipContent { Index = 3, IndexOld = 1 };
-            var message = new JsonModelBase();
-            message.Action.Add(new JsonActionBase(MovieCommand.ALTER_COMPOSE_CLIP, alter));
-
-            var content = JObject.Parse(message.ToString())["Action"][0]["Content"];
-
-            Assert.Equal(3, (int)content["IndexNew"]);
-            Assert.Equal(1, (int)content["IndexOld"]);
-            Assert.Null(content["Index"]);
+            // Effect parameters go as an object, the track type as a number.
+            Assert.Equal("0.5", (string)actions[1]["Content"]["Property"]["brightness"]);
+            Assert.Equal((int)TransitionCategory.BOTTOM, (int)actions[2]["Content"]["TrackType"]);
+            // A moved composite clip names its new place IndexNew.
+            Assert.Equal(3, (int)actions[3]["Content"]["IndexNew"]);
+            Assert.Equal(1, (int)actions[3]["Content"]["IndexOld"]);
+            Assert.Null(actions[3]["Content"]["Index"]);
         }
     }
 }

@@ -80,8 +80,7 @@ namespace WelteTra.Tests.Models
             log._filters.Add(animation);
             log._transitions.Add(new AddTransitionContent { ClipAID = clip.ID, Duration = 1.5, TransitionType = SelneTro.Models.Model.EnumType.TransitionType.Prefix });
             log._Audios.Add(new AudioClipContent { ClipData = new AddClipContent { BlankLength = "10", Resource = "song.mp3" }, AudioVolume = 80 });
-            var project = new ProjectManagementModel { Name = "trip", Type = "Movie Template", Version = "1.0" };
-            project._OperationLogs.Add(log);
+            var project = new ProjectManagementModel { Id = "p1", Name = "trip", Type = "Movie Template", Version = "1.0", _OperationLogs = new List<OperationLog> { log } };
 
             var xml = SerializerFactory.GetSerilizer(SerializerProviderType.XML);
             Assert.True(xml.Serialize(project, m_file));

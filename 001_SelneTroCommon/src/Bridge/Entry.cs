@@ -23,11 +23,6 @@ namespace SelneTro.Bridge
             m_handlers[path] = handler;
         }
 
-        public bool IsRegistered(string path)
-        {
-            return m_handlers.ContainsKey(path);
-        }
-
         public ResponseEntity CallApi(RequestEntity request)
         {
             Func<RequestEntity, ResponseEntity> handler;

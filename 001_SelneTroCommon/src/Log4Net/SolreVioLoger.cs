@@ -66,7 +66,7 @@ namespace SelneTro.Common.Log4Net
                 // MinimalLock opens the file only per write, so other processes can read or share
                 // the log at some cost per message.
                 appenderDebug.LockingModel = new FileAppender.MinimalLock();
-                // Only Debug passes, so System and DEBUG messages land here and nothing else.
+                // Only Debug passes, so System, DEBUG and Debug messages land here and nothing else.
                 LevelRangeFilter filterDebug = new LevelRangeFilter();
                 filterDebug.LevelMin = Level.Debug;
                 filterDebug.LevelMax = Level.Debug;
@@ -87,7 +87,7 @@ namespace SelneTro.Common.Log4Net
                 appenderError.DatePattern = "yyyy-MM-dd'.log'";
                 appenderError.RollingStyle = log4net.Appender.RollingFileAppender.RollingMode.Composite;
                 appenderError.LockingModel = new FileAppender.MinimalLock();
-                // Error through Fatal share this file, covering Error, Exception and Fatal types.
+                // Error through Fatal share this file, covering Error, Exception, Fatal and their other spellings.
                 LevelRangeFilter filterError = new LevelRangeFilter();
                 filterError.LevelMin = Level.Error;
                 filterError.LevelMax = Level.Fatal;
@@ -108,7 +108,7 @@ namespace SelneTro.Common.Log4Net
                 appenderInfo.DatePattern = "yyyy-MM-dd'.log'";
                 appenderInfo.RollingStyle = log4net.Appender.RollingFileAppender.RollingMode.Composite;
                 appenderInfo.LockingModel = new FileAppender.MinimalLock();
-                // Only Info passes; that is the UserOperation type.
+                // Only Info passes: UserOperation and the info and warning spellings.
                 LevelRangeFilter filterInfo = new LevelRangeFilter();
                 filterInfo.LevelMin = Level.Info;
                 filterInfo.LevelMax = Level.Info;

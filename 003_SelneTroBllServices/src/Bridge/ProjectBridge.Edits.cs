@@ -39,12 +39,15 @@ namespace SelneTro.Bll.Bridge
                         // A title is a clip of its own, added with its title filter at once.
                         SendInsertRange(actions);
                         int titleIndex = add.Media.TitleIndex < 0 || add.Media.TitleIndex > Videos.Count ? Videos.Count : add.Media.TitleIndex;
+                        // The insert drops the transition of the clip before it.
+                        RaiseTransitionDeleteAfter(titleIndex > 0 ? Videos[titleIndex - 1] : null);
                         if (Run(() => m_opt.OpenerFilterService.AddFilterAsync(titleIndex, material, null)) != null)
                             added.Add(Videos[titleIndex]);
                         continue;
                     }
                     // As DefaultMediaOperator.BeginInsertMedia, without its Video-only check: the
                     // timeline sends library media as MaterialType.Media.
+                    RaiseTransitionDeleteAfter(index > 0 ? Videos[index - 1] : null);
                     actions.AddRange(ClipHelper.GetInsertClipAction(index, material, Data));
                     added.Add(Videos[index]);
                     index++;
@@ -458,7 +461,7 @@ namespace SelneTro.Bll.Bridge
                 int offset = at - clip.BeginTime;
                 int clipIn = int.Parse(clip.In), clipOut = int.Parse(clip.Out);
                 if (offset <= 0 || offset > clipOut - clipIn) continue;
-                Send(MovieCommand.ALTER_CLIP, clip.ToAlterClip(clip.In, (clipIn + offset - 1).ToString(), clip.Index));
+                Send(MovieCommand.ALTER_CLIP, clip.ToAlterClip(clip.In, (clipIn + offset - 1).ToString(), Logs._Audios.IndexOf(audio)));
                 clip.Out = (clipIn + offset - 1).ToString();
                 clip.EndTime = at - 1;
                 var piece = Piece(clip, clipIn + offset, clipOut);
@@ -760,15 +763,15 @@ namespace SelneTro.Bll.Bridge
                     continue;
                 if (Frames(clipA) < 25 || Frames(clipB) < 25)
                 {
+                    // The timeline takes out the transition item it holds there (reading its
+                    // times), so only a pair that had one is told.
                     var old = TransitionAfter(clipA);
                     if (old != null)
-                        Run(() => m_opt.DefaultTransitionServcie.DeleteTranAsync(old.ID));
-                    clipA.TransitionId = string.Empty;
-                    notes.Add(new ProjectOperEntity
                     {
-                        Status = ProjectOperStatus.TransitionDisabledApplyAll,
-                        TransitionContent = old ?? new AddTransitionContent { ClipAID = clipA.ID, ClipBID = clipB.ID }
-                    });
+                        Run(() => m_opt.DefaultTransitionServcie.DeleteTranAsync(old.ID));
+                        notes.Add(new ProjectOperEntity { Status = ProjectOperStatus.TransitionDisabledApplyAll, TransitionContent = old });
+                    }
+                    clipA.TransitionId = string.Empty;
                     continue;
                 }
                 var tran = Run(() => m_opt.DefaultTransitionServcie.AddTranAsync(clipA.ID, clipB.ID, TranType(apply.Material), apply.Material, 1.0)) as AddTransitionContent;

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace SelneTro.Bll.Bridge
@@ -35,7 +36,8 @@ namespace SelneTro.Bll.Bridge
         private OptManager m_opt;
         private ProjectManagementModel m_project;
         private Action<ProjectOperEntity> m_onEvent;
-        private int m_raised;
+        // Events of the running edit, raised once its lock is left.
+        private List<ProjectOperEntity> m_pending;
         // Text tracks in the order the timeline numbers them (TrackLevel 1 = first).
         private List<AddTrackContent> m_textTracks = new List<AddTrackContent>();
         // The text and animation clips the timeline items hold, by ID.
@@ -69,8 +71,10 @@ namespace SelneTro.Bll.Bridge
         {
             var oper = new ProjectOperEntity { Status = status };
             fill?.Invoke(oper);
-            m_raised++;
-            m_onEvent?.Invoke(oper);
+            if (m_pending != null && Monitor.IsEntered(m_lock))
+                m_pending.Add(oper);
+            else
+                m_onEvent?.Invoke(oper);
         }
 
         private void Send(List<IAction> actions)
@@ -136,19 +140,28 @@ namespace SelneTro.Bll.Bridge
         /// <summary>
         /// Runs one undoable edit: the state before it goes on the undo stack. An edit that
         /// raised nothing did nothing (its item was not found) and leaves the stacks as they were.
+        /// Its events are raised after the lock is left (they are delivered synchronously on the
+        /// UI thread).
         /// </summary>
         public void Edit(Action edit)
         {
+            List<ProjectOperEntity> raised;
             lock (m_lock)
             {
-                int raised = m_raised;
                 var before = TakeSnapshot();
+                m_pending = new List<ProjectOperEntity>();
                 edit();
-                if (m_raised == raised) return;
-                m_undo.Push(before);
-                m_redo.Clear();
-                m_projectManager.Changed = true;
+                raised = m_pending;
+                m_pending = null;
+                if (raised.Count > 0)
+                {
+                    m_undo.Push(before);
+                    m_redo.Clear();
+                    m_projectManager.Changed = true;
+                }
             }
+            foreach (var oper in raised)
+                m_onEvent?.Invoke(oper);
         }
 
         public bool CanUndo { get { return m_undo.Count > 0; } }

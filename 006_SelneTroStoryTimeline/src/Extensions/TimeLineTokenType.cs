@@ -63,8 +63,6 @@ namespace SelneTro.StoryTimeline.Extensions
 
 		ReverseEffect_Token,
 
-		RefreshTextEdit,
-
 		// 选中项变化 Tuple<List<ITimeLineItem>, double>
 		SetTimelineSelectItem,
 
@@ -93,15 +91,9 @@ namespace SelneTro.StoryTimeline.Extensions
 
 		RenameHtmlBefore_Token,
 
-		SecondayMenu_Token,
-
 		StopPreviewOnlyAudio,
 
-		TimeLineChecked,
-
 		ToggleWorkArea,
-
-		Token_PlayerCurrentItemStateChanged,
 
 		Image,
 

@@ -150,7 +150,9 @@ namespace WelteTra.AppStart
 
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "Start");
                 // The project side answers the timeline's Project.* requests before any module builds the timeline.
-                SelneTro.Bll.Bridge.ProjectApi.Register();
+                var projectBridge = SelneTro.Bll.Bridge.ProjectApi.Register();
+                // The edit panels answer ModulesStatus.* with the project's current edit services.
+                WelteTra.Modules.PropertyEffectModule.ModulesStatusApi.Register(() => projectBridge.Opt);
                 Init();  // 初始化主要模块
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "InitialService Complete");
                 // Must follow Init, because NavService is only assigned inside Init; if Init

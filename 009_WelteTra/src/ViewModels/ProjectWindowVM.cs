@@ -12,8 +12,8 @@ using SelneTro.Models.Model.ProjectManagementModel;
 namespace WelteTra.ViewModels
 {
     /// <summary>
-    /// The recent-projects window: the newest projects, the view switch and search messages the
-    /// window listens to, and opening a project.
+    /// The recent-projects window: the newest projects, the view switch messages the window
+    /// listens to, and opening a project.
     /// </summary>
     public class ProjectWindowVM : ViewModelBase
     {
@@ -28,7 +28,6 @@ namespace WelteTra.ViewModels
 
             CmdDetails = new CommandBase(o => Messenger.Default.Send<string>("GridView", "Token_DoDetails"));
             CmdThumbnail = new CommandBase(o => Messenger.Default.Send<string>("ImageView", "Token_DoThumbnial"));
-            CmdSearch = new CommandBase(o => Messenger.Default.Send<string>(SearchTxt, "Token_DoSearch"));
             CmdOpenProject = new CommandBase(OpenProject, o => o is RecentProjectModel);
             CmdNewProject = new CommandBase(o => Messenger.Default.Send<string>(string.Empty, "Token_Close_ProjectWindow"));
         }
@@ -45,7 +44,6 @@ namespace WelteTra.ViewModels
 
         public ICommand CmdDetails { get; }
         public ICommand CmdThumbnail { get; }
-        public ICommand CmdSearch { get; }
         public ICommand CmdOpenProject { get; }
         public ICommand CmdNewProject { get; }
 

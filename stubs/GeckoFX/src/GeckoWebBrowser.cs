@@ -1,6 +1,5 @@
 // Stand-in for GeckoFX's WinForms browser control: it renders no page, it shows the address
 // it was navigated to.
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -8,10 +7,6 @@ namespace Gecko
 {
     public class GeckoWebBrowser : Control
     {
-        public string Url { get; private set; }
-
-        public event EventHandler Navigated;
-
         public GeckoWebBrowser()
         {
             BackColor = Color.White;
@@ -19,10 +14,8 @@ namespace Gecko
 
         public void Navigate(string url)
         {
-            Url = url;
             Text = url ?? string.Empty;
             Invalidate();
-            Navigated?.Invoke(this, EventArgs.Empty);
         }
 
         protected override void OnPaint(PaintEventArgs e)

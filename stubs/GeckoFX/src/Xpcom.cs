@@ -8,16 +8,13 @@ namespace Gecko
 {
     public static class Xpcom
     {
-        public static bool IsInitialized { get; private set; }
-
         /// <summary>
-        /// The real engine loads its runtime from this folder; the stand-in only notes the call.
+        /// The real engine loads its runtime from this folder; the stand-in has none to load.
         /// </summary>
         public static void Initialize(string binDirectory)
         {
             if (binDirectory == null)
                 throw new ArgumentNullException(nameof(binDirectory));
-            IsInitialized = true;
         }
     }
 

@@ -37,7 +37,6 @@ namespace WelteTraServer
         private int m_position;
         private int m_playFrom;
         private DateTime m_playStart;
-        private double m_speed = 1;
 
         public Engine(int port)
         {
@@ -103,12 +102,12 @@ namespace WelteTraServer
             return command.Replace("_", string.Empty).ToLowerInvariant();
         }
 
-        private static readonly HashSet<string> Polls = new HashSet<string> { "getplaycontrolframeindex", "pregetcurrentpos", "pregetcurrenttime", "pregetcurrenttimestr", "pregettotalframe", "pregetexportcurrentpos", "pregetexporttotalframe" };
-        private static readonly HashSet<string> ClipAdd = new HashSet<string> { "addclip", "addvideo", "addvideoclip", "add", "appendnewclip", "addbackvedioclip", "addcomposeclip", "addbatchclip", "batchaddclipuploadinfo", "insertrange" };
-        private static readonly HashSet<string> ClipAlter = new HashSet<string> { "alterclip", "alertclip", "alter", "updatevideoclip", "altercomposeclip", "altersceneresourse", "altermulticlipcontent", "repalceclip" };
+        private static readonly HashSet<string> Polls = new HashSet<string> { "getplaycontrolframeindex", "pregetcurrentpos", "pregettotalframe", "pregetexportcurrentpos", "pregetexporttotalframe" };
+        private static readonly HashSet<string> ClipAdd = new HashSet<string> { "addclip", "addvideo", "addvideoclip", "add", "appendnewclip", "addbackvedioclip", "batchaddclipuploadinfo", "insertrange" };
+        private static readonly HashSet<string> ClipAlter = new HashSet<string> { "alterclip", "alertclip", "alter", "updatevideoclip", "altercomposeclip" };
         private static readonly HashSet<string> ClipDelete = new HashSet<string> { "deleteclip", "delclip", "delete", "deleteaudioclip", "batchdeletevideo", "deleterange" };
-        private static readonly HashSet<string> FilterAdd = new HashSet<string> { "addfilter", "cmdaddfilter", "addfilternotstring", "addfiltercontent", "filter", "filtertext", "addmultifilter" };
-        private static readonly HashSet<string> FilterAlter = new HashSet<string> { "updatefilter", "alterfilter", "alterfilternotstring", "modifyfilter", "updatefilterbaseattribute", "altermultifilter" };
+        private static readonly HashSet<string> FilterAdd = new HashSet<string> { "addfilter", "cmdaddfilter", "addfilternotstring", "addfiltercontent", "filter", "filtertext" };
+        private static readonly HashSet<string> FilterAlter = new HashSet<string> { "updatefilter", "alterfilter", "alterfilternotstring", "modifyfilter", "updatefilterbaseattribute" };
         private static readonly HashSet<string> FilterDelete = new HashSet<string> { "deletefilter", "delfilter", "cmddeletefilter", "removefilter", "deletefiltercontent" };
         private static readonly HashSet<string> TransitionAdd = new HashSet<string> { "addtransition", "apptransadd", "addimagetransition" };
         private static readonly HashSet<string> TransitionDelete = new HashSet<string> { "deletetransition", "deltransition", "tracktransitionremove", "apptransdelete", "apptransdeletebatch" };
@@ -122,21 +121,16 @@ namespace WelteTraServer
                 // media queries and files: no timeline state, run outside the lock
                 case "getinfo":
                 case "getproperty":
-                case "getporperty":
                     return MediaProbe.Properties(Text(obj, "FileName"), Text(obj, "FileType"), Fps)?.ToString(Formatting.None) ?? string.Empty;
                 case "hwaccel":
                 case "gethwaccelability":
                     return MediaProbe.HwaccelAbility().ToString(Formatting.None);
                 case "snap":
                 case "snappic":
-                case "presnappic":
                 case "createpreview":
                     return SnapPicture(obj) ? True : null;
                 case "getaudiodata":
-                case "preaudiothumb":
                     return MediaProbe.AudioData(Text(obj, "FileName"), Text(obj, "OutFile")) ? True : null;
-                case "preisaudiovalid":
-                    return MediaProbe.HasAudio(Text(obj, "FileName")) ? True : "false";
             }
 
             lock (m_lock)
@@ -162,27 +156,17 @@ namespace WelteTraServer
 
                 switch (key)
                 {
-                    case "deletebatchtransclip":
-                        m_transitions.RemoveAll(t => !ClipExists((string)t["TrackID_A"], (int?)t["Index_A"]) || !ClipExists((string)t["TrackID_B"], (int?)t["Index_B"]));
-                        return True;
-                    case "deleteallclip":
-                        foreach (Track track in m_tracks.Where(t => Text(obj, "TrackID") == null || t.ID == Text(obj, "TrackID")))
-                            track.Clips.Clear();
-                        return True;
                     case "addtrack":
                         return AddTrack(obj) != null ? True : null;
                     case "deletetrack":
                     case "removetrack":
-                    case "deletealltrack":
-                        RemoveTracks(key == "deletealltrack" ? null : Text(obj, "TrackID") ?? Text(obj, "ID"));
+                        RemoveTracks(Text(obj, "TrackID") ?? Text(obj, "ID"));
                         return True;
 
                     case "new":
                     case "openmovie":
                     case "clearproject":
                     case "closeproject":
-                    case "closemovie":
-                    case "prereset":
                         if (key == "new" || key == "openmovie")
                             SetProfile(Text(obj, "Profile"));
                         m_tracks.Clear();
@@ -193,10 +177,8 @@ namespace WelteTraServer
                         return True;
                     case "saveproject":
                     case "saveprojectcpp":
-                    case "savemltfile":
                         return SaveProject(Text(obj, "FileName")) ? True : null;
                     case "log":
-                    case "presetlogdirectory":
                         m_logPath = MediaProbe.LocalPath(Text(obj, "LogPath"));
                         return string.IsNullOrEmpty(m_logPath) ? null : True;
 
@@ -209,10 +191,6 @@ namespace WelteTraServer
                             m_position = Clamp((int)obj["Position"]);
                         SetState(((bool?)obj?["AutoPlay"] ?? true) ? "Playing" : "Pause");
                         return m_state;
-                    case "precontinue":
-                        Position();
-                        SetState("Playing");
-                        return m_state;
                     case "pause":
                     case "prepause":
                         Position();
@@ -224,11 +202,9 @@ namespace WelteTraServer
                         SetState("Stop");
                         return m_state;
                     case "seek":
-                    case "preseek":
-                    case "preseekstop":
                         Position();
                         m_position = Clamp(Int(obj != null ? obj["Position"] : content, m_position));
-                        SetState(key == "preseekstop" && m_state == "Playing" ? "Pause" : m_state);
+                        SetState(m_state);
                         return m_state;
                     case "prenextframe":
                     case "prelastframe":
@@ -236,31 +212,17 @@ namespace WelteTraServer
                         m_position = Clamp(m_position + (key == "prenextframe" ? 1 : -1));
                         SetState(m_state == "Playing" ? "Pause" : m_state);
                         return m_state;
-                    case "prefastorback":
-                        Position();
-                        m_speed = (double?)obj?["Speed"] ?? 1;
-                        SetState(m_state);
-                        return m_state;
 
                     // player queries
                     case "getplaycontrolframeindex":
                     case "pregetcurrentpos":
-                    case "pregetcurrenttime":
                         return Position().ToString(CultureInfo.InvariantCulture);
                     case "pregettotalframe":
                         return Total().ToString(CultureInfo.InvariantCulture);
-                    case "pregetfps":
-                        return m_fps.ToString(CultureInfo.InvariantCulture);
-                    case "pregetcurrenttimestr":
-                        return TimeStr(Position());
-                    case "pregettotaltimestr":
-                        return TimeStr(Total());
                     case "pregetexportcurrentpos":
                     case "pregetexporttotalframe":
                         // no export is ever started on this engine
                         return "0";
-                    case "preisexportstop":
-                        return True;
                 }
             }
             // window, volume, consumer, suspend/resume and other settings that change nothing here
@@ -359,12 +321,6 @@ namespace WelteTraServer
         private JObject FindClip(string id)
         {
             return string.IsNullOrEmpty(id) ? null : m_tracks.SelectMany(t => t.Clips).FirstOrDefault(c => (string)c["ID"] == id);
-        }
-
-        private bool ClipExists(string trackId, int? index)
-        {
-            Track track = FindTrack(trackId);
-            return track != null && index.HasValue && index.Value >= 0 && index.Value < track.Clips.Count;
         }
 
         /// <summary>
@@ -502,11 +458,6 @@ namespace WelteTraServer
             return m_tracks.Select(t => Layout(t).Select(c => c.Item3).DefaultIfEmpty(0).Max()).DefaultIfEmpty(0).Max();
         }
 
-        private string TimeStr(int frames)
-        {
-            return TimeSpan.FromSeconds(frames / m_fps).ToString(@"hh\:mm\:ss\.ff", CultureInfo.InvariantCulture);
-        }
-
         #endregion
 
         #region player
@@ -526,8 +477,8 @@ namespace WelteTraServer
             {
                 int total = Total();
                 double elapsed = (DateTime.UtcNow - m_playStart).TotalSeconds;
-                m_position = Math.Max(0, Math.Min(total, m_playFrom + (int)(elapsed * m_fps * m_speed)));
-                if (m_position >= total || (m_speed < 0 && m_position == 0))
+                m_position = Math.Max(0, Math.Min(total, m_playFrom + (int)(elapsed * m_fps)));
+                if (m_position >= total)
                     m_state = "PlayCompleted";
             }
             return m_position;

@@ -59,8 +59,8 @@ namespace SelneTro.StoryTimeline.Notifier.Text
         }
 
         /// <summary>
-        /// The first text track with room at the time (null: none has, a new track is needed); the
-        /// length is shortened to what fits.
+        /// The first text track with room at the time (null: none has, a new track is needed, or
+        /// length 0 when no track may be added); the length is shortened to what fits.
         /// </summary>
         public static TextPanel GetAddTextPanel(TimeLinePanel timeLinePanel, TimeLineItemType itemType, ref int time,
             out TimeLineItemControl selectedItem, out TimeLineItemControl trimItem, ref int duration)
@@ -71,7 +71,8 @@ namespace SelneTro.StoryTimeline.Notifier.Text
             {
                 duration = TextRuleUtil.GetDefaultTextTime();
             }
-            foreach (TextPanel textPanel in timeLinePanel.GetTextPanel())
+            var panels = timeLinePanel.GetTextPanel();
+            foreach (TextPanel textPanel in panels)
             {
                 int length = duration;
                 if (GetDragAddTextPanel(timeLinePanel, textPanel, ref time, out selectedItem, out trimItem, ref length))
@@ -79,6 +80,12 @@ namespace SelneTro.StoryTimeline.Notifier.Text
                     duration = length;
                     return textPanel;
                 }
+            }
+            // A new track only while fewer than the most exist (as TextRuleUtil); else nothing fits.
+            if (panels.Count >= TrackUtil.MAX_TEXT_TRACK)
+            {
+                duration = 0;
+                return null;
             }
             GetDragAddTextPanel(timeLinePanel, null, ref time, out selectedItem, out trimItem, ref duration);
             return null;

@@ -1,6 +1,10 @@
 using WelteTra.Components.FontPropertyEdit;
 using WelteTra.Primitives.Controls;
 using System.Linq;
+using SelneTro.Bll.Services;
+using SelneTro.StoryTimeline;
+using SelneTro.StoryTimeline.TimeLine.EnumType;
+using WelteTra.Modules.PropertyEffectModule;
 
 namespace WelteTra.Modules.PlayerMainModel
 {
@@ -61,6 +65,18 @@ namespace WelteTra.Modules.PlayerMainModel
             {
                 diagramCanvas.SelectedItem = firstFont;
             }
+        }
+
+        /// <summary>
+        /// Answers ModulesStatus.UpdatePreviewEdit: the text at the playhead (a selected one
+        /// first) is opened for editing on this overlay.
+        /// </summary>
+        public void UpdatePreviewEdit(UpdatePreviewEditEntity entity, OptManager opt)
+        {
+            var texts = entity?.EditElementList?.Where(i => i.TimeLineItemType == TimeLineItemType.Text).ToList();
+            var text = texts?.FirstOrDefault(i => entity.SelectionElementList?.Contains(i) == true) ?? texts?.FirstOrDefault();
+            if (text != null)
+                ModulesStatusApi.ShowEdit(text, opt);
         }
     }
 }

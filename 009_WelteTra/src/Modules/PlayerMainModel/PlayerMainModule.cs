@@ -33,6 +33,8 @@ namespace WelteTra.Modules.PlayerMainModel
             this.m_navService.LoadModuleView(playerMainModule);
             // The timeline, the property panel, quick split and template mode resolve the player.
             AppContextManager.Instance.RegisterService<IPlay>(PlayerMainVM.PlayManager);
+            // The timeline's Preview.* requests are answered by the same player.
+            PreviewApi.Register(PlayerMainVM.PlayManager);
             Console.WriteLine(">> PlayerModule Initialize Complete.");
         }
 

@@ -9,13 +9,6 @@ namespace SelneTro.Models.Model.ProjectManagementModel
     [Serializable]
     public class ProjectManagementModel : ICloneable
     {
-        public ProjectManagementModel()
-        {
-            this.Id = Guid.NewGuid().ToString("n");
-            this.CreationTime = DateTime.Now;
-            this._OperationLogs = new List<OperationLog>();
-        }
-
         public string Id { get; set; }
         public string Name { get; set; }
         /// <summary>

@@ -379,7 +379,7 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.Error, "json return false,json info:" + json);
                 SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions
                 {
-                    Buttons = ButtonType.Yes,
+                    Buttons = ButtonType.OK,
                     DialogMessage = "Failed to import material.",
                 });
                 return;
@@ -591,7 +591,7 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
             {
                 SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions
                 {
-                    Buttons = ButtonType.Yes,
+                    Buttons = ButtonType.OK,
                     DialogMessage = "Import file exception."
                 });
                 return;
@@ -603,7 +603,7 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
                 string msg = string.Format("Slice duration cannot be less than {0} seconds.", length / 25);
                 SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions
                 {
-                    Buttons = ButtonType.Yes,
+                    Buttons = ButtonType.OK,
                     DialogMessage = msg
                 });
                 return;
@@ -668,7 +668,7 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
             {
                 SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions
                 {
-                    Buttons = ButtonType.Yes,
+                    Buttons = ButtonType.OK,
                     DialogMessage = "Import file exception."
                 });
                 return;
@@ -683,7 +683,7 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
                     string msg = string.Format("Slice duration cannot be less than {0} seconds.", length / 25);
                     SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions
                     {
-                        Buttons = ButtonType.Yes,
+                        Buttons = ButtonType.OK,
                         DialogMessage = msg
                     });
                     return;
@@ -738,7 +738,7 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
                     SingletonBase<SolreVioLoger>.Instance.Log(LogType.Error, "json return false,json info:" + json);
                     SingletonBase<DialogService>.Instance.ShowMessageDialog(new DialogOptions
                     {
-                        Buttons = ButtonType.Yes,
+                        Buttons = ButtonType.OK,
                         DialogMessage = "Modify slice failed.",
                     });
                     return;
