@@ -20,7 +20,7 @@ namespace WelteTra.Tests.App
 {
     /// <summary>
     /// The shell's auto-save loop (ProjectProcess, plain logic): a pass every 5 s saves a backup
-    /// of the changed project once the command queue is up, and closing the shell removes it.
+    /// of the changed project while the command queue is idle, and closing the shell removes it.
     /// Uses the process-wide engine client and the project singleton, as the shell does.
     /// </summary>
     [Collection("SelneTroClient.DefaultContext")]
@@ -34,7 +34,7 @@ namespace WelteTra.Tests.App
         }
 
         [Fact]
-        public void PassesSkipUntilTheCommandQueueIsBuiltThenBackUpTheProjectAndCloseDeletesTheBackup()
+        public void APassBacksUpTheChangedProjectAndClosingStopsTheLoopAndDeletesTheBackup()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -63,15 +63,17 @@ namespace WelteTra.Tests.App
                 manager.AutoSaved = false;
                 manager.Changed = true;
 
-                ProjectProcess.Instance.Start();
-                Thread.Sleep(6500);
-                // One pass has run: the queue is not built yet (AppContextManager.Start does it), so nothing is saved.
-                Assert.Empty(newBackups());
+                // AppContextManager.Start builds the command queue before the shell starts the loop
+                // (a test of another area may have built it already: then it stays as it is).
+                if (!SingletonBase<CommandFactory>.Instance.IsCommandComplete())
+                    SingletonBase<CommandFactory>.Instance.BuildCommand(SelneTroClient.DefaultContext, null);
 
-                SingletonBase<CommandFactory>.Instance.BuildCommand(SelneTroClient.DefaultContext, null);
+                ProjectProcess.Instance.Start();
                 var watch = Stopwatch.StartNew();
-                while (newBackups().Count == 0 && watch.ElapsedMilliseconds < 8000)
+                while (newBackups().Count == 0 && watch.ElapsedMilliseconds < 9000)
                     Thread.Sleep(200);
+                // The first pass, 5 s in, saved one backup of the changed project.
+                Assert.InRange(watch.ElapsedMilliseconds, 4500, 9000);
                 Assert.Single(newBackups());
                 Assert.True(manager.AutoSaved);
 

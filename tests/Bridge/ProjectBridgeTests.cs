@@ -263,9 +263,14 @@ namespace WelteTra.Tests.Bridge
             Assert.Equal(Tuple.Create("10", "199", 50, 239), Tuple.Create(audio.ClipData.In, audio.ClipData.Out, audio.ClipData.BeginTime, audio.ClipData.EndTime));
             Call("SetAudioSpeedReverse", new AudioSpeedReverseEntity { ClipContent = audio, Speed = 2 });
             Assert.Equal(Tuple.Create("5", "99", 144, "2:/media/song"), Tuple.Create(audio.ClipData.In, audio.ClipData.Out, audio.ClipData.EndTime, audio.ClipData.Resource));
-            Assert.Equal(3, Commands("ALTER_CLIP").Count(c => c == "ALTER_CLIP"));
+            // Reverse (sent as a toggle) flips the direction; a later change of speed keeps it.
+            Call("SetAudioSpeedReverse", new AudioSpeedReverseEntity { ClipContent = audio, Speed = 2, Reverse = true });
+            Call("SetAudioSpeedReverse", new AudioSpeedReverseEntity { ClipContent = audio, Speed = 1 });
+            Assert.Equal(Tuple.Create("-1:/media/song", (object)Tuple.Create(1.0, true)), Tuple.Create(audio.ClipData.Resource, m_events.Last().Tag));
+            Assert.Equal(5, Commands("ALTER_CLIP").Count(c => c == "ALTER_CLIP"));
             Assert.All(m_events, e => Assert.Same(audio, e.AudioContent));
-            Assert.Equal(new[] { ProjectOperStatus.AfterAudioTrim, ProjectOperStatus.AfterAudioMove, ProjectOperStatus.AfterAudioSpeedChange }, Events());
+            Assert.Equal(new[] { ProjectOperStatus.AfterAudioTrim, ProjectOperStatus.AfterAudioMove, ProjectOperStatus.AfterAudioSpeedChange,
+                ProjectOperStatus.AfterAudioSpeedChange, ProjectOperStatus.AfterAudioSpeedChange }, Events());
 
             Call("TransitionMove", new TransitionMoveEntity { TransitionContent = logs._transitions.Single(), ToIndex = 1 });
             Assert.Equal(Tuple.Create(Videos[1].ID, ""), Tuple.Create(logs._transitions.Single().ClipAID, Videos[0].TransitionId));

@@ -697,9 +697,11 @@ namespace SelneTro.Bll.Bridge
             var audio = speed?.ClipContent;
             if (audio == null || !Logs._Audios.Contains(audio)) return;
             var clip = audio.ClipData;
-            Send(new List<IAction> { SetSpeed(clip, speed.Speed, speed.Reverse, Logs._Audios.IndexOf(audio)) });
+            // Reverse flips the direction (the timeline sends it to toggle), as for main clips.
+            bool reverse = IsReverse(clip.Resource) != speed.Reverse;
+            Send(new List<IAction> { SetSpeed(clip, speed.Speed, reverse, Logs._Audios.IndexOf(audio)) });
             clip.EndTime = clip.BeginTime + int.Parse(clip.Out) - int.Parse(clip.In);
-            Raise(ProjectOperStatus.AfterAudioSpeedChange, e => e.AudioContent = audio);
+            Raise(ProjectOperStatus.AfterAudioSpeedChange, e => { e.AudioContent = audio; e.Tag = Tuple.Create(speed.Speed, reverse); });
         }
 
         #endregion

@@ -10,9 +10,6 @@ namespace SelneTro.Infrastructure.Entities
         YesNo,
         YesNoCancel,
         ContinueExit,
-        Warning,
-        Cancel,
-        Yes,
         /// <summary>
         /// Other spellings of OK and OKCancel.
         /// </summary>
