@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using SelneTro.Bll.Services;
 using SelneTro.Bridge;
+using SelneTro.Common;
 using SelneTro.Models.JsonModels;
 using SelneTro.StoryTimeline;
 using SelneTro.StoryTimeline.Extensions;
@@ -67,8 +68,10 @@ namespace WelteTra.Modules.PropertyEffectModule
                     break;
                 default:
                     MessengerHelper.Send(TimeLineTokenType.CloseEdit, true);
-                    break;
+                    return;
             }
+            // The panels clear it when they close.
+            SystemState.IsEditState = true;
         }
     }
 }

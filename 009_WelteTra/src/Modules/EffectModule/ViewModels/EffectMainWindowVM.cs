@@ -83,7 +83,7 @@ namespace WelteTra.Modules.EffectModule.ViewModels
                     {
                         var newEffectElements =
                             SelneTro.ElementsManager.ElementsService
-                            .GetElementsByRscType(SelneTro.Models.Model.ResourceUpdateModels.ResourceTypes.Effects);
+                            .GetElementsByRscType(SelneTro.Models.Model.ResourceUpdateModels.ResourceTypes.Effect);
                         lstMML = loader.LoadMultipleMaterial(newEffectElements).ToList();
                     }
                     catch (System.Exception ex)
@@ -158,7 +158,7 @@ namespace WelteTra.Modules.EffectModule.ViewModels
                 }
 
                 //加载完成，发送消息接收行转换或其它视频资料
-                Messenger.Default.Send(SelneTro.Models.Model.ResourceUpdateModels.ResourceTypes.Effects, MessageTokenType.Message_Token_PrepareShowCchElements);
+                Messenger.Default.Send(SelneTro.Models.Model.ResourceUpdateModels.ResourceTypes.Effect, MessageTokenType.ModuleLoadCompleted);
             });
         }
 

@@ -515,7 +515,7 @@ namespace WelteTra.Modules.MediaModule.ViewModels
             }
             else
             {
-                List<ClientCategoryFile> lit = ElementsService.GetElementsByRscType(ResourceTypes.Music_Resource);
+                List<ClientCategoryFile> lit = ElementsService.GetElementsByRscType(ResourceTypes.Music);
                 musicList = musicLoader.LoadMultipleMaterial(lit).ToList();
             }
 

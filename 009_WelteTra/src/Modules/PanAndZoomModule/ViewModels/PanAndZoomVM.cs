@@ -157,9 +157,9 @@ namespace WelteTra.Modules.PanAndZoomModule.ViewModels
                     // order.
                     CurrentSelected = Categories.FirstOrDefault();
                 }
-                // Sent even when nothing loaded, so the import thread waiting on this load is
-                // always released.
-                Messenger.Default.Send(ResourceTypes.PanAndZoom, MessageTokenType.StopImportServerResourceThread);
+                // Sent even when nothing loaded: the element service then sends the downloaded
+                // elements for this module (ReloadElementInfo).
+                Messenger.Default.Send(ResourceTypes.PanAndZoom, MessageTokenType.ModuleLoadCompleted);
             });
         }
 

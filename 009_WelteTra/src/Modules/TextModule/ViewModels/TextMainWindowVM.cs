@@ -157,7 +157,7 @@ namespace WelteTra.Modules.TextModule.ViewModels
 				}
 				#endregion
 
-				Messenger.Default.Send(ResourceTypes.Text, MessageTokenType.ResourceUpdate_UpdateResourceByRscType);
+				Messenger.Default.Send(ResourceTypes.Text, MessageTokenType.ModuleLoadCompleted);
 			});
 		}
 

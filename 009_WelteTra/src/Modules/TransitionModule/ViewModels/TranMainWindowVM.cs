@@ -195,9 +195,9 @@ namespace WelteTra.Modules.TransitionModule.ViewModels
                 }
                 #endregion
 
-                // Sent after loading regardless of success, asking the resource updater to refresh
-                // transitions.
-                Messenger.Default.Send(ResourceTypes.Transition, MessageTokenType.ResourceUpdate_UpdateResourceByRscType);
+                // Sent after loading regardless of success: the element service then sends the
+                // downloaded transitions (ReloadTransition).
+                Messenger.Default.Send(ResourceTypes.Transition, MessageTokenType.ModuleLoadCompleted);
             });
         }
 
