@@ -133,7 +133,7 @@ namespace SelneTro.Bll.Services
                     IsDownload = false,
                     DnldState = DownloadStates.ThumDownload,
                     PreviewPath = "",
-                    _Type = MaterialType.Effect,
+                    _Type = MaterialType.Transition,
                     SourceFileAddress = "",
                     ElementModel = clientElem
                 };
@@ -182,7 +182,7 @@ namespace SelneTro.Bll.Services
                 IsAdded = false,
                 IsDownload = true,
                 PreviewPath = mPaths[0],
-                _Type = MaterialType.Effect,
+                _Type = MaterialType.Transition,
                 SourceFileAddress = setPaths[0],
                 DnldState = DownloadStates.FinishDownload,
                 ElementModel = clientElem
@@ -225,7 +225,7 @@ namespace SelneTro.Bll.Services
                 materialModel.ThumImagePath =thumPaths[0];
                 materialModel.IsAdded =false;
                 materialModel.IsDownload=false;
-                materialModel._Type = MaterialType.Effect;
+                materialModel._Type = MaterialType.Transition;
                 materialModel.DnldState= DownloadStates.ThumDownload;
                 materialModel.ElementModel =clientElem;
                 return;
@@ -268,7 +268,7 @@ namespace SelneTro.Bll.Services
             // IsDownload is not set on this path, so it keeps its earlier value.
             materialModel.IsAdded = false;
             materialModel.PreviewPath = mPaths[0];
-            materialModel._Type = MaterialType.Effect;
+            materialModel._Type = MaterialType.Transition;
             materialModel.SourceFileAddress = setPaths[0];
             materialModel.DnldState = DownloadStates.FinishDownload;
             materialModel.ElementModel = clientElem;

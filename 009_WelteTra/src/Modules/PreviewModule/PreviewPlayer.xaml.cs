@@ -101,7 +101,7 @@ namespace WelteTra.Modules.PreviewModule
                     if (args.Item3 == Visibility.Visible)
                     {
                         // A "None" effect or zoom has nothing to show, so no popup appears for it.
-                        if (args.Item2.DisplayName == "None" && (args.Item2._Type == MaterialType.EffectEvent || args.Item2._Type == MaterialType.Special))
+                        if (args.Item2.DisplayName == "None" && (args.Item2._Type == MaterialType.EFFECT || args.Item2._Type == MaterialType.PanAndZoom))
                         {
                             return;
                         }
@@ -139,7 +139,7 @@ namespace WelteTra.Modules.PreviewModule
                                 // Runs before Pause while the effect or transition timeline is
                                 // still loaded in the engine, so the saved project holds that
                                 // preview.
-                                if (m_model._Type == MaterialType.EffectEvent || m_model._Type == MaterialType.Transition)
+                                if (m_model._Type == MaterialType.EFFECT || m_model._Type == MaterialType.Transition)
                                 {
                                     SaveProject();
                                 }
@@ -191,11 +191,11 @@ namespace WelteTra.Modules.PreviewModule
         {
             m_model = model;
             this.txtName.Text = m_model.DisplayName;
-            if (model._Type == MaterialType.EffectEvent)//特效素材
+            if (model._Type == MaterialType.EFFECT)//特效素材
             {
                 PreviewEffect();
             }
-            else if (model._Type == MaterialType.Special)//pand&Zoom 
+            else if (model._Type == MaterialType.PanAndZoom)//pand&Zoom 
             {
                 PreviewPandAndZoom();
             }

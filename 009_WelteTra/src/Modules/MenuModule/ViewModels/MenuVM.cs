@@ -123,6 +123,8 @@ namespace WelteTra.Modules.MenuModule.ViewModels
             return;
             string skinName = obj.ToString().Trim();
             SingletonBase<SkinManger.SkinManger>.Instance.SetSkin(skinName);
+            // The new skin's menu style brings a fresh ContextMenu: the menu module binds it to this model again.
+            Messenger.Default.Send<string>(skinName, MessageTokenType.RefreshMenuContext);
             // Runs after SetSkin so the check mark follows the skin that is now current.
             SetSelectedSkinIconImgVisibility();
         }
