@@ -353,7 +353,6 @@ namespace WelteTra.Tests.Bridge
             AddMedia("a");
             Call("MaterialAddFromMaterial", new BatchMaterialAddEntity { Text = new BatchTextAddEntity { Material = Material(MaterialType.Text, "hi"), StartTime = 5, TrackLevel = -1, Duration = 30 } });
             Assert.True((bool)Call("ProjectChanged"));
-            Assert.False((bool)Call("SaveProject", ""));
 
             string dir = Path.Combine(Path.GetTempPath(), "bridge-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);

@@ -382,12 +382,15 @@ namespace SelneTro.Bll.Bridge
         }
 
         /// <summary>
-        /// Saves to path ("" = where it was saved last); false when there is no path or it failed.
+        /// Saves to path; with none, where it was saved last, or (save as, never saved) where the
+        /// user picks in the save dialog. False when no path is given or picked, or the save failed.
         /// </summary>
         public bool SaveProject(string path, bool isSaveAs)
         {
-            if (string.IsNullOrEmpty(path))
+            if (string.IsNullOrEmpty(path) && !isSaveAs)
                 path = m_project?.SavePath;
+            if (string.IsNullOrEmpty(path))
+                path = FileOpration.SaveFileByCommDialog(null, "(file)|*.mmm", null, m_project?.Name, ".mmm");
             if (string.IsNullOrEmpty(path)) return false;
             if (m_project == null)
             {

@@ -51,6 +51,11 @@ namespace SelneTro.Bll.Services
             return m_impl.Value.GetFilesByCommDialog(nameFilter, isMultiselect);
         }
 
+        public static string SaveFileByCommDialog(string initialDirectory, string nameFilter, string title, string exportName = null, string defaultExt = null)
+        {
+            return m_impl.Value.SaveFileByCommDialog(initialDirectory, nameFilter, title, exportName, defaultExt);
+        }
+
         public static MaterialModel GetModelByFileImport(string filePath, IThumb thumbService, int position = 0)
         {
             return m_impl.Value.GetModelByFileImport(filePath, thumbService, position);
