@@ -158,7 +158,7 @@ namespace WelteTraServer
         /// <summary>
         /// The PropertiesInfo reply: Video {Length, FrameRate, Time, Width, Height, CodecName},
         /// Audio {Length, Time}, Picture {Width, Height}. Lengths count frames at the profile rate
-        /// (the unit of every In/Out the program sends), Time is the duration in seconds.
+        /// (the unit of every In/Out the program sends); Time is the duration, in seconds for a video, as h:mm:ss for a sound.
         /// </summary>
         public static JObject Properties(string file, string fileType, double fps)
         {
@@ -199,10 +199,12 @@ namespace WelteTraServer
             }
             if (audio != null)
             {
+                // The program reads a sound's time as "h:mm:ss" (music settings), a video's as seconds.
+                TimeSpan span = TimeSpan.FromSeconds(Math.Round(duration));
                 result["Audio"] = new JObject
                 {
                     ["Length"] = length,
-                    ["Time"] = time
+                    ["Time"] = string.Format(CultureInfo.InvariantCulture, "{0}:{1:00}:{2:00}", (int)span.TotalHours, span.Minutes, span.Seconds)
                 };
             }
             return result.Count == 0 ? null : result;
