@@ -87,11 +87,16 @@ namespace SelneTro.ElementsManager.Entities
         /// </summary>
         public override string ToString()
         {
+            return TitleOf(Titles);
+        }
+
+        internal static string TitleOf(Dictionary<string, string> titles)
+        {
             string language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            var title = Titles?.FirstOrDefault(t => t.Key.Equals(language, StringComparison.OrdinalIgnoreCase)).Value;
+            var title = titles?.FirstOrDefault(t => t.Key.Equals(language, StringComparison.OrdinalIgnoreCase)).Value;
             if (string.IsNullOrWhiteSpace(title))
             {
-                title = Titles?.FirstOrDefault(t => t.Key.Equals("en", StringComparison.OrdinalIgnoreCase)).Value;
+                title = titles?.FirstOrDefault(t => t.Key.Equals("en", StringComparison.OrdinalIgnoreCase)).Value;
             }
             return title;
         }

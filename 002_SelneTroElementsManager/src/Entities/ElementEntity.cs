@@ -1,8 +1,6 @@
 using SelneTro.Models.Model.EnumType;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
 
 namespace SelneTro.ElementsManager.Entities
 {
@@ -51,13 +49,7 @@ namespace SelneTro.ElementsManager.Entities
         /// </summary>
         public override string ToString()
         {
-            string language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-            var title = Titles?.FirstOrDefault(t => t.Key.Equals(language, StringComparison.OrdinalIgnoreCase)).Value;
-            if (string.IsNullOrWhiteSpace(title))
-            {
-                title = Titles?.FirstOrDefault(t => t.Key.Equals("en", StringComparison.OrdinalIgnoreCase)).Value;
-            }
-            return title;
+            return ElementCategoryEntity.TitleOf(Titles);
         }
     }
 }

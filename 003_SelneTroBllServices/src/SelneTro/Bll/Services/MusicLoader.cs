@@ -1,14 +1,11 @@
 using SelneTro.Bll.CoreServices;
-using SelneTro.Bll.Factoty;
 using SelneTro.Bll.Interfaces;
 using SelneTro.Common.Base;
 using SelneTro.Common.Factory;
 using SelneTro.Common.Model;
 using SelneTro.Common.Utls;
 using SelneTro.Models;
-using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
-using SelneTro.Models.Model.EnumType;
 using SelneTro.Models.Model.ResourceUpdateModels;
 using System.Collections.Generic;
 using System.IO;
@@ -87,7 +84,7 @@ namespace SelneTro.Bll.Services
             }
             else
             {
-                properties = GetProperties(singlePath);
+                properties = FileOpration.GetProperties(SelneTroClient.DefaultContext, singlePath, string.Empty);
                 if (properties != null)
                     _serilizer?.Serialize(properties, propFile);
             }
@@ -113,17 +110,6 @@ namespace SelneTro.Bll.Services
         private static bool IsMusic(string file)
         {
             return FileOprationImpl._AudioTypeList.Contains(Path.GetExtension(file).ToLower());
-        }
-
-        private static PropertiesInfo GetProperties(string file)
-        {
-            var property = new Property()
-            {
-                FileName = file,
-                FileType = FileType.Audio.ToString()
-            };
-            string reply = SelneTroClient.DefaultContext?.GetProperty(CommandBuilder.BuildCommand(MovieCommand.GetProperty, property));
-            return string.IsNullOrEmpty(reply) ? null : reply.FromJSON<PropertiesInfo>();
         }
     }
 }
