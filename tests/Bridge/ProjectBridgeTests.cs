@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using SelneTro.Bll.Bridge;
 using SelneTro.Bll.CoreServices;
 using SelneTro.Bll.Services;
@@ -15,6 +16,7 @@ using SelneTro.Models;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model.RatioModel;
 using SelneTro.Models.OperationFlow;
+using SelneTro.Models.PropertyEffects;
 using WelteTra.Tests.Bll;
 using Xunit;
 
@@ -146,6 +148,8 @@ namespace WelteTra.Tests.Bridge
             var piece = Videos[1];
             Assert.Equal(new[] { "0-39", "40-99", "0-99" }, Videos.Select(v => v.In + "-" + v.Out));
             Assert.Same(a, Videos[0]);
+            var added = m_engine.Commands.SelectMany(c => c["Action"]).Single(x => (string)x["Command"] == "AddVideo");
+            Assert.Equal(1, (int)added["Content"]["Index"]);
             Assert.Contains("Alter", Commands("Alter", "AddVideo"));
             var split = m_events.ToList();
             Assert.Equal(new[] { ProjectOperStatus.MedisTrim, ProjectOperStatus.MedisAdd, ProjectOperStatus.BatchSplitEnd }, Events());
@@ -318,6 +322,8 @@ namespace WelteTra.Tests.Bridge
             Call("SetProjectOperEvent", new ProjectOperEventEntity { OnProjectOperEvent = e => undoable.Add((bool)Call("CanUndo")) });
             AddMedia("a");
             Assert.Equal(new[] { true, true }, undoable);
+            // The property panel's flip is the clip's own, kept through undo and redo.
+            Videos[0].AttributeInfo = new EffectAttributeModel { FlipV = true, FilterFlipV = new AddFilterContent { Title = "vflip" } };
             Call("SetProjectOperEvent", new ProjectOperEventEntity { OnProjectOperEvent = m_events.Add });
             Commands("AddVideo");
             Events();
@@ -338,7 +344,7 @@ namespace WelteTra.Tests.Bridge
             Call("Redo");
             Assert.Equal("a", Videos.Single().Title);
             Assert.False((bool)Call("CanRedo"));
-            Assert.Equal(new[] { "CLEAR_PROJECT", "AddVideo" }, Commands("CLEAR_PROJECT", "AddVideo"));
+            Assert.Equal(new[] { "CLEAR_PROJECT", "AddVideo", "ADD_FILTER" }, Commands("CLEAR_PROJECT", "AddVideo"));
             var redo = m_events.Last();
             var media = ((List<RestoreProjectEntity>)redo.Tag).Single(r => r.Type == RestoreEnum.Media).ProjectOpers.Single();
             Assert.Equal(Tuple.Create(ProjectOperStatus.MedisAdd, Videos[0]), Tuple.Create(media.Status, media.ClipContent));
@@ -350,8 +356,13 @@ namespace WelteTra.Tests.Bridge
         {
             Assert.Equal(new[] { ProjectOperStatus.ClearAll, ProjectOperStatus.CreateProject, ProjectOperStatus.ChangeAspectRatio }, Events());
             Assert.True((bool)Call("IsNewProject"));
-            AddMedia("a");
-            Call("MaterialAddFromMaterial", new BatchMaterialAddEntity { Text = new BatchTextAddEntity { Material = Material(MaterialType.Text, "hi"), StartTime = 5, TrackLevel = -1, Duration = 30 } });
+            AddMedia("a", "b");
+            Call("MaterialAddFromMaterial", new BatchMaterialAddEntity
+            {
+                Text = new BatchTextAddEntity { Material = Material(MaterialType.Text, "hi"), StartTime = 5, TrackLevel = -1, Duration = 30 },
+                Effect = new BatchBatchEffectAddEntity { Material = Material(MaterialType.Effect, "sepia"), Index = 0 },
+                Trans = new BatchTransAddEntity { Material = Material(MaterialType.Transition, "luma"), Index = 0 }
+            });
             Assert.True((bool)Call("ProjectChanged"));
 
             string dir = Path.Combine(Path.GetTempPath(), "bridge-" + Guid.NewGuid().ToString("N"));
@@ -368,19 +379,30 @@ namespace WelteTra.Tests.Bridge
                 Assert.False((bool)Call("ProjectChanged"));
                 Assert.False((bool)Call("IsNewProject"));
                 projectId = m_manager.CurrentProject.Id;
+                Commands("ADD_TRANSITION");
                 Events();
 
                 var reply = await Entry.Instance.CallApiAsync(new RequestEntity { Path = "Project.RestoreProject", Data = Tuple.Create(path, false) });
                 Assert.True((bool)reply.Data);
-                Assert.Equal("a", Videos.Single().Title);
+                Assert.Equal(new[] { "a", "b" }, Videos.Select(v => v.Title));
                 var restore = m_events.Last();
                 Assert.Equal(new[] { ProjectOperStatus.ClearAll, ProjectOperStatus.RestoreProject }, Events());
                 var parts = ((List<RestoreProjectEntity>)restore.Tag).ToDictionary(r => r.Type, r => r.ProjectOpers.Select(o => o.Status).ToArray());
-                Assert.Equal(new[] { ProjectOperStatus.MedisAdd }, parts[RestoreEnum.Media]);
+                Assert.Equal(new[] { ProjectOperStatus.MedisAdd, ProjectOperStatus.MedisAdd, ProjectOperStatus.TransitionAdd }, parts[RestoreEnum.Media]);
+                Assert.Equal(new[] { ProjectOperStatus.MedisEffectChange }, parts[RestoreEnum.MediaEffect]);
+                // The engine gets the effect and the transition with their parameters again.
+                var sent = m_engine.Commands.SelectMany(c => c["Action"]).Where(x => x["Content"] is JObject && x["Content"]["Property"] != null).ToList();
+                Assert.Contains(sent, x => (string)x["Command"] == "ADD_TRANSITION" && (string)x["Content"]["Property"]["name"] == "luma");
+                Assert.Contains(sent, x => (string)x["Command"] == "ADD_FILTER" && (string)x["Content"]["Property"]["name"] == "sepia");
                 Assert.Equal(new[] { ProjectOperStatus.TrackAdd, ProjectOperStatus.AddText }, parts[RestoreEnum.Text]);
                 var text = ((List<RestoreProjectEntity>)restore.Tag).Single(r => r.Type == RestoreEnum.Text).ProjectOpers[1].ClipContent;
                 Assert.Equal(Tuple.Create("Track1", 5, 34, MaterialType.Text), Tuple.Create(text.TrackID, text.BeginTime, text.EndTime, text.RawModel._Type));
                 Assert.Contains("CLEAR_PROJECT", Commands("CLEAR_PROJECT"));
+
+                // The reopened clip's effect is the log's filter: deleting it leaves none.
+                Call("MedisEffectDelete", new MedisEffectDeleteEntity { ClipContent = Videos[0] });
+                Assert.Empty(Videos[0].EffectIds);
+                Assert.Equal("Track1", m_bridge.Opt.OptData.Logs._filters.Single().TrackID);
             }
             finally
             {

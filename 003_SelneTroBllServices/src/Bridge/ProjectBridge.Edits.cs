@@ -392,8 +392,8 @@ namespace SelneTro.Bll.Bridge
                 actions.AddRange(ClipHelper.GetInsertClipAction(index + i, piece, Data));
                 pieces.Add(piece);
             }
-            Send(actions);
             Renumber();
+            Send(actions);
             Raise(ProjectOperStatus.MedisTrim, e => e.ClipContent = clip);
             foreach (var piece in pieces)
                 Raise(ProjectOperStatus.MedisAdd, e => e.ClipContent = piece);
@@ -438,8 +438,8 @@ namespace SelneTro.Bll.Bridge
                 clip.Out = (clipIn + offset - 1).ToString();
                 var piece = Piece(clip, clipIn + offset, clipOut);
                 actions.AddRange(ClipHelper.GetInsertClipAction(index + 1, piece, Data));
-                Send(actions);
                 Renumber();
+                Send(actions);
                 Raise(ProjectOperStatus.MedisTrim, e => e.ClipContent = clip);
                 Raise(ProjectOperStatus.MedisAdd, e => e.ClipContent = piece);
             }

@@ -269,6 +269,17 @@ namespace SelneTro.Bll.Bridge
             actions.AddRange(Videos.Select(c => (IAction)new JsonActionBase(MovieCommand.AddVideo, c)));
             actions.AddRange(Logs._transitions.Select(t => (IAction)new JsonActionBase(MovieCommand.ADD_TRANSITION, t)));
             actions.AddRange(Logs._filters.Select(f => (IAction)new JsonActionBase(MovieCommand.ADD_FILTER, f)));
+            // The property panel's filters (colour, LUT, rotation, flips) of each clip, at its place.
+            foreach (var clip in Videos.Where(c => c.AttributeInfo != null))
+            {
+                var info = clip.AttributeInfo;
+                foreach (var f in new[] { info.FilterBsc, info.LutFilter, info.FilterRotate, info.FilterFlipH, info.FilterFlipV }.Where(f => f != null))
+                {
+                    f.Index = clip.Index;
+                    f.TrackID = clip.TrackID;
+                    actions.Add(new JsonActionBase(MovieCommand.ADD_FILTER, f));
+                }
+            }
             actions.AddRange(Logs._Audios.Select(a => (IAction)new JsonActionBase(MovieCommand.ADD_CLIP, a.ClipData)));
             Send(actions);
 
@@ -348,6 +359,9 @@ namespace SelneTro.Bll.Bridge
                 m_opt = new OptManager(m_client);
                 var log = project._OperationLogs?.LastOrDefault() ?? new OperationLog();
                 SetLog(log);
+                // The file holds a clip's effects apart from the log's filters: they are one object again.
+                foreach (var clip in log._videos)
+                    clip.EffectIds = clip.EffectIds.Select(e => log._filters.FirstOrDefault(f => f.ID == e.ID) ?? e).ToList();
                 m_undo.Clear();
                 m_redo.Clear();
                 // Text items are the filters on text tracks; the tracks follow from them.

@@ -23,6 +23,7 @@ using SelneTro.Infrastructure.Interfaces;
 using SelneTro.Models;
 using SelneTro.Models.JsonModels;
 using SelneTro.Models.Model;
+using SelneTro.Models.Model.RatioModel;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -201,6 +202,8 @@ namespace WelteTra.AppStart
                 // Needs the service on port 9090, which WaitServiceComplete has waited for; the
                 // zero window id and zero size leave the new movie unbound to any window.
                 SelneTroClient.DefaultContext.CreateService(defaultCommand);
+                // The program starts with its unnamed project.
+                projectBridge.CreateProject(new AspectRatioModel());
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "OpenMove Complete");
                 // The timeline's commands go to the connected engine from here on.
                 SingletonBase<CommandFactory>.Instance.BuildCommand(SelneTroClient.DefaultContext, this.Resolve<IPlay>());

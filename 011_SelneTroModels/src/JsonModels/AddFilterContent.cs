@@ -28,6 +28,15 @@ namespace SelneTro.Models.JsonModels
         [XmlIgnore]
         public Dictionary<object, object> Property { get; set; }
         /// <summary>
+        /// Property in the project file.
+        /// </summary>
+        [XmlArray("Property")]
+        public PropertyItem[] PropertyItems
+        {
+            get { return PropertyItem.From(this.Property); }
+            set { this.Property = PropertyItem.ToProperty(value); }
+        }
+        /// <summary>
         /// Not serialized; only used on the client side.
         /// </summary>
         public String ParentID { get; set; }

@@ -48,6 +48,15 @@ namespace SelneTro.Models.JsonModels
         [XmlIgnore]
         public Dictionary<Object, Object> Property { get; set; }
         /// <summary>
+        /// Property in the project file.
+        /// </summary>
+        [XmlArray("Property")]
+        public PropertyItem[] PropertyItems
+        {
+            get { return PropertyItem.From(this.Property); }
+            set { this.Property = PropertyItem.ToProperty(value); }
+        }
+        /// <summary>
         /// 过渡类型
         /// </summary>
         public TransitionType TransitionType { get; set; }

@@ -707,9 +707,10 @@ namespace WelteTra.Modules.PropertyEffectModule
 
             var delRFilter = GetDelFilter(m_clipContent.AttributeInfo.FilterRotate);
             if (delRFilter != null) actions.Add(delRFilter);
+            // The clip keeps only the filters the state adds back below (a rebuild re-sends them).
+            m_clipContent.AttributeInfo.FilterFlipH = m_clipContent.AttributeInfo.FilterFlipV = m_clipContent.AttributeInfo.FilterRotate = null;
 
-            // When the state is back at the original, only deletions are sent. The stored Filter
-            // references are not cleared here, so later calls send those deletes again.
+            // When the state is back at the original, only deletions are sent.
             if (Equals(m_clipContent.AttributeInfo.OriginalState, m_clipContent.AttributeInfo.CurrentState))
             {
                 //操作后回到原始状态
