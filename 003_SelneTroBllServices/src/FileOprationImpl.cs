@@ -1239,6 +1239,7 @@ namespace SelneTro.Bll.Services
             var fileExtension = Path.GetExtension(filePath);
             // 本地库中默认图片
             var finalFilePath = filePath;
+            string thumbFile = null;
 
             if (fileExtension.ToLower() == ".ico")
             {
@@ -1254,12 +1255,12 @@ namespace SelneTro.Bll.Services
                 string iconFile = ThumbService.GetThumb(filePath, ImageFormat.Bmp);
                 if (!string.IsNullOrEmpty(iconFile))
                 {
-                    finalFilePath = iconFile;
+                    thumbFile = iconFile;
                 }
             }
 
             // 无论前面是否执行，给thubImagePath赋值
-            thumbImagePath = finalFilePath;
+            thumbImagePath = thumbFile ?? finalFilePath;
 
             return finalFilePath;
         }

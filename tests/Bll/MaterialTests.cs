@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using SelneTro.Bll.Services;
@@ -55,6 +56,21 @@ namespace WelteTra.Tests.Bll
             {
                 service.Clear();
             }
+        }
+
+        [Fact]
+        public void ImportedPictureReachesTheClipAtItsOwnSize()
+        {
+            string picture = Path.Combine(m_dir, "photo.png");
+            using (var bitmap = new Bitmap(320, 240))
+                bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
+
+            var model = FileOpration.GetModelByFileImport(picture, new ThumbManager());
+
+            using (var image = Image.FromFile(model.PreviewPath))
+                Assert.Equal(new Size(320, 240), image.Size);
+            Assert.Equal(new Size(320, 240), new Size(model.Width, model.Height));
+            File.Delete(model.ThumImagePath);
         }
 
         [Fact]

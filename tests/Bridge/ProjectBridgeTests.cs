@@ -136,6 +136,23 @@ namespace WelteTra.Tests.Bridge
         }
 
         [Fact]
+        public void ShippedTextAddsOneTextWithItsPage()
+        {
+            var text = Assert.Single(new TextLoader().LoadMultipleMaterial(WelteTra.Tests.Modules.ShippedTemplatesTests.TemplatesDir("Text")));
+            Call("MaterialAddFromMaterial", new BatchMaterialAddEntity
+            {
+                // As ApiClient packs an add: a material with a TextType also goes to the main track as a title.
+                Media = string.IsNullOrEmpty(text.TextType) ? null : new BatchMediaAddEntity { Materials = new List<MaterialModel> { text } },
+                Text = new BatchTextAddEntity { Material = text, StartTime = 0, TrackLevel = -1, Duration = 50 }
+            });
+
+            Assert.Empty(Videos);
+            var page = (string)m_bridge.Opt.OptData.Logs._filters.Single().Property["resource"];
+            Assert.True(File.Exists(page));
+            File.Delete(page);
+        }
+
+        [Fact]
         public void SplitTrimMoveAndDeleteEditTheSameClipsTheTimelineHolds()
         {
             AddMedia("a", "b");

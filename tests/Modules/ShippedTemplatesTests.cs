@@ -12,7 +12,7 @@ namespace WelteTra.Tests.Modules
     /// </summary>
     public class ShippedTemplatesTests
     {
-        private static string TemplatesDir(string kind)
+        internal static string TemplatesDir(string kind)
         {
             var dir = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
             while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "009_WelteTra")))

@@ -10,10 +10,7 @@ using SelneTro.Models.Base;
 
 namespace WelteTra.Modules.AnimationModule
 {
-    /// <summary>
-    /// Has no IModule interface and no Setup attribute, unlike EffectModule.
-    /// </summary>
-    class AnimationModule
+    public class AnimationModule : IModule
     {
         readonly INavigationService m_navService;
         readonly ILog m_loger;
@@ -27,6 +24,7 @@ namespace WelteTra.Modules.AnimationModule
             get { return 4; }
         }
 
+        [Setup]
         public AnimationModule(INavigationService navService,
             ILog loger, IUserOperateData userOptData, IDialogService dialogService)
         {
