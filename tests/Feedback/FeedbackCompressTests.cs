@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using SelneTro.Bll.Services;
 using SelneTro.Common.Utls;
 using SelneTro.Feedback;
 using Xunit;
@@ -35,6 +36,21 @@ namespace WelteTra.Tests.Feedback
             CompressUtl.DeCompressDirectory(zip, unpacked);
             Assert.Equal("[Error] failed", File.ReadAllText(Path.Combine(unpacked, "ErrorLog", "ErrorLog_2026-01-01.log")));
             Assert.Equal("backup", File.ReadAllText(Path.Combine(unpacked, "project.bak")));
+        }
+
+        [Fact]
+        public void CrashReportHoldsTheLogFilesOfTheLoggerSubFolders()
+        {
+            string log = Path.Combine(PathUtils.LogPath, "InfoLog", "InfoLog_" + Guid.NewGuid().ToString("N") + ".log");
+            Directory.CreateDirectory(Path.GetDirectoryName(log));
+            File.WriteAllText(log, "[Info] start");
+
+            new DMPService().Compress(PathUtils.LogPath);
+            File.Delete(log);
+
+            Exception ex;
+            Assert.True(CompressUtl.DeCompressMulti(PathUtils.RptFullPath, m_root, out ex));
+            Assert.Equal("[Info] start", File.ReadAllText(Path.Combine(m_root, Path.GetFileName(log))));
         }
     }
 }

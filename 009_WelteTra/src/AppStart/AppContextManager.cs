@@ -152,6 +152,8 @@ namespace WelteTra.AppStart
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.INFO, "Start");
                 // The project side answers the timeline's Project.* requests before any module builds the timeline.
                 var projectBridge = SelneTro.Bll.Bridge.ProjectApi.Register();
+                // The timeline reads the project's current edit services from it (music settings).
+                RegisterService(projectBridge);
                 // The edit panels answer ModulesStatus.* with the project's current edit services.
                 WelteTra.Modules.PropertyEffectModule.ModulesStatusApi.Register(() => projectBridge.Opt);
                 Init();  // 初始化主要模块

@@ -106,8 +106,8 @@ namespace WelteTraServer
         private static readonly HashSet<string> ClipAdd = new HashSet<string> { "addclip", "addvideo", "addvideoclip", "add", "appendnewclip", "addbackvedioclip", "batchaddclipuploadinfo", "insertrange" };
         private static readonly HashSet<string> ClipAlter = new HashSet<string> { "alterclip", "alertclip", "alter", "updatevideoclip", "altercomposeclip" };
         private static readonly HashSet<string> ClipDelete = new HashSet<string> { "deleteclip", "delclip", "delete", "deleteaudioclip", "batchdeletevideo", "deleterange" };
-        private static readonly HashSet<string> FilterAdd = new HashSet<string> { "addfilter", "cmdaddfilter", "addfilternotstring", "addfiltercontent", "filter", "filtertext" };
-        private static readonly HashSet<string> FilterAlter = new HashSet<string> { "updatefilter", "alterfilter", "alterfilternotstring", "modifyfilter", "updatefilterbaseattribute" };
+        private static readonly HashSet<string> FilterAdd = new HashSet<string> { "addfilter", "cmdaddfilter", "addfilternotstring", "addfiltercontent", "filter", "filtertext", "modifyfilter" };
+        private static readonly HashSet<string> FilterAlter = new HashSet<string> { "updatefilter", "alterfilter", "alterfilternotstring", "updatefilterbaseattribute" };
         private static readonly HashSet<string> FilterDelete = new HashSet<string> { "deletefilter", "delfilter", "cmddeletefilter", "removefilter", "deletefiltercontent" };
         private static readonly HashSet<string> TransitionAdd = new HashSet<string> { "addtransition", "apptransadd", "addimagetransition" };
         private static readonly HashSet<string> TransitionDelete = new HashSet<string> { "deletetransition", "deltransition", "tracktransitionremove", "apptransdelete", "apptransdeletebatch" };

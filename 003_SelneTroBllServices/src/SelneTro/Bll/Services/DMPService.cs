@@ -40,7 +40,7 @@ namespace SelneTro.Bll.Services
             if (!Directory.Exists(PathUtils.LogPath))
                 return;
             var limit = DateTime.Now.AddDays(-KeepLogDays);
-            foreach (var file in Directory.GetFiles(PathUtils.LogPath).Where(f => File.GetLastWriteTime(f) < limit))
+            foreach (var file in Directory.GetFiles(PathUtils.LogPath, "*", SearchOption.AllDirectories).Where(f => File.GetLastWriteTime(f) < limit))
             {
                 try
                 {
@@ -60,7 +60,7 @@ namespace SelneTro.Bll.Services
         }
 
         /// <summary>
-        /// Packs the files of the folder into the crash report archive.
+        /// Packs the files of the folder and of its sub-folders into the crash report archive.
         /// </summary>
         public void Compress(string dir)
         {
@@ -68,7 +68,7 @@ namespace SelneTro.Bll.Services
             {
                 if (!Directory.Exists(dir))
                     return;
-                var files = Directory.GetFiles(dir).Where(f => !string.Equals(f, PathUtils.RptFullPath, StringComparison.OrdinalIgnoreCase)).ToArray();
+                var files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => !string.Equals(f, PathUtils.RptFullPath, StringComparison.OrdinalIgnoreCase)).ToArray();
                 CompressUtl.CompressMulti(files, PathUtils.RptFullPath);
             }
             catch (Exception ex)

@@ -24,10 +24,12 @@ namespace WelteTra.Modules.MenuModule.Views
             dp.Source = new Uri(aboutPath, UriKind.Absolute);
             dp.XPath = "/About";
             this.DataContext = dp;
+            SetVersion();
         }
 
         private void SetVersion()
         {
+            txtVersion.Text = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
         }
 
         private void linkProduct_Click(object sender, RoutedEventArgs e)
