@@ -406,12 +406,6 @@ namespace SelneTro.Bll.Bridge
             if (string.IsNullOrEmpty(path))
                 path = FileOpration.SaveFileByCommDialog(null, "(file)|*.mmm", null, m_project?.Name, ".mmm");
             if (string.IsNullOrEmpty(path)) return false;
-            if (m_project == null)
-            {
-                // Edits made before any project was created are saved as a new one.
-                m_project = m_projectManager.CreateProject(null);
-                SetLog(Logs);
-            }
             var project = m_project;
             string error;
             return isSaveAs
