@@ -14,6 +14,9 @@ namespace SelneTro.Common.Utls
         public const int THUM_IMAGE_WIDTH = 90;
         public const int THUM_IMAGE_HEIGHT = 90;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private static byte[] GetImageBytes(string filePath)
         {
             var logger = Application.Current.GetService<Base.ILog>();
@@ -187,7 +190,7 @@ namespace SelneTro.Common.Utls
             var imgCachePath = PathUtils.MediaCachePath;
             if (!System.IO.Directory.Exists(imgCachePath))
                 System.IO.Directory.CreateDirectory(imgCachePath);
-            var imgSavePath = System.IO.Path.Combine(imgCachePath, filename);
+            var imgSavePath = System.IO.Path.Combine(imgCachePath, MD5Utl.GetMD5String(imgPath) + "_" + filename);
             if (System.IO.File.Exists(imgSavePath))
                 return imgSavePath;
 
@@ -265,12 +268,20 @@ namespace SelneTro.Common.Utls
                     {
                         bso = BitmapSizeOptions.FromWidthAndHeight((int)width, (int)height);
                     }
-                    source = Imaging.CreateBitmapSourceFromHBitmap(
-                        bitmap.GetHbitmap(),
-                        IntPtr.Zero,
-                        Int32Rect.Empty,
-                        bso
-                    );
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        source = Imaging.CreateBitmapSourceFromHBitmap(
+                            hBitmap,
+                            IntPtr.Zero,
+                            Int32Rect.Empty,
+                            bso
+                        );
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
                 }
             }
 
@@ -334,7 +345,7 @@ namespace SelneTro.Common.Utls
             {
 
                 byte[] bytes = System.IO.File.ReadAllBytes(imageFile);
-                using (System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes))
+                System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes);
                 {
                     ms.Seek(0, System.IO.SeekOrigin.Begin); // 重设定位置到开头
 
