@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using SelneTro.Bll.Services;
 using SelneTro.Common.Base;
+using SelneTro.Common.Utls;
 using SelneTro.DependencyInjection;
 using WelteTra.AppStart;
 using Xunit;
@@ -60,6 +62,21 @@ namespace WelteTra.Tests.App
             using (var probe = new Mutex(false, Process.GetCurrentProcess().ProcessName, out bool createdNew))
                 Assert.False(createdNew);
             Assert.Equal(HelpMediaService.IsFirstRun(), UserPreferencesService.ShowAD);
+        }
+
+        [Fact]
+        public void StartCleanupOfOldCachedXmlKeepsTheUserPreferences()
+        {
+            UserPreferencesService.ShowAD = true;
+            string leftover = Path.Combine(PathUtils.CachePath, Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(leftover, "<a/>");
+            File.SetLastWriteTimeUtc(leftover, DateTime.UtcNow.AddDays(-2));
+            File.SetLastWriteTimeUtc(PathUtils.UserPreferencesCachePath, DateTime.UtcNow.AddDays(-2));
+
+            PathUtils.DeleteTempXmlFile();
+
+            Assert.False(File.Exists(leftover));
+            Assert.True(UserPreferencesService.ShowAD);
         }
     }
 }

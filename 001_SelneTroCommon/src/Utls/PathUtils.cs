@@ -333,7 +333,8 @@ namespace SelneTro.Common.Utls
                     {
                         FileInfo fi = new System.IO.FileInfo(xmlFile);
                         DateTime writeTime = fi.LastWriteTimeUtc;
-                        if (dtNow - writeTime > tsAllowedDifference)
+                        if (dtNow - writeTime > tsAllowedDifference
+                            && !string.Equals(fi.FullName, Path.GetFullPath(UserPreferencesCachePath), StringComparison.OrdinalIgnoreCase))
                         {
                             try
                             {
