@@ -10,13 +10,15 @@ using System.Threading.Tasks;
 namespace WelteTra.Tests.ElementsManager
 {
     /// <summary>
-    /// Serves fixed files on 127.0.0.1 with Content-Length, the way the catalogue server does.
+    /// Serves fixed files on 127.0.0.1 with Content-Length, the way the catalogue server does, or chunked.
     /// </summary>
     internal sealed class LoopbackServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
         public readonly string BaseUrl;
+        /// <summary>Sends the files chunked, with no Content-Length.</summary>
+        public bool SendChunked;
 
         public LoopbackServer()
         {
@@ -42,7 +44,10 @@ namespace WelteTra.Tests.ElementsManager
                 byte[] body;
                 if (Files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out body))
                 {
-                    context.Response.ContentLength64 = body.Length;
+                    if (SendChunked)
+                        context.Response.SendChunked = true;
+                    else
+                        context.Response.ContentLength64 = body.Length;
                     context.Response.OutputStream.Write(body, 0, body.Length);
                 }
                 else

@@ -63,6 +63,14 @@ namespace WelteTra.Tests.ElementsManager
                     Assert.False(await service.DownLoadAsync(new HttpWebService(logger), bad, null));
                     Assert.False(Directory.Exists(bad.MaterialPath));
                     Assert.Null(bad.EffectName);
+
+                    // A server that sends the package chunked names no length.
+                    var chunked = Material(server, md5);
+                    server.Files["pkgs/" + chunked.ID + ".gz"] = package;
+                    server.SendChunked = true;
+                    Assert.True(await service.DownLoadAsync(new HttpWebService(logger), chunked, null));
+                    Assert.Equal("glow_fx", chunked.EffectName);
+                    Directory.Delete(chunked.MaterialPath, true);
                 }
                 finally
                 {

@@ -283,7 +283,7 @@ namespace SelneTro.Common.WebService
                 {
                     downloadFileBytesLength = this.DownloadFileByStream(stream, totalByteLength, localFile, progressAction, token);
                 }
-                flag = this.ValidateDownloadComplete(totalByteLength, downloadFileBytesLength);
+                flag = (totalByteLength < 0L) || this.ValidateDownloadComplete(totalByteLength, downloadFileBytesLength);
             }
             return flag;
         }
