@@ -38,11 +38,12 @@ namespace SelneTro.ElementsManager
                 var list = LoadEffectXml(materialModel.SourceFileAddress, ref effect_name, ref effect_type, out var root);
                 materialModel.EffectName = effect_name;
                 materialModel.EffectJson = list;
-                // A missing "width" or "height" property throws KeyNotFoundException; a
-                // non-numeric value leaves 0.
-                int.TryParse(materialModel.EffectJson["width"], out int width);
+                // A missing or non-numeric "width" or "height" property leaves 0.
+                list.TryGetValue("width", out var widthText);
+                int.TryParse(widthText, out int width);
                 materialModel.Width = width;
-                int.TryParse(materialModel.EffectJson["height"], out int height);
+                list.TryGetValue("height", out var heightText);
+                int.TryParse(heightText, out int height);
                 materialModel.Height = height;
                 if (effect_type == ClipType.Video.ToString())
                 {
