@@ -82,7 +82,7 @@ namespace SelneTro.ElementsManager
             }
             // 查找 ID 信息
             return SingletonBase<ConfigVersionService>.Instance.ConfigVersions
-                .FirstOrDefault(t => t.ID == id && NeedUpdate(t, id, version) && t.Suport_Apps.Contains(app_version));
+                .FirstOrDefault(t => t.ID == id && NeedUpdate(t, id, version) && (t.Suport_Apps == null || t.Suport_Apps.Contains(app_version)));
         }
 
         /// <summary>
