@@ -62,8 +62,9 @@ namespace SelneTro.ElementsManager
                 // instead of treating it as rooted and discarding the app path.
                 string localfilepath = elementEntity.Local_File.TrimStart(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
 
-                // Returns null when neither file exists; Directory.GetFiles throws if the folder
-                // is missing.
+                // Returns null when neither file exists or the folder is missing.
+                if (!Directory.Exists(Path.Combine(PathUtils.AppPath, localfilepath)))
+                    return null;
                 return Directory.GetFiles(Path.Combine(PathUtils.AppPath, localfilepath))
                      .FirstOrDefault(t => Path.GetFileName(t) == $"{ elementEntity}.png" || Path.GetFileName(t) == $"{ elementEntity}.jpg");
             }

@@ -315,9 +315,9 @@ namespace SelneTro.ElementsManager
             ElementCategoryEntity category = null;
             foreach (var item in categorys)
             {
-                // Elements is read without a null check here, but ConvertToCategory replaces null
-                // lists only for the categories it has already visited.
-                if (item.Elements.Contains(elementId))
+                // Elements may still be null here, since ConvertToCategory replaces null lists
+                // only for the categories it has already visited.
+                if (item.Elements != null && item.Elements.Contains(elementId))
                 {
                     category = item;
                     categoryPath = item.ToString().Trim();
@@ -341,8 +341,8 @@ namespace SelneTro.ElementsManager
         /// </summary>
         private MaterialModel CreateMaterial(ElementEntity elementEntity, string category, string categoryPathName = "")
         {
-            // For local elements ParseImage lists the directory, so a Local_File folder that does
-            // not exist throws instead of returning null.
+            // For local elements ParseImage lists the directory, and a Local_File folder that does
+            // not exist yields a null path.
             string materialPath = ParseResourcePath(elementEntity);
             string imagePath = this.ParseImage(elementEntity);
             // An element with no thumbnail on disk is treated as absent, and File.Exists returns
@@ -452,6 +452,8 @@ namespace SelneTro.ElementsManager
                 // The result is the first file ending in .png or .jpg, compared
                 // case-insensitively, in the order the file system returns them; it is null when
                 // there is none.
+                if (!Directory.Exists(Path.Combine(PathUtils.AppPath, localFile)))
+                    return null;
                 return Directory.GetFiles(Path.Combine(PathUtils.AppPath, localFile)).FirstOrDefault(t => t.ToLower().EndsWith(".png") || t.ToLower().EndsWith(".jpg"));
             }
             return Path.Combine(PathUtils.LocalConfigsPath, "images", $"{elementEntity.ID}{".png"}");
