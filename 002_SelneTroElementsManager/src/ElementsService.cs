@@ -403,6 +403,8 @@ namespace SelneTro.ElementsManager
             string pkgStorePath = Path.Combine(PathUtils.LocalConfigsPath, "SurfaceImages.gz");//封面图下载包的存储路径
             CancellationTokenSource cancelTokenSource = new CancellationTokenSource();
 
+            try
+            {
             await Task .Factory.StartNew(() =>
               {
                   if (!new Helper().HttpDownload(surfaceImagesUrl, pkgStorePath))
@@ -457,6 +459,11 @@ namespace SelneTro.ElementsManager
                           }
                       }
                   });
+            }
+            catch (Exception ex)
+            {
+                SingletonBase<SolreVioLoger>.Instance.Log(LogType.Error, string.Format($@"StackInfo: {{0}}, ExceptionInfo: {{1}}", new StackTrace().ToString(), ex.Message));
+            }
         }
 
         #region 工具方法
