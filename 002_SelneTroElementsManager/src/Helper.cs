@@ -73,15 +73,18 @@ using System.Text;
             {
                 File.Delete(tempFile);
             }
+            FileStream fs = null;
+            HttpWebResponse response = null;
+            Stream stream = null;
             try
             {
                 // Append mode writes to the end of the file, which was just deleted, so each
                 // download starts from an empty file.
-                var fs = new FileStream(tempFile, System.IO.FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                fs = new FileStream(tempFile, System.IO.FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 var request = WebRequest.Create(url) as HttpWebRequest;
                 request.Timeout = 5000;//5秒超时
-                var response = request.GetResponse() as HttpWebResponse;
-                var stream = response.GetResponseStream();
+                response = request.GetResponse() as HttpWebResponse;
+                stream = response.GetResponseStream();
                 
                 int totalBytes = (int)response.ContentLength; 
                 int downloadedBytes = 0;
@@ -112,6 +115,12 @@ using System.Text;
             {
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.Error, ex.Message, ex);
                 return false;
+            }
+            finally
+            {
+                if (fs != null) fs.Close();
+                if (stream != null) stream.Close();
+                if (response != null) response.Close();
             }
         }
     }
