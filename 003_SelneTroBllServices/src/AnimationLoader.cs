@@ -88,10 +88,9 @@ namespace SelneTro.Bll.Services
             {
                 // Properties are probed only when no .property file sits beside the clip; the
                 // result is then written there so later loads skip the probe. A null result is
-                // still serialized, so a failed probe leaves a cached file that deserializes to
-                // null.
+                // not serialized, so a failed probe is retried on the next load.
                 properties = GetProperties(singlePath);
-                if (_serilizer != null)
+                if (_serilizer != null && properties != null)
                     _serilizer.Serialize(properties, propFile);
             }
             // Clips without video properties are dropped here, before any thumbnail is taken.
