@@ -842,9 +842,9 @@ namespace SelneTro.Bll.Services
             int srcClipIn;
             int srcClipOut;
 
-            // In and Out are converted to speed-applied frames. A speed of 0 reaches this line
-            // unchanged.
-            ClipHelper.GetApplySpeed(speed, data.In, data.FpsLength - 1, out srcClipIn, out srcClipOut);
+            // In and Out are converted to speed-applied frames. A speed of 0 is treated as 1,
+            // meaning no speed change.
+            ClipHelper.GetApplySpeed(speed == 0 ? 1 : speed, data.In, data.FpsLength - 1, out srcClipIn, out srcClipOut);
 
             AddClipContent clip = new AddClipContent
             {
