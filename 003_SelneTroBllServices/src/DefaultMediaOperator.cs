@@ -23,6 +23,8 @@ namespace SelneTro.Bll.Services
         private IOperatorData _data;
         private ILog _loger;
         private object _lock = new object();
+        private object _sendLock = new object();
+        private Task _sendChain = Task.FromResult<object>(null);
         private ICommunication _transmitter;
 
         #region Contreters
@@ -512,15 +514,28 @@ namespace SelneTro.Bll.Services
         /// </summary>
         private async void SendCommandSync(string content)
         {
-            await Task.Run(() =>
+            Task send;
+            lock (_sendLock)
             {
-                if (Transmitter == null)
+                send = _sendChain = _sendChain.ContinueWith(_ =>
                 {
-                    return;
-                }
+                    if (Transmitter == null)
+                    {
+                        return;
+                    }
 
-                Transmitter.SendContentSync(content);
-            });
+                    Transmitter.SendContentSync(content).Wait();
+                }, TaskScheduler.Default);
+            }
+
+            try
+            {
+                await send;
+            }
+            catch (Exception ex)
+            {
+                SingletonBase<SolreVioLoger>.Instance.Log(LogType.Fatal, ex.Message, ex);
+            }
         }
 
         private void SendCommand(string cmdJson)
