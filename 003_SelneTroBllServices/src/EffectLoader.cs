@@ -263,6 +263,7 @@ namespace SelneTro.Bll.Services
             materialModel.EffectName = effectNmae;
             materialModel.ThumImagePath = thumImages[0];
             materialModel.IsAdded = false;
+            materialModel.IsDownload = true;
             materialModel.PreviewPath = views[0];
             materialModel._Type = MaterialType.EFFECT;
             materialModel.SourceFileAddress = effectSetings[0];
