@@ -79,12 +79,12 @@ namespace SelneTro.Bll.Services
         static void AddSubGroup( XElement mainGroupItem, GroupNode model)
         {
             if (!mainGroupItem.HasElements) return;
-            var subGroupItems = mainGroupItem.Nodes();
+            var subGroupItems = mainGroupItem.Elements();
 
             if (subGroupItems != null && subGroupItems.Count() != 0)
             {
-                // Nodes() also returns text and comment nodes, and the cast to XElement throws on
-                // them, so the group files must contain only elements.
+                // Elements() returns only child elements, so text and comment nodes in the group
+                // files are ignored.
                 foreach (XElement item in subGroupItems)
                 {
                     var AttrName = item.Attribute("name");
