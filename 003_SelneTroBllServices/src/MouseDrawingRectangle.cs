@@ -30,7 +30,7 @@ namespace SelneTro.Bll.Services
         {
             ((Control)sender).Capture=true;
             // Confines the cursor to the control's bounds while dragging.
-            Cursor.Clip = ((Control) sender).RectangleToScreen(((Control) sender).Bounds);
+            Cursor.Clip = ((Control) sender).RectangleToScreen(((Control) sender).ClientRectangle);
             m_MouseRect = new Rectangle(StartPoint.X,StartPoint.Y,0,0);
         }
         
