@@ -39,12 +39,17 @@ namespace SelneTro.Bll.Services
         }
 
         /// <summary>
-        /// Replacing OptData later does not reach services that were already built; they keep the
-        /// old instance.
+        /// Replacing OptData rebuilds the services so that they work on the new instance.
         /// </summary>
         public void SetData(IOperatorData optData)
         {
             OptData = optData;
+            DefaultMediaOpt = new DefaultMediaOperator(OptData, Loger, Transmitter);
+            BasicFilterService = new BasicFilter(OptData, Loger, Transmitter);
+            DefaultTransitionServcie = new DefaultTransition(OptData, Loger, Transmitter);
+            TextFilterService = new TextFilter(OptData, Loger, Transmitter);
+            OpenerFilterService = new OpenerFilter(OptData, Loger, Transmitter);
+            DefaultAnimationService = new DefaultAnimation(OptData, Loger, Transmitter);
         }
     }
 }
