@@ -437,6 +437,7 @@ namespace SelneTro.Bll.Services {
 				catch (Exception ex)
 				{
 					this.Loger?.Log(LogType.Error, "copy " + sourceFile + " to " + desFile + " fail.", ex);
+					return;
 				}
 				try
 				{
