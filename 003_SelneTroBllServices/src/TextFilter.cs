@@ -75,9 +75,18 @@ namespace SelneTro.Bll.Services
                         }
                     }
                     // The filter ID is the clip ID plus the clip's current effect count, e.g.
-                    // "c7_2" for a clip that already holds two effects. After a delete the count
-                    // drops, so a later add can produce an ID that is still in use.
-                    string filterID = string.Format("{0}_{1}", clip.ID, clip.EffectIds.Count);
+                    // "c7_2" for a clip that already holds two effects. If that ID is already in
+                    // use, the number is raised until the ID is free.
+                    int effectIndex = clip.EffectIds.Count;
+                    string filterID = string.Format("{0}_{1}", clip.ID, effectIndex);
+                    lock (Data.Logs._filters)
+                    {
+                        while (Data.Logs._filters.Any(a => a.ID == filterID) || clip.EffectIds.Any(a => a.ID == filterID))
+                        {
+                            effectIndex++;
+                            filterID = string.Format("{0}_{1}", clip.ID, effectIndex);
+                        }
+                    }
                     // Only the second format argument is used, so the path stays relative, e.g.
                     // "TempFiles\c7_2.HTML"; Environment.CurrentDirectory is passed but ignored.
                     string resPath = string.Format("TempFiles\\{1}.HTML", Environment.CurrentDirectory, filterID);
