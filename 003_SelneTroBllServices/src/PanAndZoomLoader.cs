@@ -235,7 +235,7 @@ namespace SelneTro.Bll.Services
             materialModel.EffectJson = propertyMaps;
             materialModel.EffectName = effect;
             materialModel.ThumImagePath = imagePaths[0];
-            // IsDownload is not touched here, so it keeps whatever value the model already had.
+            materialModel.IsDownload = true;
             materialModel.IsAdded = false;
             materialModel.PreviewPath = videoPaths[0];
             materialModel._Type = MaterialType.PanAndZoom;

@@ -265,8 +265,9 @@ namespace SelneTro.Bll.Services
             materialModel.EffectJson = eJson;
             materialModel.EffectName = ename;
             materialModel.ThumImagePath = thumPaths[0];
-            // IsDownload is not set on this path, so it keeps its earlier value.
+            // IsDownload is set here as in a fresh load.
             materialModel.IsAdded = false;
+            materialModel.IsDownload = true;
             materialModel.PreviewPath = mPaths[0];
             materialModel._Type = MaterialType.Transition;
             materialModel.SourceFileAddress = setPaths[0];
