@@ -342,10 +342,10 @@ namespace SelneTro.StoryTimeline
             var panels = timeLinePanel.GetTextPanel();
 
             // 指定了轨道
-            if (trackLevel != null)
+            if (trackLevel != null && trackLevel != -2)
             {
-                // trackLevel indexes the text panels directly. The caller must pass a value inside
-                // their range.
+                // trackLevel indexes the text panels directly. Other than -2 (new track), the caller
+                // must pass a value inside their range.
                 addPanel = panels[(int)trackLevel];
             }
 
@@ -414,7 +414,7 @@ namespace SelneTro.StoryTimeline
             var panels = timeLinePanel.GetTextPanel();
 
             // 指定了轨道
-            if (trackLevel != null)
+            if (trackLevel != null && trackLevel != -2)
             {
                 addPanel = panels[(int)trackLevel];
             }
