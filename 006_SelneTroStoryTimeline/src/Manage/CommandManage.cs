@@ -22,7 +22,7 @@ namespace SelneTro.StoryTimeline.Manage
 		private List<CommandModel> actionQueue;
 		/// <summary>
 		/// Only the most recent seek matters: AddSeek clears the stack before pushing, and Execute
-		/// clears it after peeking.
+		/// pops it.
 		/// </summary>
 		private ConcurrentStack<int> seekStack;
 		private ISelneTroClient makerClient;
@@ -110,12 +110,11 @@ namespace SelneTro.StoryTimeline.Manage
 
 			int seekPositon = -1;
 
-			if (tokenSource != null && !tokenSource.IsCancellationRequested && seekStack.TryPeek(out seekPositon))
+			if (tokenSource != null && !tokenSource.IsCancellationRequested && seekStack.TryPop(out seekPositon))
 			{
 				lastSeekPosition = seekPositon;
-				// Clearing after the peek drops any seeks that arrived in between, so only one
-				// seek runs per pass.
-				seekStack.Clear();
+				// Popping removes only the seek taken here, so a seek that arrives meanwhile runs
+				// on the next pass; only one seek runs per pass.
 				SingletonBase<SolreVioLoger>.Instance.Log(LogType.DEBUG, string.Format("start seek {0}", seekPositon));
 
 				var isStatus = play.Seek(seekPositon, MovieCommand.Seek);
