@@ -193,8 +193,10 @@ namespace SelneTro.StoryTimeline.Project {
                         break;
                     case MaterialType.TextAnimation:
                         // animation
-                        var animationExecutor = new AnimationUnitity(this.GetTextPanel(item.TrackIndex));
-                        animationExecutor.LoadAnimation(item, mItem);
+                        if(item.TrackIndex >= 0) {
+                            var animationExecutor = new AnimationUnitity(this.GetTextPanel(item.TrackIndex));
+                            animationExecutor.LoadAnimation(item, mItem);
+                        }
                         break;
                     case MaterialType.Video:
                         // A Video filter titled volume marks the clip's own audio as muted.
