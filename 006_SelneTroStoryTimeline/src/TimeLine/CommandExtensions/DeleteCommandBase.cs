@@ -35,6 +35,11 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
             foreach (TimeLineItemControl itemControl in itemList)
             {
                 int itemIndex = this.parentPanel.Children.IndexOf(itemControl);
+                if (itemIndex < 0 && !tempDictionary.ContainsValue(itemControl))
+                {
+                    // Items that are not direct children of the panel each get their own negative key.
+                    itemIndex = -1 - tempDictionary.Keys.Count(k => k < 0);
+                }
                 if (!tempDictionary.ContainsKey(itemIndex))
                 {
                     tempDictionary.Add(itemIndex, itemControl);
