@@ -131,6 +131,10 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
                 // Undo also broadcasts the old parameters so the settings shown elsewhere follow
                 // the restored values.
                 MessengerHelper.Send(TimeLineTokenType.RefreshTransitionParam, this.oldContent);
+                TextUpdate update = new TextUpdate(timeLinePanel);
+                update.UpdateTextAndAnimation();
+                MediaVideoUnitity muUnitity = new MediaVideoUnitity(timeLinePanel);
+                muUnitity.UpdateVideo();
             }
             mediaPanel.UpdateAllStartTime();
             timeLinePanel.InvalidateVisual();
