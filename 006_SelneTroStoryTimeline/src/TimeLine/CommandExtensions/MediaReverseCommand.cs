@@ -34,6 +34,11 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
 
             reverseUpdate = new MediaReverseUpdate();
 
+            if (this.mItem == null || !(this.mItem.DataContext is MediaItemViewModule))
+            {
+                return;
+            }
+
             TransitionUtil.GetTransitionFrame(mItem, ref inFrame, ref outFrame);
 
             AddClipContent data = mItem.Tag as AddClipContent;

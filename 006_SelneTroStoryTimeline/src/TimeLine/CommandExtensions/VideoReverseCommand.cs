@@ -30,6 +30,10 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
         {
             this.vItem = vItem as VideoItem;
             reverseUpdate = new VideoReverseUpdate();
+            if (this.vItem == null || !(this.vItem.DataContext is VideoViewModel))
+            {
+                return;
+            }
             var audioContent = vItem.Tag as AudioClipContent;
             var realSpeed = SpeedUtil.GetUpdateSpeed((this.vItem.DataContext as VideoViewModel).SpeedValue);
             // The length is taken at the effective speed, so the mirroring works on speed-adjusted
