@@ -59,6 +59,7 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions
                         (textStart >= mItem_StartTime && textStart < mItem_StartTime + mItem_Duration))
                     {
                         var content = child.Tag as AddFilterContent;
+                        if (content == null) continue;
                         // Start, duration and ClipIn are captured once, here, so UnExecute can
                         // restore them however many times Execute runs.
                         var data = new TextSpeedData(child, child.StartTime, child.Duration, content.ClipIn);
