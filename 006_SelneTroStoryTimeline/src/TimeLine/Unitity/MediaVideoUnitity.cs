@@ -367,10 +367,10 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             MediaPanel mediaPanel = this.timeLinePanel.GetMediaPanel();
             TimeLineItemControl backVideo = mediaPanel.GetMediaItemByID(itemControl.ParentID);
             var audioContent = itemControl.Tag as AudioClipContent;
-            // StartTick is added to the clip's In point to get the first source frame. If trimming
+            // StartTick is added to the raw model's In point to get the first source frame. If trimming
             // pushes this below zero, the range is shifted rather than cut, so its length stays
             // the same. For example, a start of -5 and an end of 95 become 0 and 100.
-            int startIndex = int.Parse(audioContent.ClipData.In) + (int)itemControl.StartTick;
+            int startIndex = audioContent.ClipData.RawModel.In + (int)itemControl.StartTick;
             // EndTick is a count, so subtracting one gives the inclusive last frame.
             int endIndex = (int)itemControl.EndTick + audioContent.ClipData.RawModel.In - 1;
             if (startIndex < 0)
