@@ -86,6 +86,8 @@ namespace SelneTro.StoryTimeline.Unitity.PanAndZoom
 
             filterContent.In = clipContent.In;
             filterContent.Out = clipContent.Out;
+            filterContent.BeginTime = clipInOut.Item1;
+            filterContent.EndTime = clipInOut.Item2;
 
             // This runs after In and Out are set but before the filter is added, so a filter
             // already attached and of pan-and-zoom type is deleted and then re-added.
