@@ -52,7 +52,7 @@ namespace SelneTro.StoryTimeline.Unitity
             //2.create new split item and add into parent.
             int newFpsLen = TimeConverter.GetFPSLength(endOut - startIn);
             //新生成的切片的入点时间戳，关键帧中的入点位置 
-            int newIn = TimeConverter.GetFPSLength((int)currentTime - startIn) + content.RawModel.In + (int)itemControl.StartTick;
+            int newIn = TimeConverter.GetFPSLength((int)(currentTime - itemControl.StartTime)) + content.RawModel.In + (int)itemControl.StartTick;
             MaterialModel rawModel = CreateMaterialModel(content, newIn, newFpsLen);
             CommandModel secondSplitCmd = null;
             TimeLineItemControl newItem = AddSplitItem(itemControl, rawModel, out secondSplitCmd);
@@ -143,6 +143,10 @@ namespace SelneTro.StoryTimeline.Unitity
             int startIn = (int)(itemControl.StartTime);
             int endOut = startIn + length;
             var temp = GetUpdateCommand(content, startIn, endOut);
+            if (temp != null && temp.JsonContentList.Count > 0)
+            {
+                SingletonBase<CommandFactory>.Instance.AddCommand(temp);
+            }
             UpdateTimeLineItemControl(itemControl);
         }
     }
