@@ -55,7 +55,7 @@ namespace SelneTro.StoryTimeline.Unitity.Text
                 // The text-effect check looks two children ahead, skipping the element between
                 // this clip and the next one; a new text clip may start only if more than one
                 // minimum frame span remains before that text-effect clip.
-                MediaItem nextMItem = mMdeiaPanel.Children[mPositon + 2] as MediaItem;
+                MediaItem nextMItem = mPositon + 2 < mMdeiaPanel.Children.Count ? mMdeiaPanel.Children[mPositon + 2] as MediaItem : null;
                 if (nextMItem != null && nextMItem.IsTextEffect)
                 {
                     result = nextMItem.StartTime - time > TimeConverter.GetMinFPS();
@@ -525,9 +525,8 @@ namespace SelneTro.StoryTimeline.Unitity.Text
                     }
                     else if (startTime < mediaItem.StartTime + mediaItem.Duration && endTime > mediaItem.StartTime + mediaItem.Duration)
                     {
-                        // When the clip starts inside an earlier clip and runs past its end, the
-                        // overlap is subtracted; for a clip 50..150 over a clip ending at 80, 150
-                        // - 80 = 70, so the new duration is 100 - 70 = 30.
+                        // The clip is cut to end where the overlapped clip starts; if that clip
+                        // starts first, the result is 0 or less and the clip is deleted.
                         duration = (int)(endTime - mediaItem.StartTime);
                         duration = (int)textItem.Duration - duration;
                         break;
@@ -593,7 +592,7 @@ namespace SelneTro.StoryTimeline.Unitity.Text
                                 deleteImageCommand.Execute();
                                 list.Add(deleteImageCommand);
                             }
-                            else if (currentStartTime <= startTime && currentEndTime < endTime)
+                            else if (currentStartTime <= startTime && startTime < currentEndTime && currentEndTime < endTime)
                             {
                                 // A remainder shorter than one minimum frame span is deleted
                                 // rather than left as a sliver.
@@ -791,7 +790,7 @@ namespace SelneTro.StoryTimeline.Unitity.Text
                 // had just been moved.
                 var textItemList = (from d in item.Children.OfType<TextItem>()
                                     where d.ParentID == mItem.ID
-                                    select d);
+                                    select d).ToList();
                 foreach (TextItem tItem in textItemList)
                 {
                     List<IExecuteCommand> cmdList = GetTextUpdateCommandOfMove(timeLinePanel, tItem);
