@@ -73,6 +73,7 @@ namespace SelneTro.StoryTimeline.Unitity
             if (clipContent == null || (!allowExist && !this.CanAddText(mediaItem)))
                 return null;
             var content = CreateSplitFilterContent(mediaItem, clipContent, data, srcItemControl);
+            if (content == null) return null;
             AddCacheContent(clipContent, content, this.operatorManage);
             return content;
         }
@@ -152,9 +153,10 @@ namespace SelneTro.StoryTimeline.Unitity
         protected override AddFilterContent CreateContent(MaterialModel data, int time, int duration)
         {
             AddFilterContent content = CreateFilterContent(data, time, duration);
-            // Throws when no media item lies at time, because Tag is read before any null check.
-            var mdlClip = parentPanel.GetTimeLinePanel().GetMediaItemByTime(time).Tag as AddClipContent; 
-            AddCacheContent(mdlClip, content, this.operatorManage);
+            // The caches are updated only when a media clip lies at time.
+            var mdlClip = parentPanel.GetTimeLinePanel().GetMediaItemByTime(time)?.Tag as AddClipContent; 
+            if (mdlClip != null)
+                AddCacheContent(mdlClip, content, this.operatorManage);
             // Logs the use of the text material; this runs only on the plain add path, not on
             // splits.
             SingletonBase<UserOperateDataService>.Instance.MeterialOperate(SelneTro.Models.Model.UserOperateLogType.OceApplication, data.DisplayName, SelneTro.Models.Model.OperateCommand.AddText, "Use Text:"+data.DisplayName);
