@@ -115,11 +115,19 @@ namespace SelneTro.StoryTimeline.Unitity
             //计算起始时间
             double newTime = 0;
             timeLinePanel.CalcuateStartTime(newLeft, ref newTime);
+            //mItem 为null表示轨道后边的空白区域
+            if (mItem == null)
+            {
+                mItem = timeLinePanel.GetMediaItemByTime((int)newTime);
+            }
             srcPanel.Remove(itemControl);
             var textContent = itemControl.Tag as AddFilterContent;
             if (textContent != null)
             {
-                textContent.ClipIn = (int)(newTime - mItem.StartTime);
+                if (mItem != null)
+                {
+                    textContent.ClipIn = (int)(newTime - mItem.StartTime);
+                }
                 var textPanes = timeLinePanel.GetTextPanel();
                 // The track index is the position of the target panel among the text panels, or -1
                 // when it is not among them.
@@ -127,10 +135,13 @@ namespace SelneTro.StoryTimeline.Unitity
             }
             itemControl.StartTick = startTick;
             //媒体为父
-            itemControl.ParentID = mItem.ID;
+            if (mItem != null)
+            {
+                itemControl.ParentID = mItem.ID;
+            }
             itemControl.Left = newLeft;
             itemControl.StartTime = newTime;
-            var mediaPanel = VisualHelper.FindVisualParent<TimeLine.Media.MediaPanel>(mItem);
+            var mediaPanel = mItem != null ? VisualHelper.FindVisualParent<TimeLine.Media.MediaPanel>(mItem) : null;
             //插入新的素材
             int desIndex = (desPanel as TimeLine.Text.TextPanel).GetItemPanelIndex(itemControl.Left);
             desPanel.InsertItem(desIndex, itemControl);
