@@ -216,7 +216,7 @@ namespace SelneTro.StoryTimeline.Unitity
                             // after the fade-in and ending one before the fade-out when those
                             // exist.
                             filter.In = (fadeInEnd == 0 ? 0 : fadeInEnd + 1) + blen + "";
-                            filter.Out = (fadeOutStart == diff ? diff : fadeOutStart - 1) + blen + "";
+                            filter.Out = (fadeOutStart == diff ? diff : diff - fadeOutStart - 1) + blen + "";
                             try
                             {
                                 // A unit-gain volume filter is not re-added; a missing or
