@@ -61,16 +61,18 @@ namespace TestOpenDialog
 
                 // Any failure while setting the window value is ignored, and the dialog still
                 // opens.
+                System.Windows.Window owner = null;
                 try
                 {
-                    IntPtr hWndOwner = Process.GetCurrentProcess().MainWindowHandle;
-                    SetWindowLong(new HandleRef(dlg, hWndOwner), 0, hwnd);
+                    owner = new System.Windows.Window();
+                    IntPtr hWndOwner = new System.Windows.Interop.WindowInteropHelper(owner).EnsureHandle();
+                    SetWindowLong(new HandleRef(owner, hWndOwner), -8, hwnd);
                 }
                 catch (Exception)
                 {
                 }
 
-                dlg.ShowDialog();
+                dlg.ShowDialog(owner);
                 _result = dlg.FileNames;
             }
 
