@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.Windows.Interop;
 
 namespace FileSaveDialog
 {
@@ -91,17 +92,20 @@ namespace FileSaveDialog
             }
 
             // Any failure here is swallowed so that the dialog still opens.
+            System.Windows.Window dialogOwner = null;
             try
             {
-                IntPtr pSys = Process.GetCurrentProcess().MainWindowHandle;
-                HandleRef refFileDialogOwner = new HandleRef(m_TestApi, pSys);
-                SetWindowLong(refFileDialogOwner, 0, owner);
+                var ownerWindow = new System.Windows.Window();
+                IntPtr pSys = new WindowInteropHelper(ownerWindow).EnsureHandle();
+                HandleRef refFileDialogOwner = new HandleRef(ownerWindow, pSys);
+                SetWindowLong(refFileDialogOwner, -8, owner);
+                dialogOwner = ownerWindow;
             }
             catch (Exception)
             {
             }
 
-            var flag = m_TestApi.ShowDialog();
+            var flag = dialogOwner != null ? m_TestApi.ShowDialog(dialogOwner) : m_TestApi.ShowDialog();
             // ShowDialog returns a nullable bool, so both null and false count as cancelled.
             if (flag == true)
             {
