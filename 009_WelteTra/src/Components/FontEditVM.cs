@@ -21,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing.Text;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -157,7 +158,7 @@ namespace WelteTra.Components
                 if (Double.IsNaN(value))
                     return "auto";
                 else
-                    return value.ToString();
+                    return value.ToString(CultureInfo.InvariantCulture);
             }
             set
             {
@@ -166,7 +167,7 @@ namespace WelteTra.Components
                     // "auto" maps to NaN, and the getter maps NaN back to "auto", so both
                     // directions round-trip. Any other text must parse as a double, or the setter
                     // throws.
-                    double LineSpacing = value == "auto" ? double.NaN : double.Parse(value);
+                    double LineSpacing = value == "auto" ? double.NaN : double.Parse(value, CultureInfo.InvariantCulture);
                     fontEditManagement.FontLineSpacing = LineSpacing;
                 }
             }

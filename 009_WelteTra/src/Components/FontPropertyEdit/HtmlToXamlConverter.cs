@@ -451,7 +451,7 @@ namespace WelteTra.Components.FontPropertyEdit
             
             if (itemProperties.ContainsKey("line-height"))
             {
-                fontCanvasItem.FontLineSpacing=Double.Parse(itemProperties["line-height"].ToString());
+                fontCanvasItem.FontLineSpacing=Double.Parse(itemProperties["line-height"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (itemProperties.ContainsKey("font-size"))

@@ -146,7 +146,7 @@ namespace WelteTra.Components.FontPropertyEdit
             double fontLineSpacing = fontCanvasItem.FontLineSpacing;
             // A spacing of exactly 1 is written as "normal". Any other value is written as a
             // unitless multiplier.
-            writtenStyles.Add("line-height", fontLineSpacing == 1 ? "normal" : fontLineSpacing.ToString());
+            writtenStyles.Add("line-height", fontLineSpacing == 1 ? "normal" : fontLineSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture));
             writtenStyles.Add("-webkit-transform", string.Format("scale({0}, {1})", screenScale * textScale.X, screenScale * textScale.Y));
             if (!inlineStyles.ContainsKey("line-height")) inlineStyles.Add("line-height", "normal");
             textDivElement.SetAttribute("style", GenerateStyleProperty(inlineStyles, writtenStyles));
