@@ -64,10 +64,8 @@ namespace WelteTra.Components
         {
             try
             {
-                // Only the first change is read. When several changes arrive in one event, the
-                // rest are not reported.
-                var change = e.Changes.FirstOrDefault();
-                if (change != null)
+                // Every change in the event is read, in the order it is reported.
+                foreach (var change in e.Changes)
                 {
                     // For a replacement, removal is reported before addition, both at the same
                     // offset, so the model deletes the old text first and then inserts the new.
