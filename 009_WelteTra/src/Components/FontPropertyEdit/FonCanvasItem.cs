@@ -145,7 +145,8 @@ namespace WelteTra.Components.FontPropertyEdit
 
                 if (dataObject != null && dataObject.GetData(typeof(string)) != null)
                 {
-                    rtb.Paste();
+                    rtb.Selection.Text = (string)dataObject.GetData(typeof(string));
+                    rtb.Selection.Select(rtb.Selection.End, rtb.Selection.End);
                 }
             }
         }
@@ -185,11 +186,11 @@ namespace WelteTra.Components.FontPropertyEdit
         {
             try
             {
-                double lastActuralWidth = richTextBox.ActualWidth;//控件原始宽
+                double lastActuralWidth = richTextBox.Width;//控件原始宽
                 // Ratio of the outer item's width to the inner box's width. The width change is
                 // scaled by it, so a box drawn at 2x grows by 2 pixels for each pixel of text
                 // width.
-                double mul = ContentBox.ActualWidth / lastActuralWidth;//变化的倍数
+                double mul = this.Width / lastActuralWidth;//变化的倍数
                 double mWidth = GetRichtextBoxRenderWidth();
                 richTextBox.Width = mWidth;
                 this.richTextBox.Document.PagePadding = new Thickness(0);
