@@ -182,7 +182,7 @@ namespace WelteTra.Components.FontPropertyEdit
         {
             // Unhooks the previous item so its text-selection events stop reaching this manager;
             // selecting the same item again keeps its single subscription.
-            if (selectionItem != fontCanvasItem && selectionItem != null)
+            if (selectionItem != null)
             {
                 selectionItem.SelectionTextChanged -= SelectionItem_SelectionTextChanged;
             }
@@ -192,9 +192,8 @@ namespace WelteTra.Components.FontPropertyEdit
             if (selectionItem != null)
                 selectionItem.SelectionTextChanged += SelectionItem_SelectionTextChanged;
 
-            // fontCanvasItem is dereferenced without a null check, so passing null clears the
-            // selection and then throws here, before SelectionItemChanged is raised.
-            fontCanvasItem.Focus();
+            // Passing null clears the selection; focus only moves when an item is given.
+            fontCanvasItem?.Focus();
             this.SelectionItemChanged?.Invoke(this, new EventArgs());
         }
 
