@@ -10,6 +10,7 @@ namespace WelteTra.Components.FontPropertyEdit
     using System.Collections.Generic;
     using System.Drawing;
     using System.Drawing.Text;
+    using System.Globalization;
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Media;
@@ -190,16 +191,16 @@ namespace WelteTra.Components.FontPropertyEdit
                 // NaN on the model means automatic line spacing and is shown as the string "auto";
                 // the setter maps "auto" back to NaN.
                 if (Double.IsNaN(soucelinespacing)) return "auto";
-                else return soucelinespacing.ToString();
+                else return soucelinespacing.ToString(CultureInfo.InvariantCulture);
             }
             set
             {
                 if (fontEditManagement != null)
                 {
-                    // Double.Parse uses the current culture, so "1.5" from LineSpacingList can
-                    // fail or misread where the decimal separator is a comma. Any other
+                    // Double.Parse uses the invariant culture, so "1.5" from LineSpacingList is
+                    // read the same under any regional settings. Any other
                     // non-numeric text throws.
-                    double number = value == "auto" ? Double.NaN : Double.Parse(value);
+                    double number = value == "auto" ? Double.NaN : Double.Parse(value, CultureInfo.InvariantCulture);
                     fontEditManagement.FontLineSpacing = number;
                 }
             }
