@@ -115,8 +115,8 @@ namespace WelteTra.Components.FontPropertyEdit
                 }
 
                 List<CanvasItem> groupItems = new List<CanvasItem>();
-                // The XPath starts with "//", so even when called on one panel it matches
-                // "svgchildelement" nodes anywhere in the document, not only inside this panel.
+                // The XPath starts with ".//", so when called on one panel it matches
+                // "svgchildelement" nodes inside this panel only.
                 ConverterDivToGraphic(item, ref groupItems, "svgchildelement");
                 ConverterSvgToGraphic(item, ref groupItems, "svgchildelement");
 
@@ -135,7 +135,7 @@ namespace WelteTra.Components.FontPropertyEdit
         /// </summary>
         private void ConverterDivToGraphic(XmlElement HtmlDocument, ref List<CanvasItem> items,string className="svgelement")
         {
-            XmlNodeList itemDivs = HtmlDocument.SelectNodes("//div[@class='" + className + "']");
+            XmlNodeList itemDivs = HtmlDocument.SelectNodes(".//div[@class='" + className + "']");
 
             foreach (XmlElement item in itemDivs)
             {
@@ -188,7 +188,7 @@ namespace WelteTra.Components.FontPropertyEdit
         /// </summary>
         private void ConverterSvgToGraphic(XmlElement HtmlDocument, ref List<CanvasItem> items,string className= "svgelement")
         {
-            XmlNodeList itemDivs = HtmlDocument.SelectNodes("//svg[@class='"+ className + "']");
+            XmlNodeList itemDivs = HtmlDocument.SelectNodes(".//svg[@class='"+ className + "']");
 
             foreach (XmlElement item in itemDivs)
             {
