@@ -229,8 +229,8 @@ namespace WelteTra.Components.FontPropertyEdit
         /// <summary>
         /// Used for a shape that sits inside a group. The size is the group canvas size times this
         /// item's share of the base frame. For example, svgWidth 200 gives 0.25, so a 400 px group
-        /// gives a 100 px child. The scales are set to that share, and OnSizeCompleted uses them
-        /// later.
+        /// gives a 100 px child. The scales are set to the group canvas-to-base ratios, and
+        /// OnSizeCompleted uses them later.
         /// </summary>
         internal void UpdateChildElement(DiagramCanvas canvas)
         {
@@ -241,10 +241,10 @@ namespace WelteTra.Components.FontPropertyEdit
                 {
                     double scaleX = svgWidth / basicsWidth;
                     double scaleY = svgHeight / basicsHeight;
-                    widthScale = scaleX;
-                    heightScale = scaleY;
-                    this.Width = parent.Width * widthScale;
-                    this.Height = parent.Height * heightScale;
+                    widthScale = parent.Width / basicsWidth;
+                    heightScale = parent.Height / basicsHeight;
+                    this.Width = parent.Width * scaleX;
+                    this.Height = parent.Height * scaleY;
                     double posi_top = parent.Height * svgTopPercent / 100;
                     double posi_left = parent.Width * svgLeftPercent / 100;
                     Canvas.SetLeft(this, posi_left);
