@@ -46,10 +46,9 @@ namespace WelteTra.Components
                 // Playback is paused before saving so a preview does not keep playing after the
                 // dialog has gone.
                 _ViewModel.PauseMusic(_ViewModel.SelectedItemInfo as MaterialModelProxy);
-                // DialogResult.Value throws if DialogResult was never set, for example when the
-                // window is closed by Alt+F4; the catch below logs that and the imported tracks
-                // are then not saved.
-                _ViewModel.SaveUserImportMusic(DialogResult.Value);
+                // An unset DialogResult, for example when the window is closed by Alt+F4, counts
+                // as false, the same as the close button.
+                _ViewModel.SaveUserImportMusic(DialogResult == true);
             }
             catch (Exception ex)
             {
