@@ -16,7 +16,7 @@ namespace WelteTra.CustomControls.CusListBox
         "FillImg",
         typeof(System.Windows.Media.ImageSource),
         typeof(TriangleControl),
-        new PropertyMetadata(new BitmapImage() { UriSource = new Uri("/Themes/LighterSkin/Resources/add.png", UriKind.Relative) }));
+        new PropertyMetadata(new BitmapImage(new Uri("pack://application:,,,/Themes/LighterSkin/Resources/add.png", UriKind.Absolute))));
 
         public System.Windows.Media.ImageSource FillImg
         {
