@@ -123,6 +123,8 @@ namespace WelteTra.Modules.MediaModule.ViewModels
                 importBox.IsImport = true;
                 var musicCategory = Categories.FirstOrDefault(a => a.CategoryName == "Music");
                 musicCategory.ItemsInfo.Clear();
+                var otherCategories = Categories.Where(a => a.CategoryName == "Videos" || a.CategoryName == "Pictures").ToList();
+                otherCategories.ForEach(a => a.ItemsInfo.Clear());
                 var all = Categories.FirstOrDefault(a => a.CategoryName.Equals("My Album", StringComparison.OrdinalIgnoreCase));
                 if (all != null)
                 {
@@ -139,16 +141,31 @@ namespace WelteTra.Modules.MediaModule.ViewModels
 
                 //加载Music数据
                 var musicLoader = new MusicLoader();
-                string musicPath = Path.Combine(PathUtils.AppPath, "Configs", "Templates", "Music");
-                var musicList = musicLoader.LoadMultipleMaterial(musicPath).ToList();
+                List<MaterialModel> musicList = null;
+                if (!ElementsService.IsNewConfigPrepared)
+                {
+                    string musicPath = Path.Combine(PathUtils.AppPath, "Configs", "Templates", "Music");
+                    musicList = musicLoader.LoadMultipleMaterial(musicPath).ToList();
+                }
+                else
+                {
+                    List<ClientCategoryFile> lit = ElementsService.GetElementsByRscType(ResourceTypes.Music);
+                    musicList = musicLoader.LoadMultipleMaterial(lit).ToList();
+                }
                 if (musicList != null && musicList.Count > 0)
                 {
-                    musicList.OrderBy(a => a.SortIndex).ToList().ForEach(a => {
+                    var orderList = musicList.OrderBy(a => a.SortIndex);
+                    if (ElementsService.IsNewConfigPrepared)
+                    {
+                        orderList = orderList.OrderBy(a => ((Category)a.ElementModel).IsOldResource);
+                    }
+                    orderList.ToList().ForEach(a => {
                         musicCategory.ItemsInfo.Add(new MaterialModelProxy(a));
                     });
                 }
                 all.ItemsInfo.Insert(0, importBox);
                 musicCategory.ItemsInfo.Insert(0, importBox);
+                otherCategories.ForEach(a => { a.ItemsInfo.Insert(0, importBox); a.Count = -1; });
                 all.Count = -1;
                 musicCategory.Count = -1;
             });
