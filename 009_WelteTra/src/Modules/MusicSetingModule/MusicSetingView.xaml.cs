@@ -240,6 +240,8 @@ namespace WelteTra.Modules.MusicSetingModule
         //重设
         private void BtnReset_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (_audioClipData == null)
+                return;
             // Restores the sliders from the clip's stored effects. A missing fade effect resets to
             // 0 and a missing volume to 100, unlike the constructor, which leaves fades untouched.
             int outmat = int.Parse(_audioClipData.ClipData.Out) - int.Parse(_audioClipData.ClipData.In);
