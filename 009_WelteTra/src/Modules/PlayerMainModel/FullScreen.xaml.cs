@@ -594,6 +594,12 @@ namespace WelteTra.Modules.PlayerMainModel
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            f_animation_timer.Stop();
+            f_animation_timer.Dispose();
+            f_mouseCheck_timer.Stop();
+            f_mouseCheck_timer.Dispose();
+            PlayerMainVM.PlayManager.OnPlayProgressChanged -= F_playManager_OnPlayProgressChanged;
+            PlayerMainVM.PlayManager.OnPlayStatusChanged -= PlayManager_OnPlayStatusChanged;
             if (this.CloseFull != null)
             {
                 this.CloseFull(this.sliderVolum.Value);
