@@ -466,12 +466,12 @@ namespace SelneTro.Bll.Services
 
                 if (!isUpdate)
                 {
-                    List<IAction> action2 = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipH, clipContent.Index, clipContent.AttributeInfo.FlipH);
+                    List<IAction> action2 = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipH, clipContent.Index, true);
                     if (action2 != null && action2.Count > 0)
                     {
                         actions.AddRange(action2);
                     }
-                    List<IAction> action3 = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipV, clipContent.Index, clipContent.AttributeInfo.FlipV);
+                    List<IAction> action3 = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipV, clipContent.Index, true);
                     if (action3 != null && action3.Count > 0)
                     {
                         actions.AddRange(action3);

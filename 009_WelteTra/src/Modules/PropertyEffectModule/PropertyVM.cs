@@ -730,14 +730,14 @@ namespace WelteTra.Modules.PropertyEffectModule
             }
             if(m_optCmd.FlipH == 1)
             { //左右镜像
-                var fpFilterContent = GetAddFilpFilterAction(new KeyValuePair<string, string>("avfilter.hflip", m_clipContent.AttributeInfo.FlipH ? "1" : "0"), m_hID, m_hFlipName);
+                var fpFilterContent = GetAddFilpFilterAction(new KeyValuePair<string, string>("avfilter.hflip", "1"), m_hID, m_hFlipName);
                 m_clipContent.AttributeInfo.FilterFlipH = fpFilterContent.Item1;
                 actions.Add(fpFilterContent.Item2);
             }
             if (m_optCmd.FlipV == 1)
             {
                 //上下镜像
-                var fpFilterContent = GetAddFilpFilterAction(new KeyValuePair<string, string>("avfilter.vflip", m_clipContent.AttributeInfo.FlipV ? "1" : "0"), m_vID, m_vFlipName);
+                var fpFilterContent = GetAddFilpFilterAction(new KeyValuePair<string, string>("avfilter.vflip", "1"), m_vID, m_vFlipName);
                 m_clipContent.AttributeInfo.FilterFlipV = fpFilterContent.Item1;
                 actions.Add(fpFilterContent.Item2);
             }
