@@ -323,6 +323,7 @@ namespace WelteTra.CustomControls.CusListBox
             container.RoutedEvent = MouseWheelEvent;
             container.Source = sender;
             scrllMaterial.RaiseEvent(container);
+            e.Handled = true;
         }
 
         /// <summary>

@@ -123,6 +123,7 @@ namespace WelteTra.Modules.StoryModule
             eventArg.RoutedEvent = UIElement.MouseWheelEvent;
             eventArg.Source = timeLineScrollViewer;
             timeLineScrollViewer.RaiseEvent(eventArg);
+            e.Handled = true;
         }
 
         private void timeLineScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
