@@ -144,7 +144,7 @@ namespace WelteTra.Modules.TemplateModule
 					// whether it lies outside the visible rows.
 					point = this.TransformToVisual(_scroll).Transform(point);
 
-					if (point.Y > _scroll.ViewportHeight) //位于下一行
+					if (point.Y > verticalOffset + _scroll.ViewportHeight) //位于下一行
 					{
 						_scroll.ScrollToVerticalOffset(point.Y);
 					}
