@@ -222,6 +222,7 @@ namespace WelteTra.Modules.TemplateModule
             catch (Exception ex)
             {
                 SingletonBase<SolreVioLoger>.Instance.Log(LogType.Error, ex.StackTrace, ex);
+                isUpdateText = 0;
             }
 
             this.Close();
