@@ -31,6 +31,9 @@ namespace SelneTro.Bll.Services
         #region #### Fields ####
         private static readonly string OPEN_FILE_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileOpenDialog.exe");
         private static readonly string SAVE_FILE_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileSaveDialog.exe");
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         private List<MaterialModel> _materialList = new List<MaterialModel>();
         private MaterialModel context = null;
         private ILog m_logger = null;
@@ -576,7 +579,9 @@ namespace SelneTro.Bll.Services
                         if (string.Compare(extension, ".ico", true) == 0)
                         {
                             // 文件图标
-                            bmp = System.Drawing.Image.FromHbitmap(System.Drawing.Icon.ExtractAssociatedIcon(item.PreviewPath).ToBitmap().GetHbitmap());
+                            IntPtr hBitmap = System.Drawing.Icon.ExtractAssociatedIcon(item.PreviewPath).ToBitmap().GetHbitmap();
+                            bmp = System.Drawing.Image.FromHbitmap(hBitmap);
+                            DeleteObject(hBitmap);
                         }
                         else
                         {
@@ -1223,10 +1228,12 @@ namespace SelneTro.Bll.Services
             lock (lockObj)
             {
                 // The icon is scaled to a 160x90 PNG in the thumbnail cache. The GDI handle from
-                // GetHbitmap is not freed here.
-                using (Image img1 = System.Drawing.Image.FromHbitmap(bitmap.GetHbitmap()).GetThumbnailImage(
+                // GetHbitmap is freed once the copy is made.
+                IntPtr hBitmap = bitmap.GetHbitmap();
+                using (Image img1 = System.Drawing.Image.FromHbitmap(hBitmap).GetThumbnailImage(
                     160, 90, null, new IntPtr()) as Image)
                 {
+                    DeleteObject(hBitmap);
                     string thumbPath = Path.Combine(PathUtils.ThumbCachePath, string.Format("{0}.png", Guid.NewGuid()));
                     img1.Save(thumbPath);
                     return thumbPath;

@@ -20,6 +20,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -561,13 +562,18 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
             Graphics g = Graphics.FromImage(outputImage);
             g.DrawImage(img, new Rectangle(0, 0, width, height), new Rectangle(0, 0, width, height), System.Drawing.GraphicsUnit.Pixel);
 
-            System.Drawing.Image b = System.Drawing.Image.FromHbitmap(outputImage.GetHbitmap());
+            IntPtr hBitmap = outputImage.GetHbitmap();
+            System.Drawing.Image b = System.Drawing.Image.FromHbitmap(hBitmap);
             b.Save(toImagePath, ImageFormat.Png);
             b.Dispose();
+            DeleteObject(hBitmap);
             g.Dispose();
             outputImage.Dispose();
             img.Dispose();
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// cmd 相册导入照片
         /// </summary>
