@@ -45,6 +45,8 @@ namespace WelteTra.Primitives.Controls
 
             if (designerItem != null)
             {
+                currentAngle = designerItem.GetRotateTransform().Angle;
+
                 // Centre and mouse positions are both taken in this visual parent's coordinates;
                 // if it is not a Canvas, the drag does nothing.
                 canvas = VisualTreeHelper.GetParent(designerItem) as Canvas;
