@@ -118,13 +118,13 @@ namespace WelteTra
 
                     Window element = currentElement as Window;
                     // SingleOrDefault throws if more than one window reports IsActive, and yields
-                    // null if none does. The null case is dereferenced just below.
+                    // null if none does. The null case is skipped just below.
                     minWindow = Application.Current.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
 
                     if (element.IsVisible)
                         element.Visibility = Visibility.Collapsed;
 
-                    if (minWindow.IsVisible)
+                    if (minWindow != null && minWindow.IsVisible)
                         minWindow.Visibility = Visibility.Collapsed;
 
                     // Re-enables the shell window, which the modal mask left disabled, so it can
