@@ -31,7 +31,7 @@ namespace WelteTra.Utils
             ICommand command = GetCommand(control);
             // The command is read from the sender at click time, so replacing it later takes
             // effect without resubscribing.
-            if (command.CanExecute(null))
+            if (command != null && command.CanExecute(null))
             {
                 command.Execute(null);
                 // Handled is set only when the command ran, so a disabled command lets the
