@@ -70,11 +70,12 @@ namespace WelteTra.Utils
         /// </summary>
         private async void RunThread()
         {
-            while (tokenSource != null && !tokenSource.IsCancellationRequested)
+            var source = tokenSource;
+            while (source != null && !source.IsCancellationRequested)
             {
-                // The token is read once per pass, because Stop sets tokenSource to null from
-                // another thread.
-                var token = tokenSource.Token;
+                // The source is taken once at loop start, because Stop sets tokenSource to null
+                // and a later Start replaces it from another thread.
+                var token = source.Token;
                 try
                 {
                     // Cancelling during the delay throws here; the exception is ignored and the
