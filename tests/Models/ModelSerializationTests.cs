@@ -44,7 +44,7 @@ namespace WelteTra.Tests.Models
         {
             var source = Material();
 
-            // 003's media library writes a binary file: everything comes back.
+            // SelneTro.Bll's media library writes a binary file: everything comes back.
             var binary = SerializerFactory.GetSerilizer(SerializerProviderType.QuartzBinaryFormatter);
             Assert.True(binary.Serialize(new List<MaterialModel> { source }, m_file));
             var fromBinary = binary.DeSerialize<List<MaterialModel>>(m_file).Single();
@@ -53,7 +53,7 @@ namespace WelteTra.Tests.Models
             Assert.Equal("1", fromBinary.EffectJson["mix"]);
             Assert.Equal("7", fromBinary.ElementModel.Id);
 
-            // 002's writes XML: the plain members come back, the catalogue link and effect map do not.
+            // SelneTro.ElementsManager's writes XML: the plain members come back, the catalogue link and effect map do not.
             var xml = SerializerFactory.GetSerilizer(SerializerProviderType.XMLSerializer);
             Assert.True(xml.Serialize(new List<MaterialModel> { source }, m_file));
             var fromXml = xml.DeSerialize<List<MaterialModel>>(m_file).Single();

@@ -8,17 +8,17 @@ namespace WelteTra.Tests.Modules
 {
     /// <summary>
     /// The library modules fill their lists from the loaders over the shipped Configs\Templates
-    /// folders (009_WelteTra/src/Configs, copied beside WelteTra.exe).
+    /// folders (WelteTra/src/Configs, copied beside WelteTra.exe).
     /// </summary>
     public class ShippedTemplatesTests
     {
         internal static string TemplatesDir(string kind)
         {
             var dir = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
-            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "009_WelteTra")))
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "WelteTra")))
                 dir = dir.Parent;
             Assert.NotNull(dir);
-            return Path.Combine(dir.FullName, "009_WelteTra", "src", "Configs", "Templates", kind);
+            return Path.Combine(dir.FullName, "WelteTra", "src", "Configs", "Templates", kind);
         }
 
         [Theory]

@@ -181,7 +181,7 @@ namespace WelteTra.Modules.PropertyEffectModule
 
         private OperationCmd m_optCmd;
         private AddClipContent m_clipContent;
-        // 003's RotateFlipStateManager has instance methods; the calls below go to this one.
+        // SelneTro.Bll's RotateFlipStateManager has instance methods; the calls below go to this one.
         private readonly RotateFlipStateManager RotateFlipStateManager = new RotateFlipStateManager();
 
         protected PropertyVM()
