@@ -63,32 +63,32 @@ namespace FileSaveDialog
                 }
             }
 
-            var m_TestApi = new SaveFileDialog();
-            m_TestApi.Reset();
+            var m_saveFileDialog = new SaveFileDialog();
+            m_saveFileDialog.Reset();
 
             // 设置标题
             if (dic.TryGetValue("title", out string title))
             {
-                m_TestApi.Title = title;
+                m_saveFileDialog.Title = title;
             }
 
             if (dic.TryGetValue("filter", out string filter))
             {
-                m_TestApi.Filter = filter;
+                m_saveFileDialog.Filter = filter;
             }
 
             if (dic.TryGetValue("exportName", out string exportName))
             {
-                m_TestApi.FileName = exportName;
+                m_saveFileDialog.FileName = exportName;
             }
             if (dic.TryGetValue("defaultExt", out string defaultExt))
             {
-                m_TestApi.DefaultExt = defaultExt;
+                m_saveFileDialog.DefaultExt = defaultExt;
             }
 
             if (dic.TryGetValue("initialDirectory", out string initialDirectory))
             {
-                m_TestApi.InitialDirectory = initialDirectory;
+                m_saveFileDialog.InitialDirectory = initialDirectory;
             }
 
             // Any failure here is swallowed so that the dialog still opens.
@@ -105,11 +105,11 @@ namespace FileSaveDialog
             {
             }
 
-            var flag = dialogOwner != null ? m_TestApi.ShowDialog(dialogOwner) : m_TestApi.ShowDialog();
+            var flag = dialogOwner != null ? m_saveFileDialog.ShowDialog(dialogOwner) : m_saveFileDialog.ShowDialog();
             // ShowDialog returns a nullable bool, so both null and false count as cancelled.
             if (flag == true)
             {
-                Console.WriteLine(m_TestApi.FileName);
+                Console.WriteLine(m_saveFileDialog.FileName);
             }
             else
             {

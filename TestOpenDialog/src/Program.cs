@@ -24,22 +24,22 @@ namespace TestOpenDialog
             string[] _result = null;
             if (args != null && args.Length > 2)
             {
-                string _timer_handle = args[0];
+                string _process_name = args[0];
                 string _dlg_text = args[1];
                 string _filter = args[2];
 
-                bool _hwnd = false;
+                bool _multiselect = false;
                 if (args.Length > 3)
                 {
                     // An unparsable fourth argument leaves this false, so multiple selection stays
                     // off.
-                    bool.TryParse(args[3], out _hwnd);
+                    bool.TryParse(args[3], out _multiselect);
                 }
 
                 // Keeps 1 when no process matches or the match has no main window.
                 int hwnd = 1;
                 // Only the first process with that name is used.
-                Process[] _proc_list = Process.GetProcessesByName(_timer_handle);
+                Process[] _proc_list = Process.GetProcessesByName(_process_name);
                 if (_proc_list != null && _proc_list.Length > 0)
                 {
                     IntPtr _id = _proc_list[0].MainWindowHandle;
@@ -55,7 +55,7 @@ namespace TestOpenDialog
                 dlg.ValidateNames = true;
                 dlg.CheckPathExists = true;
                 dlg.CheckFileExists = true;
-                dlg.Multiselect = _hwnd;
+                dlg.Multiselect = _multiselect;
                 dlg.Title = _dlg_text;
                 dlg.Filter = _filter;
 
