@@ -213,14 +213,13 @@ namespace SelneTro.ElementsManager.Impl
                 if (oldMergeService.ConfigContent != null)
                 {
                     // Both strings must parse as System.Version, for example "1.2.0"; anything
-                    // else throws and LoadMaterials logs it. Despite the name, olderVersion holds
-                    // the server version, and a download happens only when it is strictly newer,
-                    // e.g. 1.3 > 1.2.
-                    Version olderVersion = new Version(updateEntity.Version);
+                    // else throws and LoadMaterials logs it. A download happens only when the
+                    // server version is strictly newer, e.g. 1.3 > 1.2.
+                    Version serverVersion = new Version(updateEntity.Version);
                     Version currentVersion = new Version(oldMergeService.ConfigContent.Version);
-                    needDownloadResourceFile = olderVersion > currentVersion;
+                    needDownloadResourceFile = serverVersion > currentVersion;
 
-                    m_logger.Log(LogType.Debug, string.Format("needDownloadResourceFile = {0} > {1} = {2}", olderVersion, currentVersion, needDownloadResourceFile), null);
+                    m_logger.Log(LogType.Debug, string.Format("needDownloadResourceFile = {0} > {1} = {2}", serverVersion, currentVersion, needDownloadResourceFile), null);
                 }
             }
 
