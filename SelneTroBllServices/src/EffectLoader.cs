@@ -94,7 +94,7 @@ namespace SelneTro.Bll.Services
                 }
             }
 
-            string effectName = clientElem == null ? Directory.GetParent(thumImages[0]).Name : clientElem.Title;
+            string displayName = clientElem == null ? Directory.GetParent(thumImages[0]).Name : clientElem.Title;
             string category = Directory.GetParent(singlePath).Name;
 
             //特效配置文件
@@ -104,7 +104,7 @@ namespace SelneTro.Bll.Services
                 return new MaterialModel()
                 {
                     Category = category,
-                    DisplayName = effectName,
+                    DisplayName = displayName,
                     EffectJson = new Dictionary<string, string>(),
                     EffectName = "",
                     ThumImagePath = thumImages[0],
@@ -137,7 +137,7 @@ namespace SelneTro.Bll.Services
                 return null;
             }
 
-            string effectNmae = xname.Value.Trim();
+            string effectName = xname.Value.Trim();
 
             IEnumerable<XElement> propNodes = node.XPathSelectElements("property");
             Dictionary<string, string> effectJson = new Dictionary<string, string>();
@@ -158,9 +158,9 @@ namespace SelneTro.Bll.Services
             return new MaterialModel()
             {
                 Category = category,
-                DisplayName = effectName,
+                DisplayName = displayName,
                 EffectJson = effectJson,
-                EffectName = effectNmae,
+                EffectName = effectName,
                 ThumImagePath = thumImages[0],
                 IsAdded = false,
                 IsDownload = true,
@@ -198,7 +198,7 @@ namespace SelneTro.Bll.Services
                 }
             }
 
-            string effectName = clientElem == null ? Directory.GetParent(thumImages[0]).Name : clientElem.Title;
+            string displayName = clientElem == null ? Directory.GetParent(thumImages[0]).Name : clientElem.Title;
             string category = Directory.GetParent(singlePath).Name;
 
             //特效配置文件
@@ -206,7 +206,7 @@ namespace SelneTro.Bll.Services
             if (effectSetings.Length == 0)
             {
                materialModel.Category = category;
-               materialModel.DisplayName = effectName;
+               materialModel.DisplayName = displayName;
                materialModel.EffectJson = new Dictionary<string, string>();
                materialModel.EffectName = "";
                materialModel.ThumImagePath = thumImages[0];
@@ -239,7 +239,7 @@ namespace SelneTro.Bll.Services
                 return ;
             }
 
-            string effectNmae = xname.Value.Trim();
+            string effectName = xname.Value.Trim();
 
             IEnumerable<XElement> propNodes = node.XPathSelectElements("property");
             Dictionary<string, string> effectJson = new Dictionary<string, string>();
@@ -258,9 +258,9 @@ namespace SelneTro.Bll.Services
             }
 
             materialModel.Category= category;
-            materialModel.DisplayName = effectName;
+            materialModel.DisplayName = displayName;
             materialModel.EffectJson =effectJson;
-            materialModel.EffectName = effectNmae;
+            materialModel.EffectName = effectName;
             materialModel.ThumImagePath = thumImages[0];
             materialModel.IsAdded = false;
             materialModel.IsDownload = true;
