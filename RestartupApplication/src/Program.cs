@@ -22,7 +22,7 @@ namespace RestartupApplication
 
                 // Compared against Environment.TickCount differences, so 60000 means 60 seconds of
                 // waiting.
-                var countdownTimeSec = 60000;    // -1 == wait forever
+                var countdownTimeMs = 60000;    // -1 == wait forever
                 var begTicks = Environment.TickCount;
                 var diffTicks = 0;
                 Process[] processes = null;
@@ -44,8 +44,8 @@ namespace RestartupApplication
                         Console.WriteLine("run process " + processFilename + " complete");
                         break;
                     }
-                    else if (countdownTimeSec == -1
-                        || (diffTicks = Environment.TickCount - begTicks) < countdownTimeSec)
+                    else if (countdownTimeMs == -1
+                        || (diffTicks = Environment.TickCount - begTicks) < countdownTimeMs)
                     {
                         continue;
                     }
