@@ -26,7 +26,7 @@ namespace SelneTro.StoryTimeline.Manage
 		{
 			ManagementClass mc = new ManagementClass("Win32_PhysicalMemory");
 			ManagementObjectCollection moc1 = mc.GetInstances();
-			double physicalSize = 0;
+			double availableSize = 0;
 			double totalSzie = 0;
 			foreach (ManagementObject mo in moc1)
 			{
@@ -44,11 +44,11 @@ namespace SelneTro.StoryTimeline.Manage
 			{
 				// For example, 3072 available MB gives 3.0; the third value in the string is total
 				// minus available.
-				physicalSize += Math.Round(long.Parse(mo.Properties["AvailableMBytes"].Value.ToString()) / 1024d, 1);
+				availableSize += Math.Round(long.Parse(mo.Properties["AvailableMBytes"].Value.ToString()) / 1024d, 1);
 			}
 			moc2.Dispose();
 			mos.Dispose();
-			return string.Format("Total Memory size : {0}G  use memory size : {1}G  used memory size : {2}G", totalSzie.ToString(), physicalSize.ToString(), (totalSzie - physicalSize).ToString());
+			return string.Format("Total Memory size : {0}G  use memory size : {1}G  used memory size : {2}G", totalSzie.ToString(), availableSize.ToString(), (totalSzie - availableSize).ToString());
 
 		}
 	}
