@@ -1082,15 +1082,15 @@ namespace SelneTro.Bll.Services
             switch (extension.ToLower())
             {
                 case ".gif":
-                    string videoFile = PathUtils.VideoConvertCachePath;
-                    if (!Directory.Exists(videoFile))
-                        Directory.CreateDirectory(videoFile);
+                    string videoCacheDir = PathUtils.VideoConvertCachePath;
+                    if (!Directory.Exists(videoCacheDir))
+                        Directory.CreateDirectory(videoCacheDir);
 
                     // 动态图片可以生成mov的动态效果
                     if (SelneTro.Common.Utls.ImageSourceUtil.GetFramesOfGif(materialModel.PreviewPath) > 1)
                     {
                         // 动态的gif
-                        string targetResult = Path.Combine(videoFile, string.Format("{0}.mov", Guid.NewGuid()));
+                        string targetResult = Path.Combine(videoCacheDir, string.Format("{0}.mov", Guid.NewGuid()));
                         string cmdString = "-i \"" + materialModel.PreviewPath + "\" -r 25 \"" + targetResult + "\"";
                         _ffmpeg.RunCommand(cmdString, Output);
                         materialModel.PreviewPath = targetResult;
@@ -1102,7 +1102,7 @@ namespace SelneTro.Bll.Services
                     else
                     {
                         // 静态的gif
-                        string targetResult = Path.Combine(videoFile, string.Format("{0}.jpg", Guid.NewGuid()));
+                        string targetResult = Path.Combine(videoCacheDir, string.Format("{0}.jpg", Guid.NewGuid()));
                         SelneTro.Common.Utls.ImageSourceUtil.ConvertGifToJpg(materialModel.PreviewPath, targetResult);
                         materialModel.PreviewPath = targetResult;
                         extension = ".jpg";
@@ -1110,10 +1110,10 @@ namespace SelneTro.Bll.Services
                     }
                     break;
                 case ".aac":
-                    string musicFile = PathUtils.MusicConvertCachePath;
-                    if (!Directory.Exists(musicFile))
-                        Directory.CreateDirectory(musicFile);
-                    string targetFile = Path.Combine(musicFile, string.Format("{0}.mp3", Guid.NewGuid()));
+                    string musicCacheDir = PathUtils.MusicConvertCachePath;
+                    if (!Directory.Exists(musicCacheDir))
+                        Directory.CreateDirectory(musicCacheDir);
+                    string targetFile = Path.Combine(musicCacheDir, string.Format("{0}.mp3", Guid.NewGuid()));
                     // The AAC is re-encoded as 8 kHz stereo MP3 so it goes through the MP3 path.
                     // Each import writes a new GUID-named file.
                     string strCmd = "-i \"" + materialModel.PreviewPath + "\" -b 1500 -ar 8000 -ac 2 -ab 32 -f mp3 \"" + targetFile + "\"";
@@ -1127,23 +1127,23 @@ namespace SelneTro.Bll.Services
             {
                 string outFile = Path.Combine(PathUtils.ThumbCachePath, string.Format("{0}.png", Guid.NewGuid()));
                 double frameRate = 0;
-                PropertiesInfo file = GetVideoProperties(materialModel.PreviewPath, outFile, out frameRate);
+                PropertiesInfo properties = GetVideoProperties(materialModel.PreviewPath, outFile, out frameRate);
                 // A video without a thumbnail is rejected, even when its properties are valid.
-                if (file == null || !File.Exists(outFile)) return null;
-                materialModel.Width = file.Video.Width;
-                materialModel.Height = file.Video.Height;
+                if (properties == null || !File.Exists(outFile)) return null;
+                materialModel.Width = properties.Video.Width;
+                materialModel.Height = properties.Video.Height;
                 // FrameRate keeps the real rate while Fps holds the forced 25.
                 materialModel.FrameRate = frameRate;
-                materialModel.Fps = file.Video.FrameRate;
-                materialModel.FpsLength = file.Video.Length;
-                materialModel.Duration = file.Video.Time;
+                materialModel.Fps = properties.Video.FrameRate;
+                materialModel.FpsLength = properties.Video.Length;
+                materialModel.Duration = properties.Video.Time;
                 materialModel._Type = MaterialType.immediate;
                 materialModel.Category = MediaType.Videos;
                 materialModel.ThumImagePath = outFile;
                 // Category is set twice, first from MediaType and then from a literal; the literal
                 // wins.
                 materialModel.Category = "Videos";
-                materialModel.BarFile = file?.Audio != null ? "NoEmpty" : string.Empty;
+                materialModel.BarFile = properties?.Audio != null ? "NoEmpty" : string.Empty;
             }
             else if (ImageTypeList.Contains(extension, StringComparer.OrdinalIgnoreCase))
             {
@@ -1156,24 +1156,24 @@ namespace SelneTro.Bll.Services
                 materialModel.FpsLength = 125;
                 materialModel.Fps = 25;
 
-                PropertiesInfo file = GetImageProperties(materialModel.PreviewPath);
+                PropertiesInfo properties = GetImageProperties(materialModel.PreviewPath);
 
-                if (file == null) return null;
+                if (properties == null) return null;
 
-                if (file.Picture != null)
+                if (properties.Picture != null)
                 {
-                    materialModel.Width = file.Picture.Width;
-                    materialModel.Height = file.Picture.Height;
+                    materialModel.Width = properties.Picture.Width;
+                    materialModel.Height = properties.Picture.Height;
                 }
                 materialModel.Category = "Pictures";
             }
             else if (AudioTypeList.Contains(extension, StringComparer.OrdinalIgnoreCase))
             {
-                PropertiesInfo file = GetAudioProperties(materialModel.PreviewPath);
-                if (file == null) return null;
-                materialModel.FpsLength = file.Audio.Length;
-                materialModel.Duration = file.Audio.Time;
-                materialModel.BarFile = file.Audio != null ? "NoEmpty" : string.Empty;
+                PropertiesInfo properties = GetAudioProperties(materialModel.PreviewPath);
+                if (properties == null) return null;
+                materialModel.FpsLength = properties.Audio.Length;
+                materialModel.Duration = properties.Audio.Time;
+                materialModel.BarFile = properties.Audio != null ? "NoEmpty" : string.Empty;
                 materialModel.ThumImagePath = Path.Combine(PathUtils.AppPath, "images/defult/music-icon.png");
                 materialModel._Type = MaterialType.noChanged;
                 materialModel.Category = MediaType.Music;
@@ -1250,19 +1250,19 @@ namespace SelneTro.Bll.Services
 
             if (fileExtension.ToLower() == ".ico")
             {
-                string icon16Path = IconToThumbnailImage(filePath);
-                if (!string.IsNullOrEmpty(icon16Path))
+                string icoThumbPath = IconToThumbnailImage(filePath);
+                if (!string.IsNullOrEmpty(icoThumbPath))
                 {
-                    finalFilePath = icon16Path;
+                    finalFilePath = icoThumbPath;
                 }
             }
             else
             {
                 // 不是ico图标文件
-                string iconFile = ThumbService.GetThumb(filePath, ImageFormat.Bmp);
-                if (!string.IsNullOrEmpty(iconFile))
+                string thumbPath = ThumbService.GetThumb(filePath, ImageFormat.Bmp);
+                if (!string.IsNullOrEmpty(thumbPath))
                 {
-                    thumbFile = iconFile;
+                    thumbFile = thumbPath;
                 }
             }
 
