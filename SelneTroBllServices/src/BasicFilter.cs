@@ -96,20 +96,20 @@ namespace SelneTro.Bll.Services
 
                     // The new effect spans the clip's in and out points within its track. Item1
                     // becomes In and BeginTime, and Item2 becomes Out and EndTime.
-                    var timeZone = ClipHelper.GetInOutInTrack(addClip, Data.Logs._videos);
+                    var inOut = ClipHelper.GetInOutInTrack(addClip, Data.Logs._videos);
                     // The effect settings are copied into a new dictionary with object keys and
                     // values, so the command payload does not share the material's map.
                     var json = data.EffectJson.ToDictionary(a => a.Key as object, a => a.Value as object);
                     AddFilterContent newFilter = new AddFilterContent
                     {
-                        In = timeZone.Item1.ToString(),
-                        Out = timeZone.Item2.ToString(),
+                        In = inOut.Item1.ToString(),
+                        Out = inOut.Item2.ToString(),
                         Title = data.EffectName,
                         TrackID = addClip.TrackID,
                         Property = json,
                         Index = -1,
-                        BeginTime = timeZone.Item1,
-                        EndTime = timeZone.Item2,
+                        BeginTime = inOut.Item1,
+                        EndTime = inOut.Item2,
                         RawModel = data,
                         ParentID = parentId
                     };
