@@ -134,7 +134,7 @@ namespace SelneTro.Bll.Services
 
                     Tuple<int, int> inOutInTrack = ClipHelper.GetInOutInTrack(clipA, Data.Logs._videos);
 
-                    AddTransitionContent properties = new AddTransitionContent()
+                    AddTransitionContent transition = new AddTransitionContent()
                     {
                         TrackID = clipA.TrackID,
                         In = inPos,
@@ -155,16 +155,16 @@ namespace SelneTro.Bll.Services
                         Duration = tranTime,//总的持续时间
                     };
 
-                    JsonActionBase action = new JsonActionBase(MovieCommand.ADD_TRANSITION, properties);
+                    JsonActionBase action = new JsonActionBase(MovieCommand.ADD_TRANSITION, transition);
                     actions.Add(action);
 
                     //添加转场条目
-                    clipA.TransitionId = properties.ID;
-                    Data.Logs._transitions.Add(properties);
+                    clipA.TransitionId = transition.ID;
+                    Data.Logs._transitions.Add(transition);
 
                     string json = CommandBuilder.BuildMultActionCommand(actions);
                     SenMsg(json);
-                    return properties;
+                    return transition;
                 });
             }
             catch (Exception ex)
