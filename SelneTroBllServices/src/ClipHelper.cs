@@ -458,23 +458,23 @@ namespace SelneTro.Bll.Services
                 // list. The flips are sent only when the lists differ.
                 bool isUpdate = Equals(clipContent.AttributeInfo.OriginalState, (clipContent.AttributeInfo.CurrentState));
 
-                List<IAction> action11 = GetSignleAttributeFilterAction(rotate, clipContent.Index, isUpdate);
-                if (action11 != null && action11.Count > 0)
+                List<IAction> rotateActions = GetSignleAttributeFilterAction(rotate, clipContent.Index, isUpdate);
+                if (rotateActions != null && rotateActions.Count > 0)
                 {
-                    actions.AddRange(action11);
+                    actions.AddRange(rotateActions);
                 }
 
                 if (!isUpdate)
                 {
-                    List<IAction> action2 = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipH, clipContent.Index, true);
-                    if (action2 != null && action2.Count > 0)
+                    List<IAction> flipHActions = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipH, clipContent.Index, true);
+                    if (flipHActions != null && flipHActions.Count > 0)
                     {
-                        actions.AddRange(action2);
+                        actions.AddRange(flipHActions);
                     }
-                    List<IAction> action3 = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipV, clipContent.Index, true);
-                    if (action3 != null && action3.Count > 0)
+                    List<IAction> flipVActions = GetSignleAttributeFilterAction(clipContent.AttributeInfo.FilterFlipV, clipContent.Index, true);
+                    if (flipVActions != null && flipVActions.Count > 0)
                     {
-                        actions.AddRange(action3);
+                        actions.AddRange(flipVActions);
                     }
                 }
 
@@ -484,10 +484,10 @@ namespace SelneTro.Bll.Services
                 // neutral values, which are contrast 1, saturation 1 and brightness 0.
                 isUpdate = clipContent.AttributeInfo.Contrast != 1 || clipContent.AttributeInfo.Saturation != 1 || clipContent.AttributeInfo.Brightness != 0;
 
-                List<IAction> action1 = GetSignleAttributeFilterAction(bsc, clipContent.Index, isUpdate);
-                if (action1 != null && action1.Count > 0)
+                List<IAction> bscActions = GetSignleAttributeFilterAction(bsc, clipContent.Index, isUpdate);
+                if (bscActions != null && bscActions.Count > 0)
                 {
-                    actions.AddRange(action1);
+                    actions.AddRange(bscActions);
                 }
 
                 AddFilterContent lutFilter = clipContent.AttributeInfo.LutFilter;
@@ -495,10 +495,10 @@ namespace SelneTro.Bll.Services
                 // The LUT filter is sent unless the LUT is set to "None".
                 isUpdate = !string.Equals(clipContent.AttributeInfo.LUT3D, "None");
 
-                List<IAction> action12 = GetSignleAttributeFilterAction(lutFilter, clipContent.Index, isUpdate);
-                if (action12 != null && action12.Count > 0)
+                List<IAction> lutActions = GetSignleAttributeFilterAction(lutFilter, clipContent.Index, isUpdate);
+                if (lutActions != null && lutActions.Count > 0)
                 {
-                    actions.AddRange(action12);
+                    actions.AddRange(lutActions);
                 }
             }
 
