@@ -138,15 +138,15 @@ namespace SelneTro.Bll.Services
             var minX = listP.Min(p => p.X);
             var minY = listP.Min(p => p.Y);
 
-            var leftTop = listP.Where(n => n.X == maxX && n.Y == maxY).FirstOrDefault();
-            var leftBot = listP.Where(n => n.X == maxX && n.Y == minY).FirstOrDefault();
+            var rightTop = listP.Where(n => n.X == maxX && n.Y == maxY).FirstOrDefault();
+            var rightBot = listP.Where(n => n.X == maxX && n.Y == minY).FirstOrDefault();
 
-            var rightTop = listP.Where(n => n.X == minX && n.Y == maxY).FirstOrDefault();
-            var rightBot = listP.Where(n => n.X == minX && n.Y == minY).FirstOrDefault();
+            var leftTop = listP.Where(n => n.X == minX && n.Y == maxY).FirstOrDefault();
+            var leftBot = listP.Where(n => n.X == minX && n.Y == minY).FirstOrDefault();
 
             //水平互换
-            Swap(leftTop, rightTop);
-            Swap(leftBot, rightBot);
+            Swap(rightTop, leftTop);
+            Swap(rightBot, leftBot);
         }
 
         public void AddFlipV(List<MyPoint> listP)
@@ -156,15 +156,15 @@ namespace SelneTro.Bll.Services
             var minX = listP.Min(p => p.X);
             var minY = listP.Min(p => p.Y);
 
-            var leftTop = listP.Where(n => n.X == maxX && n.Y == maxY).FirstOrDefault();
-            var leftBot = listP.Where(n => n.X == maxX && n.Y == minY).FirstOrDefault();
+            var rightTop = listP.Where(n => n.X == maxX && n.Y == maxY).FirstOrDefault();
+            var rightBot = listP.Where(n => n.X == maxX && n.Y == minY).FirstOrDefault();
 
-            var rightTop = listP.Where(n => n.X == minX && n.Y == maxY).FirstOrDefault();
-            var rightBot = listP.Where(n => n.X == minX && n.Y == minY).FirstOrDefault();
+            var leftTop = listP.Where(n => n.X == minX && n.Y == maxY).FirstOrDefault();
+            var leftBot = listP.Where(n => n.X == minX && n.Y == minY).FirstOrDefault();
 
             //互换
-            Swap(rightTop, rightBot);
             Swap(leftTop, leftBot);
+            Swap(rightTop, rightBot);
         }
 
         public void SubFlipV(List<MyPoint> listP)
@@ -174,15 +174,15 @@ namespace SelneTro.Bll.Services
             var minX = listP.Min(p => p.X);
             var minY = listP.Min(p => p.Y);
 
-            var leftTop = listP.Where(n => n.X == maxX && n.Y == maxY).FirstOrDefault();
-            var leftBot = listP.Where(n => n.X == maxX && n.Y == minY).FirstOrDefault();
+            var rightTop = listP.Where(n => n.X == maxX && n.Y == maxY).FirstOrDefault();
+            var rightBot = listP.Where(n => n.X == maxX && n.Y == minY).FirstOrDefault();
 
-            var rightTop = listP.Where(n => n.X == minX && n.Y == maxY).FirstOrDefault();
-            var rightBot = listP.Where(n => n.X == minX && n.Y == minY).FirstOrDefault();
+            var leftTop = listP.Where(n => n.X == minX && n.Y == maxY).FirstOrDefault();
+            var leftBot = listP.Where(n => n.X == minX && n.Y == minY).FirstOrDefault();
 
             //互换
-            Swap(rightTop, rightBot);
             Swap(leftTop, leftBot);
+            Swap(rightTop, rightBot);
         }
 
         public void ToRect(List<MyPoint> listP)
