@@ -676,35 +676,35 @@ namespace SelneTro.ElementsManager
         /// <summary>
         /// 如果已经初始化了数据以及已经下载了封面图则发送通知给相关模块
         /// </summary>
-        /// <param name="moduleType"></param>
-        void NoticeReloadMaterials(ResourceModuleLoadState moduleType)
+        /// <param name="loadState"></param>
+        void NoticeReloadMaterials(ResourceModuleLoadState loadState)
         {
             // A module is notified only when its data is bound and it has at least one cover.
             // Whichever of the two events comes second triggers the send. If neither arrives, no
             // message is ever sent.
-            if (moduleType.IsModuleDataInitialized && moduleType.SurfaceElems != null && moduleType.SurfaceElems.Any())
+            if (loadState.IsModuleDataInitialized && loadState.SurfaceElems != null && loadState.SurfaceElems.Any())
             {
-                switch (moduleType.ResourceType)
+                switch (loadState.ResourceType)
                 {
                     case ResourceTypes.Material:
                     case ResourceTypes.Unknow:
                     case ResourceTypes.LogoElement://这三种不用发消息到元素列表加载面板
                         break;
                     case ResourceTypes.Transition:
-                        Messenger.Default.Send(moduleType.SurfaceElems, MessageTokenType.ElementsReceived1);
+                        Messenger.Default.Send(loadState.SurfaceElems, MessageTokenType.ElementsReceived1);
                         break;
                     case ResourceTypes.Effect:
-                        Messenger.Default.Send(moduleType.SurfaceElems, MessageTokenType.ElementsReceived2);
+                        Messenger.Default.Send(loadState.SurfaceElems, MessageTokenType.ElementsReceived2);
                         break;
                     case ResourceTypes.Text:
-                        Messenger.Default.Send(moduleType.SurfaceElems, MessageTokenType.ElementsReceived3);
+                        Messenger.Default.Send(loadState.SurfaceElems, MessageTokenType.ElementsReceived3);
                         break;
                     case ResourceTypes.PanAndZoom:
-                        Messenger.Default.Send(moduleType.SurfaceElems, MessageTokenType.ElementsReceived4);
+                        Messenger.Default.Send(loadState.SurfaceElems, MessageTokenType.ElementsReceived4);
                         break;
                     case ResourceTypes.TP:
                       
-                        Messenger.Default.Send(moduleType.SurfaceElems, MessageTokenType.ElementsReceived8);
+                        Messenger.Default.Send(loadState.SurfaceElems, MessageTokenType.ElementsReceived8);
                         break;
                 }
             }
