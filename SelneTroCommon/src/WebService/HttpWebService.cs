@@ -148,40 +148,40 @@ namespace SelneTro.Common.WebService
             string localFileName = Path.GetFileName(localPath);
             return Task.Factory.StartNew<bool>(delegate
             {
-                string str = string.Empty;
+                string tempFile = string.Empty;
                 try
                 {
                     this.m_logger.Log(LogType.Info, "Start downloading:" + localFileName, null);
                     CancellationToken cancellationToken = cancellationTokenSource.Token;
                     string path = $"Temp{Guid.NewGuid()}.temp";
-                    str = Path.Combine(Path.GetDirectoryName(localPath), path);
+                    tempFile = Path.Combine(Path.GetDirectoryName(localPath), path);
                     HttpWebRequest request = WebRequest.Create(address) as HttpWebRequest;
                     request.UserAgent = UserAgent;
                     HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                     using (Stream stream = request.GetResponse().GetResponseStream())
                     {
-                        using (Stream stream2 = new FileStream(str, FileMode.Create))
+                        using (Stream fileStream = new FileStream(tempFile, FileMode.Create))
                         {
                             int contentLength = (int) response.ContentLength;
                             this.m_logger.Log(LogType.Info, $"localFileName:{localFileName},leng:{contentLength}", null);
-                            double num2 = 0.0;
+                            double totalRead = 0.0;
                             byte[] buffer = new byte[0x1800];
-                            int num3 = stream.Read(buffer, 0, buffer.Length);
-                            while (num3 > 0)
+                            int bytesRead = stream.Read(buffer, 0, buffer.Length);
+                            while (bytesRead > 0)
                             {
                                 if (cancellationToken.IsCancellationRequested)
                                 {
                                     this.m_logger.Log(LogType.Info, "Cancel Download", null);
                                     cancellationToken.ThrowIfCancellationRequested();
                                 }
-                                stream2.Write(buffer, 0, num3);
-                                num3 = stream.Read(buffer, 0, buffer.Length);
-                                num2 += num3;
-                                int num4 = (int) ((num2 / contentLength) * 100.0);
+                                fileStream.Write(buffer, 0, bytesRead);
+                                bytesRead = stream.Read(buffer, 0, buffer.Length);
+                                totalRead += bytesRead;
+                                int percent = (int) ((totalRead / contentLength) * 100.0);
                                 Action<int, int> action = reportProgressEvent;
                                 if (action != null)
                                 {
-                                    action(contentLength, num4);
+                                    action(contentLength, percent);
                                 }
                             }
                             Action<int, int> action2 = reportProgressEvent;
@@ -196,7 +196,7 @@ namespace SelneTro.Common.WebService
                     {
                         File.Delete(localPath);
                     }
-                    FileSystem.ReNameFile(str, localPath, this.m_logger);
+                    FileSystem.ReNameFile(tempFile, localPath, this.m_logger);
                     return true;
                 }
                 catch (Exception exception)
@@ -205,9 +205,9 @@ namespace SelneTro.Common.WebService
                     {
                         try
                         {
-                            if (File.Exists(str))
+                            if (File.Exists(tempFile))
                             {
-                                File.Delete(str);
+                                File.Delete(tempFile);
                             }
                         }
                         catch (Exception exception2)
@@ -301,23 +301,23 @@ namespace SelneTro.Common.WebService
 
         private long ReadAndWriterStream(Stream responseStream, FileStream fileStream, long totalByteLength, int byteLength, Action<int, int> progressAction, CancellationToken token)
         {
-            long num2 = 0L;
+            long totalRead = 0L;
             byte[] buffer = new byte[byteLength];
-            int num;
+            int bytesRead;
             do
             {
                 token.ThrowIfCancellationRequested();
-                num = responseStream.Read(buffer, 0, byteLength);
-                fileStream.Write(buffer, 0, num);
-                num2 += num;
-                int num3 = (int) (((num2 * 1.0) / ((double) totalByteLength)) * 100.0);
+                bytesRead = responseStream.Read(buffer, 0, byteLength);
+                fileStream.Write(buffer, 0, bytesRead);
+                totalRead += bytesRead;
+                int percent = (int) (((totalRead * 1.0) / ((double) totalByteLength)) * 100.0);
                 if (progressAction != null)
                 {
-                    progressAction((int) totalByteLength, num3);
+                    progressAction((int) totalByteLength, percent);
                 }
             }
-            while (num > 0);
-            return num2;
+            while (bytesRead > 0);
+            return totalRead;
         }
 
         private bool ValidateDownloadComplete(long totalBytesLength, long downloadFileBytesLength)
