@@ -219,8 +219,8 @@ namespace SelneTro.Common.Utls
                         {
                             byte[] buffer = new byte[4];
                             stream2.Read(buffer, 0, buffer.Length);
-                            int num = BitConverter.ToInt32(buffer, 0);
-                            if (num == 2)
+                            int entryType = BitConverter.ToInt32(buffer, 0);
+                            if (entryType == 2)
                             {
                                 byte[] buffer2 = new byte[4];
                                 stream2.Read(buffer2, 0, buffer2.Length);
@@ -234,7 +234,7 @@ namespace SelneTro.Common.Utls
                                     Directory.CreateDirectory(path);
                                 }
                             }
-                            else if (num == 1)
+                            else if (entryType == 1)
                             {
                                 byte[] buffer4 = new byte[4];
                                 stream2.Read(buffer4, 0, buffer4.Length);
