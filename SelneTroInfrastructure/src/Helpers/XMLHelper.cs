@@ -62,11 +62,11 @@ namespace SelneTro.Infrastructure.Helpers
             List<FontConfigModel> fontStyles = new List<FontConfigModel>();
             List<FontConfigModel> fontAnimations = new List<FontConfigModel>();
 
-            XmlDocument xx = new XmlDocument();
+            XmlDocument doc = new XmlDocument();
             // Read from the application folder. A missing or malformed file throws.
-            xx.Load(Path.Combine(PathUtils.AppPath, "Configs\\Font\\StyleAndAnimation.xml"));
+            doc.Load(Path.Combine(PathUtils.AppPath, "Configs\\Font\\StyleAndAnimation.xml"));
 
-            foreach (var item in xx.SelectNodes("StylesAndAnimations/Styles/Style"))
+            foreach (var item in doc.SelectNodes("StylesAndAnimations/Styles/Style"))
             {
                 if (item is XmlElement)
                 {
@@ -98,7 +98,7 @@ namespace SelneTro.Infrastructure.Helpers
                 }
             }
 
-            foreach (var item in xx.SelectNodes("StylesAndAnimations/Animations/Animation"))
+            foreach (var item in doc.SelectNodes("StylesAndAnimations/Animations/Animation"))
             {
                 if (item is XmlElement)
                 {
