@@ -272,8 +272,8 @@ namespace SelneTro.Bll.Services {
 			//手动保存成功，自动移除备份工程文件
 			if (!isAutoSave&& isAllMove)
 			{
-				var logitem = project.Type == "Movie Template"? "Template":"Project";
-				DeleteAutoSaveProject(DateTime.UtcNow, logitem);
+				var backupFolder = project.Type == "Movie Template"? "Template":"Project";
+				DeleteAutoSaveProject(DateTime.UtcNow, backupFolder);
 			}
 			SaveAsTemplate(project);
         }
