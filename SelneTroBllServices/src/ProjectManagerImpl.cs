@@ -73,7 +73,7 @@ namespace SelneTro.Bll.Services {
 			}
 			string dbFilepath = Path.GetDirectoryName(projectPath);
 			this.Loger?.Log(LogType.Info, "loading csharp project file["+projectPath+"] start");
-			var project = serializer.DeSerialize<ProjectManagementModel>(projectPath) as ProjectManagementModel;
+			var project = serializer.DeSerialize<ProjectManagementModel>(projectPath);
 			this.Loger?.Log(LogType.Info, "loading csharp project file[" + projectPath + "] complete");
 			if (project == null) {
 				throw new NullReferenceException("open project file[" + projectPath + "] fail");
