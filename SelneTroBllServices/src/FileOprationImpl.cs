@@ -1231,7 +1231,7 @@ namespace SelneTro.Bll.Services
                 // GetHbitmap is freed once the copy is made.
                 IntPtr hBitmap = bitmap.GetHbitmap();
                 using (Image img1 = System.Drawing.Image.FromHbitmap(hBitmap).GetThumbnailImage(
-                    160, 90, null, new IntPtr()) as Image)
+                    160, 90, null, new IntPtr()))
                 {
                     DeleteObject(hBitmap);
                     string thumbPath = Path.Combine(PathUtils.ThumbCachePath, string.Format("{0}.png", Guid.NewGuid()));
