@@ -32,8 +32,7 @@ namespace SelneTro.Common
                     NotifyCollectionChangedEventHandler notifyChanged =
                         (NotifyCollectionChangedEventHandler)invocationList[i];
                     var dispatcherObject = (notifyChanged.Target as DispatcherObject);
-                    DispatcherObject dispatcherObject2 = dispatcherObject;
-                    Dispatcher dispatcher = (dispatcherObject != null) ? dispatcherObject2.Dispatcher : null;
+                    Dispatcher dispatcher = (dispatcherObject != null) ? dispatcherObject.Dispatcher : null;
                     if (dispatcher != null && !dispatcher.CheckAccess())
                     {
                         dispatcher.BeginInvoke(new Action(delegate ()
