@@ -99,8 +99,7 @@ namespace SelneTro.Common.Utls
         /// <returns></returns>
         private static string GetRegisterCommonDataPath()
         {
-            var filePath = Path.Combine(GetSoftwareCommonDataPath(), "PasCheck");
-            return filePath;
+            return Path.Combine(GetSoftwareCommonDataPath(), "PasCheck");
         }
 
         /// <summary>
@@ -168,8 +167,7 @@ namespace SelneTro.Common.Utls
         {
             get
             {
-                var numFilepath = Path.Combine(GetSoftwareCommonDataPath(), "cache.mm.use.lmt");
-                return numFilepath;
+                return Path.Combine(GetSoftwareCommonDataPath(), "cache.mm.use.lmt");
             }
         }
 
