@@ -54,8 +54,7 @@ using System.Text;
                 // A single Read call may return fewer bytes than requested, and its result is
                 // ignored. Any unfilled tail stays zero bytes and is still decoded.
                 fsRead.Read(heByte, 0, heByte.Length);
-                string myStr = Encoding.UTF8.GetString(heByte, 0, fsLen);
-                return myStr;
+                return Encoding.UTF8.GetString(heByte, 0, fsLen);
             }
         }
 
