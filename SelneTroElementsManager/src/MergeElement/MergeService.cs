@@ -130,9 +130,7 @@ namespace SelneTro.ElementsManager.MergeElement
 
             var online_categorys = onlineRepository.MaterialCategoryAdapter();
 
-            var uinon_categoty = UnionCategorys(local_categorys, online_categorys);
-
-            return uinon_categoty;
+            return UnionCategorys(local_categorys, online_categorys);
         }
 
         protected virtual List<MaterialModel> LoadElements(ResourceTypes materialType)
