@@ -364,8 +364,7 @@ namespace SelneTro.Bll.Services
         /// <returns></returns>
         protected override ContentBase FindByID(string id)
         {
-            var targetData = Data.Logs._videos.FirstOrDefault(a => a.ID == id);
-            return targetData;
+            return Data.Logs._videos.FirstOrDefault(a => a.ID == id);
         }
 
         protected override Task<ContentBase> InsertMediaCore(MaterialModel data, int index)
