@@ -109,8 +109,7 @@ namespace SelneTro.Bll.Services
 
             // The category is the name of the clip's immediate parent folder, so nested subfolders
             // each form their own category.
-            string einfo = Directory.GetParent(singlePath).Name;
-            materialModel.Category = einfo;
+            materialModel.Category = Directory.GetParent(singlePath).Name;
             materialModel.DisplayName = fileName;
             materialModel.Duration = properties.Video.Time;
             materialModel.Fps = properties.Video.FrameRate;
@@ -150,8 +149,7 @@ namespace SelneTro.Bll.Services
             string proper = SelneTroClient.DefaultContext.GetProperty(command);
             if (string.IsNullOrEmpty(proper))
                 return null;
-            PropertiesInfo properties = proper.FromJSON<PropertiesInfo>();
-            return properties;
+            return proper.FromJSON<PropertiesInfo>();
         }
 
         /// <summary>
