@@ -39,8 +39,7 @@ namespace SelneTro.Common.Utls
                 throw new ArgumentException("Method is static", "propertyExpression");
             }
 
-            string name = memberExpression.Member.Name;
-            return name;
+            return memberExpression.Member.Name;
         }
     }
 }
