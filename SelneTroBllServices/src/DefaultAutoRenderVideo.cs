@@ -199,8 +199,7 @@ namespace SelneTro.Bll.Services
                 TransitionID = clip.TransitionId,
                 TrackID = clip.TrackID
             };
-            IAction actInfo = new JsonActionBase(MovieCommand.TRACK_TRANSITION_REMOVE, delTs);
-            return actInfo;
+            return new JsonActionBase(MovieCommand.TRACK_TRANSITION_REMOVE, delTs);
         }
 
         private List<AddTransitionContent> m_delTrans=new List<AddTransitionContent>();
