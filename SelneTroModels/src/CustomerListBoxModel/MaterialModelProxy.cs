@@ -310,8 +310,7 @@ namespace SelneTro.Models.CustomerListBoxModel
             this.RealData = model;
 
             // A null model throws here. A file at SourceFileAddress marks the item as present.
-            var isExist=File.Exists(model.SourceFileAddress);
-            this.IsExist = isExist;
+            this.IsExist = File.Exists(model.SourceFileAddress);
             if (!this.IsExist)
             {
                 // With no ElementModel, a missing file leaves the item marked as not existing.
