@@ -90,8 +90,7 @@ namespace SelneTro.ElementsManager.Impl
                 {
                     // A corrupt or undecryptable cache yields an empty string, which
                     // ResolveConfigVersion then ignores.
-                    string content = FTPUtl.DesDecrypt(File.ReadAllText(config_version_file, System.Text.Encoding.UTF8));
-                    return content;
+                    return FTPUtl.DesDecrypt(File.ReadAllText(config_version_file, System.Text.Encoding.UTF8));
                 }
                 catch (Exception ex)
                 {
@@ -297,8 +296,7 @@ namespace SelneTro.ElementsManager.Impl
         {
             if (!margeContainer.ContainsKey(materialType))
             {
-                MergeService margeService = CreateMargeService(materialType);
-                margeContainer[materialType] = margeService;
+                margeContainer[materialType] = CreateMargeService(materialType);
             }
 
             return margeContainer[materialType];
