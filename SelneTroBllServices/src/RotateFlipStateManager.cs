@@ -20,8 +20,7 @@ namespace SelneTro.Bll.Services
 
         public RotateFlipStateManager()
         {
-            var opts = GetCmd();
-            FxAll(opts);
+            FxAll(GetCmd());
         }
 
         private List<OperationCmd> GetCmd()
