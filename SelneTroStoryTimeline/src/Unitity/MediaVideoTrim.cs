@@ -120,12 +120,12 @@ namespace SelneTro.StoryTimeline.Unitity
             {
                 int maxChanged = changed;
 
-                double ddd = itemControl.Left;
+                double itemLeft = itemControl.Left;
                 int position = parentPanel.Children.IndexOf(itemControl);
 
                 // Room to the right is what is left of the parent after this piece's offset and
                 // length.
-                double usableTime = parentControl.Duration - itemControl.Duration - TimeConverter.ConvertFromDistance(ddd - parentControl.Left, itemControl.UnitSize);
+                double usableTime = parentControl.Duration - itemControl.Duration - TimeConverter.ConvertFromDistance(itemLeft - parentControl.Left, itemControl.UnitSize);
                 if (parentPanel.Children.Count > position + 1)
                 {
                     TimeLineItemControl nextMediaVideoControl = parentPanel.Children[position + 1] as MediaVideoItem;
