@@ -55,8 +55,8 @@ namespace SelneTro.StoryTimeline.Unitity
             var textContent = srcItemControl.Tag as AddFilterContent;
             // In and Out are frame strings, so a non-numeric value throws here; the new piece
             // starts where the source piece's length ends.
-            var time1 = (int.Parse(textContent.Out) - int.Parse(textContent.In));
-            var startTime = srcItemControl.StartTime + TimeConverter.GetFPSLength(time1);
+            var sourceLength = (int.Parse(textContent.Out) - int.Parse(textContent.In));
+            var startTime = srcItemControl.StartTime + TimeConverter.GetFPSLength(sourceLength);
             var item = this.AddText(this.parentPanel, content, null, html, (int)startTime);
             Log(LogType.INFO, string.Format("end execute add material [type:{0},displayname:{1}].", data._Type.ToString(), data.DisplayName));
 
@@ -169,10 +169,10 @@ namespace SelneTro.StoryTimeline.Unitity
             var item = AddText(this.parentPanel, content, null, html, time);
             if (item != null)
             {
-                var item1 = this.timeLinePanel.GetMediaItemByTime(time);
-                if (item1 != null)
+                var mediaItem = this.timeLinePanel.GetMediaItemByTime(time);
+                if (mediaItem != null)
                 {
-                    var clipContent = item1.Tag as AddClipContent; ;
+                    var clipContent = mediaItem.Tag as AddClipContent; ;
                     Log(LogType.INFO, "start show text properties.");
                     // The edit panel opens only when the item was placed and a clip lies under it;
                     // clipContent may still be null if that clip's Tag is not AddClipContent.
@@ -334,19 +334,19 @@ namespace SelneTro.StoryTimeline.Unitity
             }
             else
             {
-                int itrk = 0;
+                int trackIndex = 0;
                 var textPanels = VisualHelper.FindVisualParent<TimeLinePanel>(mItem).GetTextPanel();
                 foreach (var panel in textPanels)
                 {
                     // Picks the first text track with no item under this clip yet.
-                    var itemabc = panel.Children.OfType<TimeLineItemControl>().FirstOrDefault(t => t.ParentID == mItem.ID);
-                    if (itemabc == null)
+                    var existingItem = panel.Children.OfType<TimeLineItemControl>().FirstOrDefault(t => t.ParentID == mItem.ID);
+                    if (existingItem == null)
                     {
-                        content.TrackIndex = itrk;
+                        content.TrackIndex = trackIndex;
                         panel.InsertItem(panel.GetIndexByTime((int)item.StartTime), item);
                         break;
                     }
-                    itrk++;
+                    trackIndex++;
                 }
             }
         }
