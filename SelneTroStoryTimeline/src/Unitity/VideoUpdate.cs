@@ -124,12 +124,12 @@ namespace SelneTro.StoryTimeline.Unitity
             clipContent.BlankLength = blen + "";
             Log(LogType.INFO, $"update black video blanklength[{item.ClipData.BlankLength}] out [{newOut}]");
 
-            var clipConten1 = clipContent.ToAlterClip(newIn + "", newOut + "", index);
+            var alterClip = clipContent.ToAlterClip(newIn + "", newOut + "", index);
 
             // The local clip model is kept in step with what the update command sends.
-            clipContent.In = clipConten1.In;
-            clipContent.Out = clipConten1.Out;
-            clipContent.Index = clipConten1.Index;
+            clipContent.In = alterClip.In;
+            clipContent.Out = alterClip.Out;
+            clipContent.Index = alterClip.Index;
 
 
 
@@ -143,7 +143,7 @@ namespace SelneTro.StoryTimeline.Unitity
             var tranDeleteAction = new JsonActionBase(MovieCommand.DELETE_TRANSITION, tranDelete);
             commandModel.Add(tranDeleteAction);
 
-            var clipAction = new JsonActionBase(MovieCommand.UPDATE_VIDEO_CLIP, clipConten1);
+            var clipAction = new JsonActionBase(MovieCommand.UPDATE_VIDEO_CLIP, alterClip);
             commandModel.Add(clipAction);
 
             // diff is the clip's new length in the same units as In/Out; the transition spans blen
