@@ -73,7 +73,7 @@ namespace SelneTro.StoryTimeline.Unitity
             // Any open editor is closed before adding.
             MessengerHelper.Send(TimeLineTokenType.CloseEdit, false);
 
-            var creImgContent = AddItem(data, time, duration, out model);
+            var item = AddItem(data, time, duration, out model);
             // Only this overload records to the history; the out overload leaves recording to the
             // caller so several adds can be merged.
             if (model != null)
@@ -81,7 +81,7 @@ namespace SelneTro.StoryTimeline.Unitity
                 SingletonBase<CommandFactory>.Instance.AddCommand(model);
             }
 
-            return creImgContent;
+            return item;
         }
 
         public TimeLineItemControl Add(MaterialModel data, int time, out CommandModel model)
