@@ -45,7 +45,7 @@ namespace SelneTro.StoryTimeline.Unitity
                 return null;
             }
 
-            CommandModel commandFactory = new CommandModel();
+            CommandModel commandModel = new CommandModel();
             Log(LogType.Info, string.Format("start split {0}", itemControl.TimeLineItemType.ToString()));
             // The current end is captured before the control is shortened, so the failure path can
             // restore the original length.
@@ -67,7 +67,7 @@ namespace SelneTro.StoryTimeline.Unitity
             CommandModel update_command = new MediaVideoUpdate(timelinepanel).GetOneUpdateCommand(itemControl, in1, in1 + offsetTime);
             if (update_command != null)
             {
-                commandFactory.Add(update_command.JsonContentList);
+                commandModel.Add(update_command.JsonContentList);
             }
 
             //获取背景层对象
@@ -89,14 +89,14 @@ namespace SelneTro.StoryTimeline.Unitity
             }
 
             //添加删除命令
-            commandFactory.Add(commands.JsonContentList);
+            commandModel.Add(commands.JsonContentList);
             // The update and the add commands are stored as one command so that a single undo
             // reverts the whole split.
             Log(LogType.Info, string.Format("end split {0}", itemControl.TimeLineItemType.ToString()));
             //保存操作命令
-            if (commandFactory.JsonContentList.Count > 0)
+            if (commandModel.JsonContentList.Count > 0)
             {
-                SingletonBase<CommandFactory>.Instance.AddCommand(commandFactory);
+                SingletonBase<CommandFactory>.Instance.AddCommand(commandModel);
             }
 
             return tmpControl;
@@ -412,9 +412,9 @@ namespace SelneTro.StoryTimeline.Unitity
             UpdateTimeLineItemControl(itemControl, offsetTime);
             //添加更新操作，命令
             var updateCommand = new MediaVideoUpdate(panel);
-            CommandModel commandFactory = updateCommand.GetOneUpdateCommand(itemControl, in1, offsetTime + in1);
+            CommandModel commandModel = updateCommand.GetOneUpdateCommand(itemControl, in1, offsetTime + in1);
 
-            if (commandFactory != null)
+            if (commandModel != null)
             {
                 // The second piece is removed only when an update command exists, so a failed
                 // update leaves both pieces unchanged.
@@ -428,10 +428,10 @@ namespace SelneTro.StoryTimeline.Unitity
                 var deleteCommands = updateCommand.GetDeleteCommand(newItem);
                 if (deleteCommands != null)
                 {
-                    commandFactory.Add(deleteCommands.JsonContentList);
+                    commandModel.Add(deleteCommands.JsonContentList);
                 }
                 //保存操作命令
-                SingletonBase<CommandFactory>.Instance.AddCommand(commandFactory);
+                SingletonBase<CommandFactory>.Instance.AddCommand(commandModel);
             }
         }
         #endregion
