@@ -79,10 +79,10 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
         private bool CanAddTextAnimation(TimeLineItemControl mItem)
         {
             bool result = false;
-            var data = timeLinePanel.GetTextPanel();
-            if (data != null && data.Count > 0)
+            var textPanels = timeLinePanel.GetTextPanel();
+            if (textPanels != null && textPanels.Count > 0)
             {
-                foreach (var item in data)
+                foreach (var item in textPanels)
                 {
                     var child = item.Children.OfType<TimeLineItemControl>()
                         .FirstOrDefault(t => t.ParentID == mItem.ID);
@@ -103,17 +103,17 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             item.StartTime = mItem.StartTime;
             // MaxValue stands for "no length given" when In or Out is empty. The clamp below then
             // makes the duration the whole media duration.
-            double di = double.MaxValue;
+            double length = double.MaxValue;
             if (!string.IsNullOrEmpty(content.In) && !string.IsNullOrEmpty(content.Out))
             {
-                 di = double.Parse(content.Out) - double.Parse(content.In);
+                 length = double.Parse(content.Out) - double.Parse(content.In);
             }
 
             item.Maximum = mItem.Duration;
-            item.EndTick = di;
-            // With In "10" and Out "60", di is 50. On a 40-long media item, Duration becomes 40
+            item.EndTick = length;
+            // With In "10" and Out "60", length is 50. On a 40-long media item, Duration becomes 40
             // while EndTick stays 50.
-            item.Duration = di > mItem.Duration ? mItem.Duration : di;
+            item.Duration = length > mItem.Duration ? mItem.Duration : length;
             item.Title = content.Title;
             item.DataContext = content.RawModel;
             item.Tag = content;
@@ -122,7 +122,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             // ClipIn keeps the material's own In, which sets where playback starts inside the
             // effect resource.
             content.ClipIn = content.RawModel.In;
-            var data = parentPanel.GetTimeLinePanel().GetTextPanel();
+            var textPanels = parentPanel.GetTimeLinePanel().GetTextPanel();
             // If this panel has no animation for the media item, the new one goes here. Otherwise
             // it goes on the first text track without one, and TrackIndex records that track's
             // position in the text panel list.
@@ -132,14 +132,14 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             {
                 // IndexOf gives -1 when the parent panel is not one of the text panels, and that
                 // -1 would be stored as TrackIndex.
-                int index = data.IndexOf(parentPanel as TextPanel);
+                int index = textPanels.IndexOf(parentPanel as TextPanel);
                 content.TrackIndex = index;
                 parentPanel.AddItem(item);
             }
             else
             {
                 int index = 0;
-                foreach (var child in data)
+                foreach (var child in textPanels)
                 {
                     var hasChild = child.Children.OfType<TimeLineItemControl>()
                         .FirstOrDefault(t => t.ParentID == mItem.ID);
@@ -198,32 +198,32 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             // of 30 then gives EndTick 50.
             item.StartTime = double.Parse(content.In);
             item.StartTick = item.StartTime - mItem.StartTime;
-            double di = double.MaxValue;
+            double length = double.MaxValue;
             if (!string.IsNullOrEmpty(content.In) && !string.IsNullOrEmpty(content.Out))
             {
-                di = double.Parse(content.Out) - double.Parse(content.In);
+                length = double.Parse(content.Out) - double.Parse(content.In);
             }
             item.Maximum = mItem.Duration;
-            item.Duration = di > mItem.Duration ? mItem.Duration : di;
+            item.Duration = length > mItem.Duration ? mItem.Duration : length;
             item.EndTick = item.Duration + item.StartTick;
             item.Title = content.Title;
             // Here the DataContext is the media item, whereas adding uses the raw material model.
             item.DataContext = mItem;
             item.Tag = content;
             item.Left = mItem.Left;
-            var data = parentPanel.GetTimeLinePanel().GetTextPanel();
+            var textPanels = parentPanel.GetTimeLinePanel().GetTextPanel();
             var hasItem = parentPanel.Children.OfType<TimeLineItemControl>()
                 .FirstOrDefault(t => t.ParentID == mItem.ID);
             if (hasItem == null)
             {
-                int index = data.IndexOf(parentPanel as TextPanel);
+                int index = textPanels.IndexOf(parentPanel as TextPanel);
                 content.TrackIndex = index;
                 parentPanel.AddItem(item);
             }
             else
             {
                 int index = 0;
-                foreach (var child in data)
+                foreach (var child in textPanels)
                 {
                     var hasChild = child.Children.OfType<TimeLineItemControl>()
                         .FirstOrDefault(t => t.ParentID == mItem.ID);
