@@ -631,8 +631,8 @@ namespace SelneTro.StoryTimeline
 
         private static int GetTransAddIndex(MediaPanel mediaPanel)
         {
-            string ftag = string.Empty;
-            string ltag = string.Empty;
+            string frontClipId = string.Empty;
+            string nextClipId = string.Empty;
 
             MediaPanel parentPanel = mediaPanel;
             int index = -1;
@@ -654,8 +654,8 @@ namespace SelneTro.StoryTimeline
                             var nextMedia = parentPanel.Children[selectIndex + 2] as MediaItem;
                             if (nextMedia.ContainElement)
                             {
-                                ftag = (selectMedia.Tag as ContentBase).ID;
-                                ltag = (nextMedia.Tag as ContentBase).ID;
+                                frontClipId = (selectMedia.Tag as ContentBase).ID;
+                                nextClipId = (nextMedia.Tag as ContentBase).ID;
                                 index = selectIndex;
                             }
                         }
@@ -672,8 +672,8 @@ namespace SelneTro.StoryTimeline
 
                         if (frontItem.ContainElement && lastItem.ContainElement)
                         {
-                            ftag = (frontItem.Tag as ContentBase).ID;
-                            ltag = (lastItem.Tag as ContentBase).ID;
+                            frontClipId = (frontItem.Tag as ContentBase).ID;
+                            nextClipId = (lastItem.Tag as ContentBase).ID;
                             index = selectIndex - 1;
                         }
                     }
@@ -682,8 +682,8 @@ namespace SelneTro.StoryTimeline
 
             // Both neighbour IDs must be non-empty. Otherwise no valid pair was found and the slot
             // is reported as -1.
-            if (string.IsNullOrEmpty(ftag)
-                || string.IsNullOrEmpty(ltag))
+            if (string.IsNullOrEmpty(frontClipId)
+                || string.IsNullOrEmpty(nextClipId))
             {
                 index = -1;
             }
