@@ -94,11 +94,11 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
                 this.srcSpeedValue = 1;
             }
             else {
-                var tmpl = c.GetSpeedPropertyLength(v, true);
+                var spedLength = c.GetSpeedPropertyLength(v, true);
 
                 // The effective factor is the unsped length divided by the sped length; for
                 // example 1000 over 500 gives 2, and over 2000 gives 0.5.
-                var sv = (double)length / tmpl;
+                var sv = (double)length / spedLength;
                 this.srcSpeedValue = Math.Round(sv, 2);
             }
             this.speedValue = this.newSpeedParam.GetUpdateSpeed();
