@@ -54,30 +54,30 @@ namespace SelneTro.StoryTimeline.TimeLine.CommandExtensions {
                 return;
             }
 
-            double v = 1;
+            double speed = 1;
             if (!string.IsNullOrEmpty(vm.SpeedValue)) {
-                v = vm.SpeedValue.GetUpdateSpeed();
+                speed = vm.SpeedValue.GetUpdateSpeed();
             }
             // A speed of 0 is treated as 1 so the divisions below cannot divide by zero.
-            if (v == 0) {
-                v = 1;
+            if (speed == 0) {
+                speed = 1;
             }
 
             var maxTime = this.timeLinePanel.GetMaxTime();
-            var curDuration = itemControl.Duration * v + changed;
-            var tmpl = changed / v;
+            var curDuration = itemControl.Duration * speed + changed;
+            var allowedChange = changed / speed;
             var max = itemControl.Maximum;
             if (max > maxTime - itemControl.StartTime) {
                 max = maxTime - itemControl.StartTime;
             }
             if (curDuration >= max) {
-                var newDuration = itemControl.Duration * v;
-                tmpl = (max - newDuration) / v;
+                var newDuration = itemControl.Duration * speed;
+                allowedChange = (max - newDuration) / speed;
                 // Never negative, so a cap cannot turn an extension into a shrink.
-                tmpl = System.Math.Max(0, tmpl);
+                allowedChange = System.Math.Max(0, allowedChange);
             }
 
-            this.realChanged = tmpl;
+            this.realChanged = allowedChange;
         }
 
         /// <summary>
