@@ -61,11 +61,11 @@ namespace WelteTra.Modules.MusicSetModule
             // Out is converted from frames to whole seconds by flooring; for example, 260 frames
             // gives 10 s.
             int Out = int.Parse(audioClipData.ClipData.Out);
-            int testout = (int)Math.Floor(Out 
+            int outSeconds = (int)Math.Floor(Out 
                 / 25d);
 
             
-           TimeSpan ts = new TimeSpan(0, 0, testout);
+           TimeSpan ts = new TimeSpan(0, 0, outSeconds);
 
            
             pktime.Text = ts.ToString();
