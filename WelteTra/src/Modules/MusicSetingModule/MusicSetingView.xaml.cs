@@ -124,9 +124,9 @@ namespace WelteTra.Modules.MusicSetingModule
             // Source duration is expected as "h:m:s" and needs at least three parts, or indexing
             // throws. Example: "0:03:25" gives 205.
             MaxTime = int.Parse(Tim[0]) * 3600 + int.Parse(Tim[1]) * 60 + int.Parse(Tim[2]);
-            int outint = int.Parse(audioClipData.ClipData.Out);
-            int outimt = (int)Math.Floor((double)outint / 25);
-            TimeSpan timeSpan = new TimeSpan(0, 0, outimt);
+            int outFrame = int.Parse(audioClipData.ClipData.Out);
+            int outSeconds = (int)Math.Floor((double)outFrame / 25);
+            TimeSpan timeSpan = new TimeSpan(0, 0, outSeconds);
 
             /**
              *判断是淡入 淡出还是声音
@@ -135,18 +135,18 @@ namespace WelteTra.Modules.MusicSetingModule
             if (volumefadein!=null)
             {
                 //转化 可能不太准
-                int infadtim = (int.Parse(volumefadein.Out) - int.Parse(volumefadein.In)) + 1;
+                int fadeFrames = (int.Parse(volumefadein.Out) - int.Parse(volumefadein.In)) + 1;
                 // The effect span is inclusive, hence the +1. Example: In 0, Out 49 gives 50,
                 // which floors to 2 s.
-                pBarProIn.Value = (int)Math.Floor((double)infadtim / 25);            
+                pBarProIn.Value = (int)Math.Floor((double)fadeFrames / 25);            
             }
 
             AddFilterContent volumefadeout = audioClipData.Effects.FirstOrDefault(a => a.Title.Equals("volumefadeout", StringComparison.OrdinalIgnoreCase));
             if (volumefadeout != null)
             {
                 //转化 可能不太准
-                int infadtim = (int.Parse(volumefadeout.Out) - int.Parse(volumefadeout.In)) + 1;
-               pBarProOut.Value = (int)Math.Floor((double)infadtim / 25);
+                int fadeFrames = (int.Parse(volumefadeout.Out) - int.Parse(volumefadeout.In)) + 1;
+               pBarProOut.Value = (int)Math.Floor((double)fadeFrames / 25);
                
             }
 
@@ -219,8 +219,8 @@ namespace WelteTra.Modules.MusicSetingModule
             // Converts back to the 25-per-second units. FadeOut is where the fade begins, counted
             // from clip start. Example: length 1000 and 4 s give 1000 - 100 = 900.
             FadeIn = (int)(pBarProIn.Value * 25);
-            int outmat = int.Parse(_audioClipData.ClipData.Out) - int.Parse(_audioClipData.ClipData.In);
-            FadeOut = outmat - (int)(pBarProOut.Value * 25);
+            int clipLength = int.Parse(_audioClipData.ClipData.Out) - int.Parse(_audioClipData.ClipData.In);
+            FadeOut = clipLength - (int)(pBarProOut.Value * 25);
             // Uses the current culture's number format, matching the double.Parse used when
             // reading gain back.
             Volume.Gain = (pBarProVolume.Value / 100).ToString();
@@ -244,15 +244,15 @@ namespace WelteTra.Modules.MusicSetingModule
                 return;
             // Restores the sliders from the clip's stored effects. A missing fade effect resets to
             // 0 and a missing volume to 100, unlike the constructor, which leaves fades untouched.
-            int outmat = int.Parse(_audioClipData.ClipData.Out) - int.Parse(_audioClipData.ClipData.In);
+            int clipLength = int.Parse(_audioClipData.ClipData.Out) - int.Parse(_audioClipData.ClipData.In);
 
             //淡入淡出    
             AddFilterContent volumefadein = _audioClipData.Effects.FirstOrDefault(a => a.Title.Equals("volumefadein", StringComparison.OrdinalIgnoreCase));
             if (volumefadein != null)
             {
                 //转化 可能不太准
-                int infadtim = (int.Parse(volumefadein.Out) - int.Parse(volumefadein.In)) + 1;
-                pBarProIn.Value = (int)Math.Floor((double)infadtim / 25);
+                int fadeFrames = (int.Parse(volumefadein.Out) - int.Parse(volumefadein.In)) + 1;
+                pBarProIn.Value = (int)Math.Floor((double)fadeFrames / 25);
             }
             else
             {
@@ -262,8 +262,8 @@ namespace WelteTra.Modules.MusicSetingModule
             if (volumefadeout != null)
             {
                 //转化 可能不太准
-                int infadtim = (int.Parse(volumefadeout.Out) - int.Parse(volumefadeout.In)) + 1;
-                pBarProOut.Value = (int)Math.Floor((double)infadtim / 25);
+                int fadeFrames = (int.Parse(volumefadeout.Out) - int.Parse(volumefadeout.In)) + 1;
+                pBarProOut.Value = (int)Math.Floor((double)fadeFrames / 25);
 
             }
             else
