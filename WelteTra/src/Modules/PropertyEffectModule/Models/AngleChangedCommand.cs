@@ -22,7 +22,7 @@ namespace WelteTra.Modules.PropertyEffectModule.Models
     /// </summary>
     public class AngleChangedCommand : RedoUndoCommand
     {
-        private PropertyVM m_mv;
+        private PropertyVM m_vm;
         private int m_newAngle;
         private int m_oldAngle;
 
@@ -32,14 +32,14 @@ namespace WelteTra.Modules.PropertyEffectModule.Models
         /// </summary>
         public AngleChangedCommand(PropertyVM vm, int newValue, int oldValue)
         {
-            m_mv = vm;
+            m_vm = vm;
             m_newAngle = newValue;
             m_oldAngle = oldValue;
         }
 
         public void Execute()
         {
-            m_mv.Angle = m_newAngle;
+            m_vm.Angle = m_newAngle;
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace WelteTra.Modules.PropertyEffectModule.Models
         /// </summary>
         public void Undo()
         {
-            m_mv.Angle = m_oldAngle;
+            m_vm.Angle = m_oldAngle;
         }
     }
 }
