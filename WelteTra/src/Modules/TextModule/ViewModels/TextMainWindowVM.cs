@@ -98,8 +98,8 @@ namespace WelteTra.Modules.TextModule.ViewModels
 				#region New
 				{
 					// "All" is added before the groups, so FirstOrDefault later selects it.
-					var cate1 = new MaterialModelCategory() { CategoryName = "All" };
-					AddCategory(cate1);
+					var allCategory = new MaterialModelCategory() { CategoryName = "All" };
+					AddCategory(allCategory);
 
 					List<MaterialModel> list = null;
 					if (!ElementsService.IsNewConfigPrepared)
@@ -133,22 +133,22 @@ namespace WelteTra.Modules.TextModule.ViewModels
 
 							// Text items are ordered by SortIndex, not DisplayName as transitions
 							// are.
-							var cate2 = categroryGroup.OrderBy(a => a.SortIndex);
+							var sortedMaterials = categroryGroup.OrderBy(a => a.SortIndex);
 
 							if (ElementsService.IsNewConfigPrepared)
 							{
 								// The stable second sort keeps SortIndex order within new and
 								// within old resources, with new ones first.
-								cate2 = cate2.OrderBy(b => ((SelneTro.Models.Model.ResourceUpdateModels.Category)b.ElementModel).IsOldResource);
+								sortedMaterials = sortedMaterials.OrderBy(b => ((SelneTro.Models.Model.ResourceUpdateModels.Category)b.ElementModel).IsOldResource);
 							}
 
-							foreach (var giit in cate2)
+							foreach (var material in sortedMaterials)
 							{
-								var item = new MaterialModelProxy(giit);
+								var item = new MaterialModelProxy(material);
 								category.ItemsInfo.Add(item);
 								// "All" receives items in group order rather than a global sort,
 								// so its order follows the grouping.
-								cate1.ItemsInfo.Add(item);
+								allCategory.ItemsInfo.Add(item);
 							}
 							AddCategory(category);
 						}
