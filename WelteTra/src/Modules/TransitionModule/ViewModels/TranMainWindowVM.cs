@@ -154,7 +154,7 @@ namespace WelteTra.Modules.TransitionModule.ViewModels
                         };
 
                         //需要排序
-                        var cate2 = categroryGroup.OrderBy(a => a.DisplayName);
+                        var sortedMaterials = categroryGroup.OrderBy(a => a.DisplayName);
                         //不使用旧资源时，优先新的配置
                         if (ElementsService.IsNewConfigPrepared)
                         {
@@ -162,13 +162,13 @@ namespace WelteTra.Modules.TransitionModule.ViewModels
                             // inside each group and puts new resources (IsOldResource false)
                             // before old ones. It casts ElementModel to Category, so this applies
                             // only when new configs are in use.
-                            cate2 = cate2.OrderBy(b => ((SelneTro.Models.Model.ResourceUpdateModels.Category)b.ElementModel).IsOldResource);
+                            sortedMaterials = sortedMaterials.OrderBy(b => ((SelneTro.Models.Model.ResourceUpdateModels.Category)b.ElementModel).IsOldResource);
                         }
 
                         //子类型
-                        foreach (var giit in cate2)
+                        foreach (var material in sortedMaterials)
                         {
-                            var mp = new MaterialModelProxy(giit);
+                            var mp = new MaterialModelProxy(material);
                             category.ItemsInfo.Add(mp);
                             allItemsRef.Add(mp);
                         }
