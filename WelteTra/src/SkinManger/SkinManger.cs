@@ -210,32 +210,32 @@ namespace WelteTra.SkinManger
 
         private void RelayMenuItemEvent(object parameter)
         {
-            var shouldChange = parameter.ToString();
+            var skinName = parameter.ToString();
             // The same-skin early return applies only once Skins has been built, so the first call
             // still applies the skin even when it is the current one.
-            if ((m_currentSkin == shouldChange) && (_skins != null))
+            if ((m_currentSkin == skinName) && (_skins != null))
                 return;
 
             // An empty name reapplies the current skin.
-            if (string.IsNullOrEmpty(shouldChange))
+            if (string.IsNullOrEmpty(skinName))
             {
-                shouldChange = m_currentSkin;
+                skinName = m_currentSkin;
             }
 
-            ResourceDictionary shouldChangeResource = null;
-            this.Skins.TryGetValue(shouldChange, out shouldChangeResource);
+            ResourceDictionary skinResource = null;
+            this.Skins.TryGetValue(skinName, out skinResource);
 
             // Unknown names are ignored, leaving the current skin as it is.
-            if (shouldChangeResource == null)
+            if (skinResource == null)
                 return;
 
-            this.ChangeSkinResource(shouldChangeResource);
-            m_currentSkin = shouldChange;
+            this.ChangeSkinResource(skinResource);
+            m_currentSkin = skinName;
 
             //save skin config to cache
-            SingletonBase<AppContextManager>.Instance.SetSkinConfig(shouldChange);
+            SingletonBase<AppContextManager>.Instance.SetSkinConfig(skinName);
             // Listeners registered for the ThemeChange token get the new skin name.
-            Messenger.Default.Send<string>(shouldChange, MessageTokenType.ThemeChange);
+            Messenger.Default.Send<string>(skinName, MessageTokenType.ThemeChange);
         }
 
         public ResourceDictionary CurrentResource
