@@ -168,7 +168,7 @@ namespace WelteTra
 
         private bool isFrist = true;
 
-        private bool isCollspse = false;
+        private bool isRestarting = false;
 
         private MaskPanel maskPanel = null;
 
@@ -244,15 +244,15 @@ namespace WelteTra
                 var location = Application.ResourceAssembly.Location;
                 // The helper executable is looked up next to the application, and the quoted path
                 // of the current assembly is passed to it as its only argument.
-                var selnetro = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RestartupApplication.exe");
+                var restartHelperPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RestartupApplication.exe");
                 // Set before Close so that BaseWindow_Closing skips the save prompt and shutdown
                 // messages during a restart.
-                isCollspse = true;
+                isRestarting = true;
                 this.Close();
 
                 ProcessStartInfo startInfo = new ProcessStartInfo
                 {
-                    FileName = selnetro,
+                    FileName = restartHelperPath,
                     Arguments = "\"" + location + "\"",
                     UseShellExecute = false,
                     CreateNoWindow = true, //不显示controller的dos窗口
@@ -377,7 +377,7 @@ namespace WelteTra
             SingletonBase<SolreVioLoger>.Instance.Log(LogType.Info, "closing selnetro");
 
             // This skips the save/close messages when the window is closed by Restartup.
-            if (!isCollspse)this.Close(e);
+            if (!isRestarting)this.Close(e);
         }
 
 
