@@ -760,13 +760,13 @@ namespace WelteTra.Components
             {
                 reValue = int.Parse(content.In);
 
-                var foreachValue = 0;
+                var precedingFrames = 0;
                 for (int i = 0; i < content.Index; i++)
                 {
                     var video = t_operator.OptData.Logs._videos[i];
                     // Clip bounds are inclusive, so the length is Out − In + 1. For example In = 0
                     // and Out = 99 gives 100 frames.
-                    foreachValue += (int.Parse(video.Out) - int.Parse(video.In)) + 1;
+                    precedingFrames += (int.Parse(video.Out) - int.Parse(video.In)) + 1;
                 }
 
                 var findInfo = content.EffectIds.Find(t => t.ID == _FilterID);
@@ -774,16 +774,16 @@ namespace WelteTra.Components
                 {
                     // For example, with earlier clips totalling 250 frames, a filter In of 300 and
                     // a clip In of 10, the result is 300 − 250 + 10 = 60.
-                    reValue = int.Parse(findInfo.In) - foreachValue + int.Parse(content.In);
+                    reValue = int.Parse(findInfo.In) - precedingFrames + int.Parse(content.In);
                 }
 
                 var speedValue = SpeedUtil.GetSpeedValue(content.Resource);
                 var isReverce = SpeedUtil.GetIsReverse(content.Resource);
-                var fps = reValue * speedValue;
+                var sourceFrame = reValue * speedValue;
                 if (isReverce)
-                    reValue = (int)((content.RawModel.FpsLength - 1) - fps);
+                    reValue = (int)((content.RawModel.FpsLength - 1) - sourceFrame);
                 else
-                    reValue = (int)fps;
+                    reValue = (int)sourceFrame;
 
             }
             catch (Exception ex)
