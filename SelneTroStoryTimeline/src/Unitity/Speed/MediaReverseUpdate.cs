@@ -37,7 +37,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
             // A leading minus on the speed marks the resource as reversed; GetIsReverse and
             // GetSpeedValue rely on this prefix.
             clipContent.Resource = $"-{speedValue}:{clipContent.RawModel.PreviewPath}";
-            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), (int)clipContent.Index);
+            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), clipContent.Index);
             CommandModel alertCommand = new CommandModel();
             alertCommand.Add(MovieCommand.AlertClip, alertContent);
 
@@ -82,7 +82,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
 
             }
 
-            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), (int)clipContent.Index);
+            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), clipContent.Index);
 
             //重新更新元素
             CommandModel alertCommand = new CommandModel();

@@ -43,7 +43,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
                 clipContent.Resource = $"-{speed}:{clipContent.RawModel.PreviewPath}";
             }
 
-            var alertContent = clipContent.ToAlterClip(inFrame.ToString(), outFrame.ToString(), (int)clipContent.Index);
+            var alertContent = clipContent.ToAlterClip(inFrame.ToString(), outFrame.ToString(), clipContent.Index);
 
             // The clip is synced to the altered in, out and index, so effect updates below use the
             // new position.
@@ -93,7 +93,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
                 // dropping the prefix.
                 clipContent.Resource = "-1:" + $"{clipContent.RawModel.PreviewPath}";
             }
-            var alertContent = clipContent.ToAlterClip(inFrame.ToString(), outFrame.ToString(), (int)clipContent.Index);
+            var alertContent = clipContent.ToAlterClip(inFrame.ToString(), outFrame.ToString(), clipContent.Index);
             clipContent.In = alertContent.In;
             clipContent.Out = alertContent.Out;
             clipContent.Index = alertContent.Index;

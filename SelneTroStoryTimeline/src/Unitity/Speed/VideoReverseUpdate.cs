@@ -31,7 +31,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
 
             clipContent.MltService = "timewarp";
             clipContent.Resource = $"-{speedValue}:{clipContent.RawModel.PreviewPath}";
-            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), (int)clipContent.Index);
+            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), clipContent.Index);
             CommandModel alertCommand = new CommandModel();
             alertCommand.Add(MovieCommand.AlertClip, alertContent);
 
@@ -68,7 +68,7 @@ namespace SelneTro.StoryTimeline.Unitity.Speed
 
             }
 
-            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), (int)clipContent.Index);
+            var alertContent = clipContent.ToAlterClip(inNum.ToString(), outNum.ToString(), clipContent.Index);
 
             //重新更新元素
             CommandModel alertCommand = new CommandModel();
