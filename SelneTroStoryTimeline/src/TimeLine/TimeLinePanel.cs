@@ -1356,7 +1356,7 @@ namespace SelneTro.StoryTimeline.TimeLine
             // A total of zero or less is returned unconverted.
             if (time > 0)
             {
-                time = TimeConverter.GetFPSLength((int)time);
+                time = TimeConverter.GetFPSLength(time);
             }
             return time;
         }
