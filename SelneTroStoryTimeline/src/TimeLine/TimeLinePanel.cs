@@ -40,7 +40,7 @@ namespace SelneTro.StoryTimeline.TimeLine
         ILog m_logger;
         public static readonly DependencyProperty UnitSizeProperty =
             DependencyProperty.Register("UnitSize", typeof(double), typeof(TimeLinePanel),
-                new PropertyMetadata(50.0, OnUnitSizeValueChanged));
+                new PropertyMetadata(TimeConverter.DefaultUnitSize, OnUnitSizeValueChanged));
 
         public double UnitSize
         {
