@@ -221,8 +221,7 @@ namespace WelteTra.Modules.PlayerMainModel
             {
                 return;
             }
-            int nSeek = (int)this.pBarPro.Value;
-            PlayerMainVM.PlayManager.Seek((int)nSeek, MovieCommand.Seek);
+            PlayerMainVM.PlayManager.Seek((int)this.pBarPro.Value, MovieCommand.Seek);
         }
 
         /// <summary>
