@@ -212,13 +212,11 @@ namespace SelneTro.StoryTimeline.Unitity
                 // the file path.
                 resource = $"{reverse}{speedParam}:{resource}";
             }
-            int in_value = data.In;
-            int out_value2 = out_value;
-            ClipHelper.GetApplySpeed(speed, in_value, out_value2, out int in_value2, out int out_value3);
+            ClipHelper.GetApplySpeed(speed, data.In, out_value, out int speedClipIn, out int speedClipOut);
             return new AddClipContent
             {
-                In = in_value2.ToString(),
-                Out = out_value3.ToString(),
+                In = speedClipIn.ToString(),
+                Out = speedClipOut.ToString(),
                 Title = data.EffectName,
                 Type = ClipType.Audio.ToString(),
                 MltService = mltService,
