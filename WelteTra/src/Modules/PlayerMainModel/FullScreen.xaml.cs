@@ -463,7 +463,7 @@ namespace WelteTra.Modules.PlayerMainModel
         /// </summary>
         private void sliderVolum_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double a = Convert.ToDouble(sliderVolum.Value) / 100;
+            double a = sliderVolum.Value / 100;
             var result = PlayerMainVM.PlayManager.SetVolume(a);
             lblVolum.Content = sliderVolum.Value;
             if (result && a == 0)
