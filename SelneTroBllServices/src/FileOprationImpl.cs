@@ -32,8 +32,6 @@ namespace SelneTro.Bll.Services
         private static readonly string OPEN_FILE_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileOpenDialog.exe");
         private static readonly string SAVE_FILE_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileSaveDialog.exe");
 
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
         private List<MaterialModel> _materialList = new List<MaterialModel>();
         private MaterialModel context = null;
         private ILog m_logger = null;
@@ -581,7 +579,7 @@ namespace SelneTro.Bll.Services
                             // 文件图标
                             IntPtr hBitmap = System.Drawing.Icon.ExtractAssociatedIcon(item.PreviewPath).ToBitmap().GetHbitmap();
                             bmp = System.Drawing.Image.FromHbitmap(hBitmap);
-                            DeleteObject(hBitmap);
+                            ImageSourceUtil.DeleteObject(hBitmap);
                         }
                         else
                         {
@@ -1233,7 +1231,7 @@ namespace SelneTro.Bll.Services
                 using (Image img1 = System.Drawing.Image.FromHbitmap(hBitmap).GetThumbnailImage(
                     160, 90, null, new IntPtr()))
                 {
-                    DeleteObject(hBitmap);
+                    ImageSourceUtil.DeleteObject(hBitmap);
                     string thumbPath = Path.Combine(PathUtils.ThumbCachePath, string.Format("{0}.png", Guid.NewGuid()));
                     img1.Save(thumbPath);
                     return thumbPath;

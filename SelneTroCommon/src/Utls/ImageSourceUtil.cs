@@ -15,7 +15,7 @@ namespace SelneTro.Common.Utls
         public const int THUM_IMAGE_HEIGHT = 90;
 
         [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
+        public static extern bool DeleteObject(IntPtr hObject);
 
         private static byte[] GetImageBytes(string filePath)
         {

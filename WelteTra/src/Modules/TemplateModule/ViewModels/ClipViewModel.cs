@@ -20,7 +20,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -566,14 +565,11 @@ namespace WelteTra.Modules.TemplateModule.ViewModels
             System.Drawing.Image b = System.Drawing.Image.FromHbitmap(hBitmap);
             b.Save(toImagePath, ImageFormat.Png);
             b.Dispose();
-            DeleteObject(hBitmap);
+            ImageSourceUtil.DeleteObject(hBitmap);
             g.Dispose();
             outputImage.Dispose();
             img.Dispose();
         }
-
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// cmd 相册导入照片
         /// </summary>
