@@ -8,7 +8,7 @@ namespace SelneTro.Bll.Services
 {
     /// <summary>
     /// Uploads one local file to the FTP server named by the FtpAddress setting, with the credentials
-    /// held in this instance.
+    /// of the FtpUser and FtpPwd settings.
     /// </summary>
     public class FTPHelper
     {
@@ -20,11 +20,11 @@ namespace SelneTro.Bll.Services
         /// <summary>
         /// Ftp用户名
         /// </summary>
-        private string FTPUsername = "test";
+        private string FTPUsername = System.Configuration.ConfigurationManager.AppSettings["FtpUser"];
         /// <summary>
         /// Ftp用户密码
         /// </summary>
-        private string FTPPwd = "YOUR_FTP_PASSWORD";
+        private string FTPPwd = System.Configuration.ConfigurationManager.AppSettings["FtpPwd"];
 
         public FTPHelper()
         {

@@ -562,10 +562,9 @@ namespace SelneTro.Bll.Services
                     Drawbitmap bmp = new Drawbitmap(bitmapPath);
                     bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                     bmp.Dispose();
-                    // The stream is disposed right after Image.FromStream; GDI+ expects the stream
-                    // to outlive the image, so the image may fail when used later.
+                    // The stream stays open with the image: GDI+ reads from it whenever the image is
+                    // drawn or saved later.
                     item.ItemImage = Image.FromStream(ms);
-                    ms.Dispose();
                     item.ItemImage.Tag = item.ID;
                     File.Delete(bitmapPath);
                 }
@@ -588,6 +587,9 @@ namespace SelneTro.Bll.Services
 
                         if (bmp != null)
                         {
+                            // The image only shows that the file opens; it is released at once so
+                            // that the file is not held.
+                            bmp.Dispose();
                             item._Type = MaterialType.immediate;
                             item.ThumImagePath = item.PreviewPath;
                             item.Category = MediaType.Pictures;

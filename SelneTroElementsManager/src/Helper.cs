@@ -65,9 +65,9 @@ using System.Text;
         {
             string tempPath = Path.GetDirectoryName(path);
             Directory.CreateDirectory(tempPath); //创建临时文件目录  
-            // This rebuilds the same full path as the target file, so an existing file at that
-            // path is replaced.
-            string tempFile = tempPath + @"\" + Path.GetFileName(path); //临时文件  
+            // The download goes to a temporary file beside the target, which replaces the target
+            // only once the download is whole; a failed download leaves an existing file as it was.
+            string tempFile = tempPath + @"\" + Path.GetFileName(path) + ".tmp"; //临时文件  
             if (File.Exists(tempFile))
             {
                 File.Delete(tempFile);
@@ -107,6 +107,11 @@ using System.Text;
                 }
                 fs.Close();
                 stream.Close();
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
+                File.Move(tempFile, path);
 
                 return true;
             }

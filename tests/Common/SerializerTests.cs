@@ -50,6 +50,22 @@ namespace WelteTra.Tests.Common
             Assert.Null(serializer.DeSerialize<Sample>(Path.Combine(m_dir, "missing.xml")));
         }
 
+        [Fact]
+        public void BinaryFileHoldingATypeThatNoFieldNamesIsNotReadBack()
+        {
+            string path = Path.Combine(m_dir, "holder.dat");
+            var serializer = SerializerFactory.GetSerilizer(SerializerProviderType.QuartzBinaryFormatter);
+            Assert.True(serializer.Serialize(new Holder { Payload = new Sample { Name = "other" } }, path));
+
+            Assert.Null(serializer.DeSerialize<Holder>(path));
+        }
+
+        [Serializable]
+        public class Holder
+        {
+            public object Payload { get; set; }
+        }
+
         [Serializable]
         public class Sample
         {

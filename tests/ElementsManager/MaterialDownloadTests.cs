@@ -6,6 +6,7 @@ using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
 using SelneTro.Common.Utls;
 using SelneTro.Common.WebService;
+using SelneTro.ElementsManager;
 using SelneTro.ElementsManager.Impl;
 using SelneTro.Models;
 using Xunit;
@@ -71,6 +72,15 @@ namespace WelteTra.Tests.ElementsManager
                     Assert.True(await service.DownLoadAsync(new HttpWebService(logger), chunked, null));
                     Assert.Equal("glow_fx", chunked.EffectName);
                     Directory.Delete(chunked.MaterialPath, true);
+
+                    // A file already at the target stays when its download fails, and is replaced by a whole one.
+                    string kept = Path.Combine(Path.GetTempPath(), run + ".gz");
+                    File.WriteAllText(kept, "old");
+                    Assert.False(new Helper().HttpDownload(server.BaseUrl + "pkgs/missing.gz", kept));
+                    Assert.Equal("old", File.ReadAllText(kept));
+                    Assert.True(new Helper().HttpDownload(server.BaseUrl + "pkgs/" + good.ID + ".gz", kept));
+                    Assert.Equal(package, File.ReadAllBytes(kept));
+                    File.Delete(kept);
                 }
                 finally
                 {

@@ -674,9 +674,10 @@ namespace WelteTra.Components
             m_timer.Interval = 100;//执行间隔时间,单位为毫秒  
             m_timer.Elapsed += new System.Timers.ElapsedEventHandler((s, e) =>
             {
-                // The handler stops the timer but still calls UpdatePro once more on that tick.
+                // The handler stops its own timer, not the latest one in m_timer, but still calls
+                // UpdatePro once more on that tick.
                 if (!model.IsPlaying)
-                    m_timer.Stop();
+                    ((System.Timers.Timer)s).Stop();
 
                 UpdatePro(model);
             });

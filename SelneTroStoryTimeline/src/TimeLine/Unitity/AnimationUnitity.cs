@@ -110,9 +110,9 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             }
 
             item.Maximum = mItem.Duration;
-            item.EndTick = length;
-            // With In "10" and Out "60", length is 50. On a 40-long media item, Duration becomes 40
-            // while EndTick stays 50.
+            item.EndTick = Math.Min(length, mItem.Duration);
+            // With In "10" and Out "60", length is 50. On a 40-long media item, Duration and
+            // EndTick both become 40.
             item.Duration = length > mItem.Duration ? mItem.Duration : length;
             item.Title = content.Title;
             item.DataContext = content.RawModel;
@@ -394,12 +394,12 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             var newTransition = new JsonActionBase((MovieCommand.AddTransition),
                 content.TransitionContent);
             actions.Add(newTransition);
-            // In this single-item form, registration and sending both happen on the background
-            // thread.
+            // The model is registered on the calling thread, as in the list form; only sending
+            // happens on the background thread.
+            this.operatorManage.OptData.Logs._filters.Add(content);
+            content.ClipContent.EffectIds.Add(content);
             Task.Factory.StartNew(() =>
             {
-                this.operatorManage.OptData.Logs._filters.Add(content);
-                content.ClipContent.EffectIds.Add(content);
                 var str = CommandBuilder.BuildMultActionCommand(actions);
                 operatorManage.DefaultAnimationService.Transmitter.SendContent(str);
             });

@@ -710,9 +710,9 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
         /// <param name="itemList"></param>
         public void DeleteTransition(List<TimeLineItemControl> itemList)
         {
-            // 100 is the starting value for the lowest index found. It only changes when a
-            // selected item holds transition content.
-            int minIndex = 100;
+            // int.MaxValue stands for "no transition found". It only changes when a selected item
+            // holds transition content.
+            int minIndex = int.MaxValue;
             timeLinePanel.Pause();
             foreach (var item in itemList)
             {
@@ -732,7 +732,7 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
             IDelete delete = new TransitionDelete();
             delete.Delete(itemList, itemList.Count > 1);
             // Index 0 has no previous item to seek to.
-            if (minIndex > 0)
+            if (minIndex > 0 && minIndex != int.MaxValue)
             {
                 SendSeek(minIndex);
             }
@@ -914,14 +914,22 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
 
                 transitionContent.TransitionType = tranType;
                 transitionContent.Duration = _duration;
-                // Only Cross rewrites In/Out. For example, 25 frames give In 12 and Out 13. In and
-                // Out keep their stored values.
+                // Cross splits the frames, for example 25 frames give In 12 and Out 13. In and Out
+                // take them all from one clip, so only that side's count follows the length.
                 if (tranType == TransitionType.Cross)
                 {
                     int inv = duration / 2;
                     int outv = duration - inv;
                     transitionContent.In = inv.ToString();
                     transitionContent.Out = outv.ToString();
+                }
+                else if (tranType == TransitionType.In)
+                {
+                    transitionContent.In = duration.ToString();
+                }
+                else if (tranType == TransitionType.Out)
+                {
+                    transitionContent.Out = duration.ToString();
                 }
                 transitionItem.Duration = duration;
 
@@ -988,6 +996,14 @@ namespace SelneTro.StoryTimeline.TimeLine.Unitity
                     int outv = newDuration - inv;
                     transitionContent.In = inv.ToString();
                     transitionContent.Out = outv.ToString();
+                }
+                else if (tranType == TransitionType.In)
+                {
+                    transitionContent.In = newDuration.ToString();
+                }
+                else if (tranType == TransitionType.Out)
+                {
+                    transitionContent.Out = newDuration.ToString();
                 }
                 transitionItem.Duration = newDuration;
 

@@ -106,19 +106,19 @@ namespace WelteTra.Modules.PropertyEffectModule
                 {
                     return;
                 }
-                //重复设置同一effect;
-                if (RecordStep) RedoUndoManager.UndoStack.Push(new ComboboxIndexChangedCommand(this, value, m_clipContent.AttributeInfo.LUT3D));
-                m_clipContent.AttributeInfo.LUT3D = value;
-                OnPropertyChanged(() => SelectedLUT);
                 var key = value;
                 var filepath = "";
                 // "None" has no file, so the path stays empty and AddLutAdapter only removes the
-                // current LUT filter. An unknown name returns early after LUT3D has already been
-                // stored, so no command is sent.
+                // current LUT filter. A name without a file returns before anything is stored, so
+                // the clip keeps its LUT.
                 if (key != None)
                 {
                     if (!LUTSDic.TryGetValue(key, out filepath)) return;
                 }
+                //重复设置同一effect;
+                if (RecordStep) RedoUndoManager.UndoStack.Push(new ComboboxIndexChangedCommand(this, value, m_clipContent.AttributeInfo.LUT3D));
+                m_clipContent.AttributeInfo.LUT3D = value;
+                OnPropertyChanged(() => SelectedLUT);
                 
                 AddLutAdapter(filepath, key);
                 Console.WriteLine("Setting effect：" + value);
@@ -284,7 +284,7 @@ namespace WelteTra.Modules.PropertyEffectModule
             SelectedLUT = m_clipContent.AttributeInfo.LUT3D;
             
             // Per-clip LUT names are added only to the visible list, not to LUTSDic. Selecting one
-            // therefore stores the name but sends no filter.
+            // therefore stores nothing and sends no filter.
             if (m_clipContent.AttributeInfo.LUTS != null && m_clipContent.AttributeInfo.LUTS.Count != 0)
             {
                 foreach (var item in m_clipContent.AttributeInfo.LUTS)
