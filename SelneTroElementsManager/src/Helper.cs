@@ -1,5 +1,6 @@
 using SelneTro.Common.Base;
 using SelneTro.Common.Log4Net;
+using SelneTro.Common.Utls;
 using SelneTro.Models;
 using SelneTro.Models.Interfaces;
 using System.IO;
@@ -107,11 +108,7 @@ using System.Text;
                 }
                 fs.Close();
                 stream.Close();
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-                File.Move(tempFile, path);
+                FileSystem.ReNameFile(tempFile, path, null);
 
                 return true;
             }
