@@ -74,7 +74,7 @@ namespace SelneTro.Common.Utls
                 return false;
             }
         }
-    
+
         /// <summary>
         /// Binds the root type, the types its serialized fields name (with their element and generic
         /// argument types) and the classes derived from them, and the generic collections of
